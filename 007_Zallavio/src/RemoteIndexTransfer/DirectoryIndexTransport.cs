@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Threading;
+using IndexModel = Zallavio.SearchEngine.Web.Design.IMT2.IndexModel;
+using Logger = Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republisher.Logger;
+
+namespace RemoteIndexTransfer
+{
+    /// <summary>
+    /// Publishes the index by copying files into a plain folder path instead of FTP.
+    /// </summary>
+    class DirectoryIndexTransport : IndexTransportCore.IRemoteSource
+    {
+        private string url;
+        private string directory;
+        private IndexModel.OneStringDelegate log;
+
+        public DirectoryIndexTransport(string indexDirectory, string path, IndexModel.OneStringDelegate logger)
+        {
+            this.url = path;
+            this.directory = indexDirectory;
+            this.log = logger;
+        }
+
+        public string[] GetRemoteIndexDirectoryList()
+        {
+            // Returns full paths, while the skip check in CopyIndexDirectory compares bare file
+            // names.
+            return Directory.GetFiles(url);
+        }
+
+
+        public bool Delete(string[] files)
+        {
+            // Stops at the first file that fails; files deleted before that stay deleted, and
+            // false is returned.
+            try {
+                foreach (var a in files)
+                {
+                    File.Delete(a);
+                }
+
+                return true;
+            } catch (Exception) {
+                return false;
+            }
+
+        }
+
+        /// <summary>
+        /// Uploads the files.
+        /// </summary>
+        /// <returns>True if there are no errors when uploading.</returns>
+        public bool Upload(string[] a)
+        {
+
+            try
+            {
+                // The target path is also passed as temp, which controls whether subdirectories
+                // are copied.
+                CopyIndexDirectory(directory, url, log, a, url);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                log("Error Occurred: " + ex.Message + "\n\n" + ex.StackTrace);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Copies the directory tree, retrying each file copy.
+        /// </summary>
+        public static void CopyIndexDirectory(string srcDirectory,
+                               string tgtDirectory,
+                               IndexModel.OneStringDelegate log,
+                               string[] existingSlices,
+                               string temp)
+        {
+            // The trailing backslash is removed so the same folder written two ways compares
+            // equal; copying a folder onto itself returns at once.
+            if (srcDirectory.EndsWith("\\"))
+                srcDirectory = srcDirectory.Substring(0, srcDirectory.Length - 1);
+            if (tgtDirectory.EndsWith("\\"))
+                tgtDirectory = tgtDirectory.Substring(0, tgtDirectory.Length - 1);
+            if (srcDirectory.ToLower() == tgtDirectory.ToLower())
+                return;
+
+            DirectoryInfo directory = new DirectoryInfo(srcDirectory);
+            int attempts = 0;
+	        bool retry = true;
+            foreach (System.IO.FileSystemInfo fs in directory.GetFileSystemInfos())
+            {
+                // Any path containing "bin" or "app_" anywhere, including in a parent folder name,
+                // is skipped, along with the log file.
+                if ((fs.FullName.ToLower().IndexOf("bin") == -1
+                    && fs.FullName.ToLower().IndexOf("app_") == -1
+                    && !fs.FullName.ToLower().Contains(Logger.LogFileName.ToLower())))
+                {
+                    string target = Path.Combine(tgtDirectory, fs.Name);
+
+                    if (existingSlices == null || Array.IndexOf(existingSlices, Path.GetFileName(fs.FullName)) == -1)
+                    {
+                        if (fs is FileInfo)
+                        {
+                            attempts = 0;
+	                        retry = true;
+                            // Up to 20 tries, 100 ms apart, for files that are briefly locked. If
+                            // every try fails, only the log records it and the copy goes on.
+                            while (retry && attempts++ < 20)
+                            {
+	                            try
+	                            {
+		                            log("Copying " + fs.Name);
+		                            File.Copy(fs.FullName, target, true);
+		                            retry = false;
+	                            }
+	                            catch (Exception e)
+	                            {
+		                            log("Retrying copy of file " + fs.Name + ": " + e.Message);
+		                            Thread.Sleep(100);
+		                            retry = true;
+	                            }
+                            }
+                        }
+                        else if (Path.GetDirectoryName(srcDirectory.ToLower()) != Path.GetDirectoryName(temp.ToLower()))
+                        {
+                            Directory.CreateDirectory(target);
+                            CopyIndexDirectory(fs.FullName,
+                                    target, log, existingSlices, temp);
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace RemoteSync
+{
+    class RemoteIndexSyncer
+    {
+
+        private IndexTransportCore.IRemoteSource _upload;
+        private string _localPath;
+        private Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republisher.Logger _log;
+        private bool _optimizeConfirmed=false,_onlyCFS=false; //only CFS first
+        private string[] _localIndexDirectoryList;
+
+        public RemoteIndexSyncer(IndexTransportCore.IRemoteSource upload, string localPath, Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republisher.Logger logger)
+        {
+            this._upload = upload;            
+            this._localPath = localPath;
+            this._log = logger;
+        }
+
+        
+        public bool Verify()
+        {            
+            _log.Log("Verifying that the index contains the right number of fragments...");
+            // Despite the field name, this list holds the remote fragment names.
+            _localIndexDirectoryList = _upload.GetRemoteIndexDirectoryList();
+
+            String[] localFiles = Directory.GetFiles(this._localPath);
+            bool OK = false;
+            // Passes only if every remote name is also a local file; one miss ends the loop with
+            // false.
+            foreach (String file in _localIndexDirectoryList)
+            {
+                OK = false;
+                foreach (String dir in localFiles)
+                {                    
+                    if (Path.GetFileName(dir) == file)
+                    {
+                        OK = true;
+                    }
+                }
+                if (!OK)
+                    break;
+            }
+            _optimizeConfirmed = true;
+            // An empty remote list leaves OK false, so a full resend is chosen.
+            _onlyCFS = OK;
+            return OK;
+        }
+
+        public bool DownloadMissing()
+        {
+            if (!_optimizeConfirmed)
+                Verify(); //required to set the '_onlyCFS' flag
+            // An empty list returns true before any download, so nothing is sent.
+            if (_localIndexDirectoryList == null || _localIndexDirectoryList.Length == 0)
+            {
+                _log.Log("Local directory empty, nothing to upload... assuming job ok");
+                return true;
+            }
+            if (!_onlyCFS)
+            {
+                _log.Log("Index Damage Detected, Resending All Fragments");
+                return _upload.Download(_localIndexDirectoryList);
+            }
+            else
+            {
+                _log.Log("Verified OK (Optimized) - Resending only optimized cfs files");
+                List<string> cfsList = new List<string>(10);
+                foreach (string fileName in _localIndexDirectoryList)
+                    if (fileName.ToLowerInvariant().EndsWith(".cfs"))
+                        cfsList.Add(fileName);
+                return _upload.Download(cfsList.ToArray());
+            }
+        }
+
+        public string[] GetIndexDirectories()
+        {
+            if (!_optimizeConfirmed)
+                Verify();
+
+            int t;
+            List<string> cfsList = new List<string>(10);
+            foreach (string fileName in _localIndexDirectoryList)
+            {
+                // Keeps names like "12.cfs" and drops names like "segments.gen".
+                if (Int32.TryParse(Path.GetFileNameWithoutExtension(fileName), out t))
+                {
+                    cfsList.Add(fileName);//Files must be named as numbers
+                }
+            }
+            return cfsList.ToArray();
+        }
+    }
+}
