@@ -41,7 +41,7 @@ namespace Zallavio.Text.LemmaGenerator
         public override int ReadByte()
         {
           int data = base.ReadByte();
-          return data != -1 ? (data - 50) % 256 : data;
+          return data != -1 ? (byte)(data - 50) : data;
         }
         #endregion Public methods
     }

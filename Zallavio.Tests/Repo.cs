@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Zallavio.Tests
+{
+    /// <summary>Paths of the checkout and the programs that tests start.</summary>
+    static class Repo
+    {
+        public static readonly string Root = FindRoot();
+
+        static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Zallavio.sln")))
+                dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        public static string At(params string[] parts) => Path.Combine(Root, Path.Combine(parts));
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "zallavio-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static void WaitForPort(int port, int seconds = 60)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { if (DateTime.Now > end) throw; Thread.Sleep(200); }
+            }
+        }
+    }
+
+    /// <summary>A web site served by scripts/serve-web on 127.0.0.1 for the life of the object.</summary>
+    sealed class WebSite : IDisposable
+    {
+        readonly Process process;
+        public readonly int Port = Repo.FreePort();
+
+        public WebSite(string siteFolder)
+        {
+            process = Process.Start(new ProcessStartInfo("sh", "\"" + Repo.At("scripts", "serve-web") + "\" \"" + siteFolder + "\" " + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            Repo.WaitForPort(Port);
+        }
+
+        public string Url(string path) => "http://127.0.0.1:" + Port + "/" + path;
+
+        public string Get(string path)
+        {
+            using (var client = new WebClient())
+                return client.DownloadString(Url(path));
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) Process.Start("kill", process.Id.ToString()).WaitForExit();
+            process.WaitForExit(10000);
+        }
+    }
+}
