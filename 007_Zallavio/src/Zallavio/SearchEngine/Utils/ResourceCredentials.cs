@@ -18,9 +18,9 @@ namespace Zallavio.SearchEngine.Utils
             this.password = password;
         }
 
-        internal NetworkCredential ToNetworkCredential()
+        internal NetworkCredential ToNetworkCredential(string domain)
         {
-            return new NetworkCredential(username, password);
+            return domain == null ? new NetworkCredential(username, password) : new NetworkCredential(username, password, domain);
         }
     }
 }

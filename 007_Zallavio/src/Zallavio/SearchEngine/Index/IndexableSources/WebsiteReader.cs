@@ -102,10 +102,14 @@ namespace Zallavio.SearchEngine.Index.IndexableSources
                 request.Proxy = conf.WebProxy;
             foreach (DictionaryEntry entry in conf.WebsiteCredentials)
             {
-                string site = Convert.ToString(entry.Key);
-                if (uri.AbsoluteUri.StartsWith(site, StringComparison.OrdinalIgnoreCase) || string.Equals(uri.Host, site, StringComparison.OrdinalIgnoreCase))
+                // The key is a site address that the pages start with, a host name, or else the
+                // Windows domain of credentials for every site.
+                string key = Convert.ToString(entry.Key);
+                bool address = key.Contains("://");
+                if (!address || uri.AbsoluteUri.StartsWith(key, StringComparison.OrdinalIgnoreCase))
                 {
-                    request.Credentials = ((ResourceCredentials)entry.Value).ToNetworkCredential();
+                    bool domain = !address && !string.Equals(uri.Host, key, StringComparison.OrdinalIgnoreCase);
+                    request.Credentials = ((ResourceCredentials)entry.Value).ToNetworkCredential(domain ? key : null);
                     request.PreAuthenticate = true;
                 }
             }
