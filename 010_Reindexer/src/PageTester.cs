@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Net;
-using Zallavio.SearchEngine;
 
 namespace Reindexer
 {

@@ -80,7 +80,7 @@ namespace Reindexer
                 
                 foreach (string file in files)
                 {
-                    request = (FtpWebRequest)WebRequest.Create(uploadFtpUrl + "/" + file);
+                    request = (FtpWebRequest)WebRequest.Create(uploadFtpUrl + file);
                     request.Credentials = new NetworkCredential(uploadFtpUsername, uploadFtpPassword);
                     request.Method = WebRequestMethods.Ftp.DeleteFile;
                     response = (FtpWebResponse)request.GetResponse();
@@ -146,9 +146,8 @@ namespace Reindexer
                 // Polls once per second for up to 3600 seconds, or one hour in total for all
                 // files.
                 int timeout = 3600;
-                // filePtr passes files.Length only after the last completion, or after a failure
-                // stops the chain.
-                while (filePtr < files.Length)
+                // The loop ends after the last completion, or when a failure stops the chain.
+                while (filePtr < files.Length && uploadSuccess)
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (--timeout == 0)
@@ -179,8 +178,7 @@ namespace Reindexer
 
         private void UploadNextFile()
         {            
-            // The chain stops at the first failure, and filePtr still advances so the poll loop
-            // ends.
+            // The chain stops at the first failure, which also ends the poll loop.
             if (++filePtr < files.Length && uploadSuccess)
             {
                 string url = uploadFtpUrl + Path.GetFileName(files[filePtr]);
@@ -221,7 +219,7 @@ namespace Reindexer
                 DownloadNextFile();
 
                 int timeout = 3600;
-                while (filePtr < files.Length)
+                while (filePtr < files.Length && downloadSuccess)
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (--timeout == 0)
