@@ -87,28 +87,9 @@ namespace Zallavio.SearchEngine.Admin
 		{
 			try
 			{
-				//Check static variables for the Runtime. 		
-
-				HttpRuntime runtime = (HttpRuntime) typeof(System.Web.HttpRuntime).InvokeMember("_theRuntime",
-					System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static |    
-					System.Reflection.BindingFlags.GetField, null, null, null);
-
-				if (runtime == null)
-					return;
-
-				//Check value of _shutDownMessage (use reflector to get the name)
-				string shutDownMessage = (string) runtime.GetType().InvokeMember("_shutDownMessage",   
-					System.Reflection.BindingFlags.NonPublic |    
-					System.Reflection.BindingFlags.Instance |    
-					System.Reflection.BindingFlags.GetField, 
-					null, runtime, null);
-
-				//Check value of _shutDownStack (use reflector to get the name)
-				string shutDownStack = (string) runtime.GetType().InvokeMember("_shutDownStack",    
-					System.Reflection.BindingFlags.NonPublic |    
-					System.Reflection.BindingFlags.Instance |    
-					System.Reflection.BindingFlags.GetField, 
-					null, runtime, null);
+				//Mono keeps no shutdown message or stack: record the reason it gives and the stack here.
+				string shutDownMessage = System.Web.Hosting.HostingEnvironment.ShutdownReason.ToString();
+				string shutDownStack = Environment.StackTrace;
 
 				if (!System.Diagnostics.EventLog.SourceExists(".NET Runtime"))
 					System.Diagnostics.EventLog.CreateEventSource(".NET Runtime","Application");

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using Zallavio.SearchEngine.Documents;
-using Zallavio.SearchEngine.Diagnostics;
-using Zallavio.SearchEngine.Query;
 using Zallavio.SearchEngine.Index;
 
 namespace Zallavio.SearchEngine.Admin

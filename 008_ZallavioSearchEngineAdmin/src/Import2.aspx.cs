@@ -7,7 +7,6 @@ namespace Zallavio.SearchEngine.Admin
 	using Zallavio.SearchEngine.Web.ConfigurationEditor.Web;
 	using Zallavio.SearchEngine.Index;
 	using Zallavio.SearchEngine.Index.IndexableSources;
-	using Zallavio.SearchEngine.Utilities;
 
 
 	/// <summary>

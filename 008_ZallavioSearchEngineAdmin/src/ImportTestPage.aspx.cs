@@ -6,7 +6,6 @@ namespace Zallavio.SearchEngine.Admin
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using Zallavio.SearchEngine.Web.ConfigurationEditor.Web;
-	using Zallavio.SearchEngine.Resources;
 
 	/// <summary>
 	/// Test page that pulls a small import sample in the background and reloads itself on a timer

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Zallavio.SearchEngine.DataAccess;
 using Zallavio.SearchEngine.Index;
-using Zallavio.SearchEngine.Utilities;
 using Zallavio.SearchEngine.Web.ConfigurationEditor.Web;
 
 namespace Zallavio.SearchEngine.Admin {

@@ -37,7 +37,7 @@ namespace Zallavio.SearchEngine.Admin {
 		NameValueCollection settings = ConfigurationManagerWrapper.AppSettings;
 		protected void Page_Load(object sender, System.EventArgs e) {
 			LicenseLevel level = new LicenseLevel();
-			if (level.Level == ZallavioLicense.LicenseType.SearchLiteX1  ) {
+			if (level.Level == LicenseType.Lite  ) {
 				throw new Exception("The Zallavio Search Admin web app. cannot be used with Search Lite installed, please uninstall Search Lite, and install Search Pro.");
 			}
 

@@ -11,7 +11,6 @@ namespace Zallavio.SearchEngine.Admin{
 	using Zallavio.SearchEngine.Documents;
 	using Zallavio.SearchEngine.Index;
 	using Zallavio.SearchEngine.Utils;
-	using Zallavio.SearchEngine.Configuration;
 
 	/// <summary>
 	/// Summary description for ManageURIList.

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Zallavio.SearchEngine.Admin.Global" %>
