@@ -50,7 +50,7 @@ namespace Zallavio.SearchEngine.Web.ConfigurationEditor.Web
                 }
                 catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
-                    throw new UnableToParseException("'" + textBox.Text + "' is not a valid value for " + label + ": a " + valueType.Name + " is needed.");
+                    throw new UnableToParseException("'" + textBox.Text + "' is not a valid " + valueType.Name + " value for " + label + ".");
                 }
             }
             set
