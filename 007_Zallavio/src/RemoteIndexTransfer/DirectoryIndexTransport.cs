@@ -47,6 +47,20 @@ namespace RemoteIndexTransfer
 
         }
 
+        public bool Download(string[] filesToGet)
+        {
+            try {
+                foreach (var a in filesToGet)
+                {
+                    File.Copy(Path.Combine(url, Path.GetFileName(a)), Path.Combine(directory, Path.GetFileName(a)), true);
+                }
+
+                return true;
+            } catch (Exception) {
+                return false;
+            }
+        }
+
         /// <summary>
         /// Uploads the files.
         /// </summary>

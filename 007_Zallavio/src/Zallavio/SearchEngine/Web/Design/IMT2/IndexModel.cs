@@ -1138,7 +1138,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             }
         }
 
-        internal SearchResult Search(string query)
+        internal Search.SearchResult Search(string query)
         {
             SearchAgent agent = new SearchAgent("Index.cgi", Configuration);
             return agent.Search(query, (SearchOptions)null, 1, 25);
@@ -1311,7 +1311,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
         internal void ReassignLocationDocuments(LocationCategoryRecord record)
         {
-            LocationCategoryRecord cr = GetLocationCategory("None");
+            LocationCategoryRecord cr = GetLocationCategory(LocationCategoryRecord.CreateDefaultLocationCategoryRecord().Name);
 
             int totalDocuments;
             string urlContains = "";

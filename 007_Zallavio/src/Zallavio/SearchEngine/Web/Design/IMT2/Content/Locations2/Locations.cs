@@ -3,7 +3,6 @@ using Zallavio.SearchEngine.Documents;
 using Zallavio.SearchEngine.Web.Design.IMT2;
 using Zallavio.SearchEngine.Web.Design.IMT2.AttributeEditor;
 using Zallavio.SearchEngine.Web.Design.IMT2.Content;
-using Zallavio.SearchEngine.Web.Design.IMT2.Content.AttributeEditor;
 using Zallavio.SearchEngine.Web.Properties;
 using System;
 using System.ComponentModel;

@@ -54,6 +54,51 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish
 		}
 
 		/// <summary>
+		/// Lists the remote file names (NLST); null when the listing fails.
+		/// </summary>
+		public string[] GetRemoteIndexDirectoryList()
+		{
+			try
+			{
+				FtpWebRequest request = (FtpWebRequest)WebRequest.Create(url);
+				request.Credentials = new NetworkCredential(username, password);
+				request.Method = WebRequestMethods.Ftp.ListDirectory;
+				using (WebResponse response = request.GetResponse())
+				using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+					return reader.ReadToEnd().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			}
+			catch (Exception ex)
+			{
+				logger("Error Occurred: " + ex.Message);
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Deletes the named remote files; false at the first that fails.
+		/// </summary>
+		public bool Delete(string[] files)
+		{
+			try
+			{
+				foreach (string file in files)
+				{
+					FtpWebRequest request = (FtpWebRequest)WebRequest.Create(url + Path.GetFileName(file));
+					request.Credentials = new NetworkCredential(username, password);
+					request.Method = WebRequestMethods.Ftp.DeleteFile;
+					request.GetResponse().Close();
+					logger("Deleted " + file);
+				}
+				return true;
+			}
+			catch (Exception ex)
+			{
+				logger("Error Occurred: " + ex.Message);
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Uploads the files.
 		/// </summary>
 		/// <returns>True if there are no errors when uploading.</returns>
