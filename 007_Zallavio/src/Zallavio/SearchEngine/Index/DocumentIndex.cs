@@ -347,8 +347,9 @@ namespace Zallavio.SearchEngine.Index
         }
 
         /// <summary>
-        /// Stores an imported document: a new one gets its location and security group by root,
-        /// one already known keeps its categories. Returns the stored record.
+        /// Stores an imported document: a new one gets its location and security group by root and
+        /// the default content category, one already known keeps its categories. Returns the
+        /// stored record.
         /// </summary>
         private DocumentRecord Store(DocumentRecord record, ArrayList links, ArrayList added)
         {
@@ -364,6 +365,8 @@ namespace Zallavio.SearchEngine.Index
                 }
                 if (record.LocationCategory == null)
                     record.LocationCategory = dataAccess.XmlLocationTable.File.Copy(dataAccess.XmlLocationTable.File.FindByRoot(record.Uri.AbsoluteUri));
+                if (record.ContentCategories.Count == 0)
+                    record.ContentCategories.Add(dataAccess.XmlContentTable.File.Copy(dataAccess.XmlContentTable.File.Find(1)));
                 if (record.SecurityGroups.Count == 0)
                     record.SecurityGroups.Add(dataAccess.XmlSecurityGroupTable.File.Copy(dataAccess.XmlSecurityGroupTable.File.FindByRoot(record.Uri.AbsoluteUri)));
                 record.LastDateIndexed = DateTime.Now;
