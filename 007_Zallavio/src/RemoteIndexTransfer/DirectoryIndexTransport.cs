@@ -24,9 +24,7 @@ namespace RemoteIndexTransfer
 
         public string[] GetRemoteIndexDirectoryList()
         {
-            // Returns full paths, while the skip check in CopyIndexDirectory compares bare file
-            // names.
-            return Directory.GetFiles(url);
+            return Array.ConvertAll(Directory.GetFiles(url), Path.GetFileName);
         }
 
 
@@ -37,7 +35,7 @@ namespace RemoteIndexTransfer
             try {
                 foreach (var a in files)
                 {
-                    File.Delete(a);
+                    File.Delete(Path.Combine(url, a));
                 }
 
                 return true;

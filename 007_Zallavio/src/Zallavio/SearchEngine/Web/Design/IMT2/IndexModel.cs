@@ -905,6 +905,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 objDESCrypto.Key = byteHash;
 
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
+                objDESCrypto.IV = new byte[8];
                 byteBuff = System.Text.ASCIIEncoding.ASCII.GetBytes(strToEncrypt);
 
                 return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
@@ -930,6 +931,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strTempKey));
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
+                objDESCrypto.IV = new byte[8];
                 byteBuff = Convert.FromBase64String(strEncrypted);
 
                 string strDecrypted = System.Text.ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
@@ -967,12 +969,12 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
         public void SavePublishCfgInfo(string targetFileName, bool sendEmail, string testURL)
         {
-            SaveLinesToFile(Encrypt("FileToCopy=" + targetFileName + "&SendEmail=" + sendEmail.ToString().ToUpper() + "&SearchResultsUrl=" + testURL, "publish.cfg"));
+            SaveLinesToFile(Encrypt("Directory\n" + targetFileName + "\n" + (sendEmail ? "1" : "0") + "\n" + testURL, "publish.cfg"));
         }
 
         public void SavePublishCfgInfo(string server, int port, string remoteFolder, string user, string pass, bool sendEmail, string testURL)
         {
-            SaveLinesToFile(Encrypt("Server=" + server + "&Port=" + port.ToString() + "&RemoteFolder=" + remoteFolder + "&User=" + user + "&Pass=" + pass + "&SendEmail=" + sendEmail.ToString().ToUpper() +"&SearchResultsUrl="+testURL, "publish.cfg"));
+            SaveLinesToFile(Encrypt("FTP\n" + server + "\n" + port.ToString() + "\n" + remoteFolder + "\n" + user + "\n" + pass + "\n" + (sendEmail ? "1" : "0") + "\n" + testURL, "publish.cfg"));
 
 
         }

@@ -26,7 +26,7 @@ namespace Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republishe
                 Configuration conf = indexModel.Configuration;
 
                 // Field layout by type: Directory is [type, destination, email flag, test url];
-                // FTP is [type, host, part, path, user, password, email flag, test url].
+                // FTP is [type, host, port, path, user, password, email flag, test url].
                 String[] jobElements = indexModel.ReadExistingSlices();
                 //0 = destination type; the rest depends on the type
                 bool sendEmails =false;
@@ -40,10 +40,8 @@ namespace Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republishe
                 else if (jobElements[0] == "FTP")
                 {
                     ftpPath = jobElements[1];
-                    // Example: host "ftp.x", part "1", path "idx" give "ftp.x//Republisher1\idx".
-                    ftpPath = ftpPath + @"//Republisher" + jobElements[2];
-
-                    ftpPath += jobElements[3].StartsWith(@"\") ? jobElements[3] : @"\" + jobElements[3];
+                    // Host, port and folder, as IndexModel.Publish joins them.
+                    ftpPath = ftpPath + ":" + jobElements[2] + "/" + jobElements[3];
                     ftpUser = jobElements[4];
                     ftpPassword = jobElements[5];
                     sendEmails = jobElements[6] == "1";
