@@ -64,9 +64,9 @@ namespace ImportRunner
                 Console.WriteLine("{Press escape to cancel}");
                 // The progress and cancel threads are started before any work, and they read the
                 // _importFinished and _cancelled flags shared with this thread.
-                var t = new Thread(new ThreadStart(PeriodicLog));
+                var t = new Thread(new ThreadStart(PeriodicLog)) { IsBackground = true };
                 t.Start();
-                var t2 = new Thread(new ThreadStart(ListenForCancel));
+                var t2 = new Thread(new ThreadStart(ListenForCancel)) { IsBackground = true };
                 t2.Start();
                 var ar = this._index.GetIndexableSourceRecords();                    
                 IndexableSourceRecord isr = null;
