@@ -430,11 +430,14 @@ namespace Zallavio.SearchEngine.Index
             }
         }
 
+        /// <summary>
+        /// No record (the admin's import page passes null when its list has no selection) counts 0.
+        /// </summary>
         public int GetNumberOfDocumentsFromIndexableSource(IndexableSourceRecord record)
         {
             lock (sync)
             {
-                return DocumentsOf(record).Count;
+                return record == null ? 0 : DocumentsOf(record).Count;
             }
         }
 
@@ -509,6 +512,7 @@ namespace Zallavio.SearchEngine.Index
                 }
                 return added;
             }
+            IndexableSourceRecordFactory.CheckLocation(record);
             lock (sync)
             {
                 IndexableSourceRecord stored = FindSource(record);
@@ -585,6 +589,7 @@ namespace Zallavio.SearchEngine.Index
         public void GetImportSample(IndexableSourceRecord record, DataSet target, int maxRows, LinkBasedImportSampler.InvokeMethod invoker)
         {
             CheckOpen();
+            IndexableSourceRecordFactory.CheckLocation(record);
             LinkBasedImportSampler.Sample(SourceReader.Create(record, this), target, maxRows, invoker, this);
         }
 

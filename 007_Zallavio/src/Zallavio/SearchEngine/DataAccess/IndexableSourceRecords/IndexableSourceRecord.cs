@@ -125,24 +125,27 @@ namespace Zallavio.SearchEngine.DataAccess.IndexableSourceRecords
     public static class IndexableSourceRecordFactory
     {
         /// <summary>
-        /// A new, unsaved record of the given type.
+        /// A new, unsaved record of the given type. Its location is checked when it is imported or
+        /// sampled (CheckLocation), as the admin's import page makes records of half-filled forms.
         /// </summary>
         public static IndexableSourceRecord CreateRecord(SourceType type, string location, string query, string uniqueField, string resultURL)
         {
             if (!Enum.IsDefined(typeof(SourceType), type))
                 throw new ArgumentException("Unsupported source type " + type + ".");
-            if (string.IsNullOrEmpty(location))
-                throw new ArgumentException("The " + LocationLabel(type) + " must be given.");
             if (type == SourceType.WebCrawl || type == SourceType.Web_Spider)
-            {
-                Uri start;
-                if (!Uri.TryCreate(location, UriKind.Absolute, out start) || (start.Scheme != Uri.UriSchemeHttp && start.Scheme != Uri.UriSchemeHttps))
-                    throw new ArgumentException("The start URL " + location + " is not an http or https address.");
                 return new WebsiteBasedIndexableSourceRecord(location) { SourceType = type };
-            }
             if (uniqueField != null && uniqueField.IndexOfAny(new char[] { '&', '?' }) >= 0)
                 throw new ArgumentException("The unique field must not hold & or ?.");
             return new IndexableSourceRecord(type, location, query, uniqueField, resultURL);
+        }
+
+        internal static void CheckLocation(IndexableSourceRecord record)
+        {
+            if (record.Location.Length == 0)
+                throw new ArgumentException("The " + LocationLabel(record.SourceType) + " must be given.");
+            Uri start;
+            if (record.IsWebsite && (!Uri.TryCreate(record.Location, UriKind.Absolute, out start) || (start.Scheme != Uri.UriSchemeHttp && start.Scheme != Uri.UriSchemeHttps)))
+                throw new ArgumentException("The start URL " + record.Location + " is not an http or https address.");
         }
 
         private static string LocationLabel(SourceType type)

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="Zallavio.SearchEngine.Admin.OperationLogViewer" %>
+<div id="operationLog"></div>
