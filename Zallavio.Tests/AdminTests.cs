@@ -69,6 +69,19 @@ namespace Zallavio.Tests
         }
 
         [Fact]
+        public void TheDefaultWebPathIsTheIndexDirectoryInsideTheSite()
+        {
+            var settings = new System.Collections.Generic.Dictionary<string, string> { { "zallavio-search-admin-default-directory", "~/IndexDirectory" } };
+            using (var site = new AdminSite(settings))
+            {
+                Directory.CreateDirectory(Path.Combine(site.Folder, "IndexDirectory"));
+                AdminClient admin = site.LogIn();
+                Assert.Contains("Settings saved.", admin.Post(admin.Get("ConfigurationSettingsPage.aspx"), "okButton", "Save").Html);
+                Assert.True(File.Exists(Path.Combine(site.Folder, "IndexDirectory", "Settings.xml")));
+            }
+        }
+
+        [Fact]
         public void DeleteIndexKeepsTheSettingsOrDeletesThemToo()
         {
             using (var web = CoreIndexTests.Site())

@@ -22,7 +22,7 @@ namespace Zallavio.Tests
         public readonly string EventLog = Repo.NewTempDir();
         readonly WebSite site;
 
-        /// <param name="appSettings">web.config app settings to set besides the default index directory.</param>
+        /// <param name="appSettings">web.config app settings to set (the default index directory is IndexDirectory unless given).</param>
         public AdminSite(IDictionary<string, string> appSettings = null)
         {
             string source = Repo.At("008_ZallavioSearchEngineAdmin");
@@ -30,7 +30,8 @@ namespace Zallavio.Tests
             foreach (string page in Directory.GetFiles(Repo.At("Zallavio.Tests", "AdminSite"), "*.aspx"))
                 File.Copy(page, Path.Combine(Folder, Path.GetFileName(page)));
             var settings = new Dictionary<string, string>(appSettings ?? new Dictionary<string, string>());
-            settings["zallavio-search-admin-default-directory"] = IndexDirectory;
+            if (!settings.ContainsKey("zallavio-search-admin-default-directory"))
+                settings["zallavio-search-admin-default-directory"] = IndexDirectory;
             var config = new XmlDocument();
             config.Load(Path.Combine(Folder, "web.config"));
             foreach (var setting in settings)
