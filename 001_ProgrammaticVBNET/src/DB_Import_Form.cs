@@ -611,6 +611,10 @@ namespace Programmatic_VB.NET
             try
             {
                 SourceType type = this.GetEnumTypeFromString(this._type);
+                if (this.importer.IsClosed)
+                {
+                    this.importer = new DocumentIndex(this.Configuration);
+                }
                 IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(type, this.DataLocation, this.Query, this.UniqueColumn, this.ResultURL);
                 list = this.importer.Import(record);
             }

@@ -1151,7 +1151,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
         /// </summary>
         private void launchDBBT_Click(object sender, System.EventArgs e)
         {
-            var dbImportForm = new DB_Import_Form();
+            var dbImportForm = new global::Programmatic_VB.NET.DB_Import_Form();
             dbImportForm.Show();
         }
     }
