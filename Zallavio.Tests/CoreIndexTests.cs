@@ -155,14 +155,21 @@ namespace Zallavio.Tests
         }
 
         [Fact]
-        public void ASecondWriterIsLockedOutUntilTheFirstCloses()
+        public void OnlyOneWriterAtATimeAndNoneOpensWhileItWrites()
         {
             var conf = NewIndex();
-            var first = new DocumentIndex(conf);
+            var reader = new DocumentIndex(conf);
+            var writer = new DocumentIndex(conf);
+            writer.AddDocument(new Document("http://localhost/a.html", conf));
             Assert.Throws<IndexLockedException>(() => new DocumentIndex(conf));
-            first.Close();
-            new DocumentIndex(conf).Close();
+            Assert.Throws<IndexLockedException>(() => reader.RemoveDocument("http://localhost/a.html"));
+            writer.Close();
+
+            reader.RemoveDocument("http://localhost/a.html");
+            reader.Close();
             var stale = new DocumentIndex(conf);
+            Assert.Empty(stale.GetIndexedDocuments());
+            stale.AddDocument(new Document("http://localhost/b.html", conf));
             DocumentIndex.UnlockIndexDirectory(conf.IndexDirectory);
             new DocumentIndex(conf).Close();
         }

@@ -14,10 +14,11 @@ using Zallavio.SearchEngine.Utils;
 namespace Zallavio.SearchEngine.Index
 {
     /// <summary>
-    /// The index in Configuration.IndexDirectory, opened (or created) for writing: its sources,
-    /// documents and categories, importing, and building the searchable index. It holds a lock
-    /// file until it is closed, so only one DocumentIndex is open on a folder at a time. Progress
-    /// members and Cancel/Pause/Resume may be used from other threads.
+    /// The index in Configuration.IndexDirectory, opened (or created): its sources, documents and
+    /// categories, importing, and building the searchable index. From its first change until it
+    /// is closed it holds a lock file, so only one DocumentIndex writes to a folder at a time, and
+    /// no other opens it then. Progress members and Cancel/Pause/Resume may be used from other
+    /// threads.
     /// </summary>
     public class DocumentIndex
     {
@@ -27,9 +28,10 @@ namespace Zallavio.SearchEngine.Index
         private readonly XmlDataAccess dataAccess;
         private readonly DocumentStore documents;
         private readonly SourceStore sources;
-        private readonly State state;
+        private State state;
         private readonly object sync = new object();
         private bool closed;
+        private bool locked;
         private bool documentsChanged;
         private volatile bool cancelled;
         private volatile bool paused;
@@ -55,26 +57,48 @@ namespace Zallavio.SearchEngine.Index
             this.conf = conf;
             directory = conf.IndexDirectory;
             Directory.CreateDirectory(directory);
-            string lockFile = Path.Combine(directory, LockFileName);
-            try
+            if (File.Exists(LockFile))
+                throw Locked();
+            dataAccess = new XmlDataAccess(conf);
+            documents = new DocumentStore(directory, dataAccess.XmlLocationTable, dataAccess.XmlContentTable, dataAccess.XmlSecurityGroupTable);
+            sources = new SourceStore(directory);
+            state = State.Load(directory);
+        }
+
+        private string LockFile
+        {
+            get { return Path.Combine(directory, LockFileName); }
+        }
+
+        private IndexLockedException Locked()
+        {
+            return new IndexLockedException("The index in " + directory + " is locked: another program or page is changing it.");
+        }
+
+        /// <summary>
+        /// Takes the lock before the first change, and reads the index again as the last writer
+        /// left it.
+        /// </summary>
+        private void Lock()
+        {
+            CheckOpen();
+            lock (sync)
             {
-                new FileStream(lockFile, FileMode.CreateNew).Close();
-            }
-            catch (IOException) when (File.Exists(lockFile))
-            {
-                throw new IndexLockedException("The index in " + directory + " is locked: another program or page has it open.");
-            }
-            try
-            {
-                dataAccess = new XmlDataAccess(conf);
-                documents = new DocumentStore(directory, dataAccess.XmlLocationTable, dataAccess.XmlContentTable, dataAccess.XmlSecurityGroupTable);
-                sources = new SourceStore(directory);
+                if (locked)
+                    return;
+                try
+                {
+                    new FileStream(LockFile, FileMode.CreateNew).Close();
+                }
+                catch (IOException) when (File.Exists(LockFile))
+                {
+                    throw Locked();
+                }
+                locked = true;
+                dataAccess.Open();
+                documents.Load();
+                sources.Load();
                 state = State.Load(directory);
-            }
-            catch
-            {
-                File.Delete(lockFile);
-                throw;
             }
         }
 
@@ -102,10 +126,10 @@ namespace Zallavio.SearchEngine.Index
             {
                 if (closed)
                     return;
-                if (Directory.Exists(directory))
+                if (locked && Directory.Exists(directory))
                 {
                     SaveDocuments();
-                    File.Delete(Path.Combine(directory, LockFileName));
+                    File.Delete(LockFile);
                 }
                 closed = true;
             }
@@ -277,7 +301,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void AddDocument(Document document)
         {
-            CheckOpen();
+            Lock();
             DocumentRecord record = document.DocumentRecord;
             if (record.Uri.Scheme == Uri.UriSchemeHttp || record.Uri.Scheme == Uri.UriSchemeHttps)
             {
@@ -297,6 +321,7 @@ namespace Zallavio.SearchEngine.Index
 
         public void RemoveDocument(string absoluteUri)
         {
+            Lock();
             lock (sync)
             {
                 if (documents.Remove(absoluteUri))
@@ -314,6 +339,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void UpdateDocumentCategories(Document document)
         {
+            Lock();
             lock (sync)
             {
                 DocumentRecord stored = documents.Find(document.Uri.AbsoluteUri);
@@ -332,6 +358,7 @@ namespace Zallavio.SearchEngine.Index
 
         public void UpdateDocumentSecurityGroups(Document document)
         {
+            Lock();
             lock (sync)
             {
                 DocumentRecord stored = documents.Find(document.Uri.AbsoluteUri);
@@ -399,6 +426,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void UpdateIndexableSourceRecord(IndexableSourceRecord record)
         {
+            Lock();
             lock (sync)
             {
                 sources.Put(record);
@@ -450,7 +478,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveSource(IndexableSourceRecord record)
         {
-            CheckOpen();
+            Lock();
             percentItemsDeleted = 0;
             List<DocumentRecord> doomed;
             lock (sync)
@@ -492,7 +520,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public ArrayList Import(IndexableSourceRecord record)
         {
-            CheckOpen();
+            Lock();
             ArrayList added = new ArrayList();
             if (record.Location == AllIndexableSourceRecords.AllLocation)
             {
@@ -614,7 +642,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void Optimize()
         {
-            CheckOpen();
+            Lock();
             optimizeProgress = 0;
             occurrenceCount = 0;
             List<DocumentRecord> records;
@@ -664,7 +692,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void DeleteIndex(bool configToo)
         {
-            CheckOpen();
+            Lock();
             lock (sync)
             {
                 documents.Clear();
@@ -785,6 +813,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveLocation(string name, bool removeDocuments)
         {
+            Lock();
             lock (sync)
             {
                 foreach (DocumentRecord d in documents.Records.FindAll(d => d.LocationCategory != null && d.LocationCategory.Name == name))
@@ -811,6 +840,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveContent(string name, bool removeDocuments)
         {
+            Lock();
             lock (sync)
             {
                 foreach (DocumentRecord d in documents.Records.FindAll(d => Contains(d.ContentCategories, name)))
@@ -837,6 +867,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveSecurityGroup(string name, bool removeDocuments)
         {
+            Lock();
             lock (sync)
             {
                 foreach (DocumentRecord d in documents.Records.FindAll(d => Contains(d.SecurityGroups, name)))
@@ -858,6 +889,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void AutoAssignDocumentLocation(bool onlyUnassigned)
         {
+            Lock();
             lock (sync)
             {
                 RecordFile<LocationCategoryRecord> locations = dataAccess.XmlLocationTable.File;
@@ -878,6 +910,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void AutoAssignDocumentSecurityGroup(bool onlyUnassigned)
         {
+            Lock();
             lock (sync)
             {
                 RecordFile<SecurityGroupRecord> groups = dataAccess.XmlSecurityGroupTable.File;
@@ -899,6 +932,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void AutoAssignDocumentContent(bool onlyUnassigned)
         {
+            Lock();
             CentralEventDispatcher dispatcher = conf.CentralEventDispatcher;
             dispatcher.Load();
             try

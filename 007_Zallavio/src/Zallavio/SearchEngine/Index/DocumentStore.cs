@@ -72,7 +72,7 @@ namespace Zallavio.SearchEngine.Index
             byUri.Clear();
         }
 
-        private void Load()
+        internal void Load()
         {
             Clear();
             string path = Path.Combine(directory, FileName);

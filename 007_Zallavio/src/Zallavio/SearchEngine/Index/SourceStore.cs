@@ -20,8 +20,7 @@ namespace Zallavio.SearchEngine.Index
         internal SourceStore(string directory)
         {
             path = Path.Combine(directory, FileName);
-            if (File.Exists(path))
-                Load();
+            Load();
         }
 
         internal List<IndexableSourceRecord> Records
@@ -62,8 +61,11 @@ namespace Zallavio.SearchEngine.Index
             Save();
         }
 
-        private void Load()
+        internal void Load()
         {
+            records.Clear();
+            if (!File.Exists(path))
+                return;
             XmlDocument doc = new XmlDocument();
             doc.Load(path);
             foreach (XmlElement e in doc.DocumentElement.SelectNodes("Source"))
