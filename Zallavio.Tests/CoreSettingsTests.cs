@@ -72,6 +72,24 @@ namespace Zallavio.Tests
             Assert.Null(third.GetContentCategoryRecord("news"));
         }
 
+        [Fact]
+        public void TheLogIsWrittenWhenLoggingIsOnAndStartsAnewPastItsSize()
+        {
+            var conf = new Configuration { IndexDirectory = Repo.NewTempDir() };
+            string log = Path.Combine(conf.IndexDirectory, "log.txt");
+            Log.WriteLogEntry("Test", "not written", conf);
+            Assert.False(File.Exists(log));
+            conf.Logging = true;
+            Log.WriteLogEntry("Test", "first entry", conf);
+            Assert.Contains("Test\tfirst entry", File.ReadAllText(log));
+
+            Log.WriteLogEntry("Test", new string('x', 200), conf.IndexDirectory, 100);
+            Assert.Contains("first entry", File.ReadAllText(log));
+            Log.WriteLogEntry("Test", "after the cap", conf.IndexDirectory, 100);
+            Assert.DoesNotContain("first entry", File.ReadAllText(log));
+            Assert.Contains("after the cap", File.ReadAllText(log));
+        }
+
         static string[] Names(System.Collections.ArrayList records)
         {
             var names = new System.Collections.Generic.List<string>();

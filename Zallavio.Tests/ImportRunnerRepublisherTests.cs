@@ -59,9 +59,9 @@ namespace Zallavio.Tests
         /// An index of the site (slice 1.cfs) with a direct proxy saved, so IndexModel asks no
         /// outside site for one; the returned model publishes it and saves publish.cfg.
         /// </summary>
-        IndexModel IndexedSite()
+        IndexModel IndexedSite(string smtpMailServer = "")
         {
-            var conf = new Configuration { IndexDirectory = index, WebProxy = null };
+            var conf = new Configuration { IndexDirectory = index, WebProxy = null, SmtpMailServer = smtpMailServer, EmailFrom = "republisher@localhost", EmailTo = "admin@localhost" };
             new ConfigurationManager(index).SaveSettings(conf);
             var documents = new DocumentIndex(conf);
             documents.ImportWebsite(site.Url("index.html"));
@@ -86,25 +86,32 @@ namespace Zallavio.Tests
         {
             string target = Path.Combine(dir, "published");
             Directory.CreateDirectory(target);
-            IndexModel model = IndexedSite();
-            model.SavePublishCfgInfo(target, false, site.Url("search.html"));
-            model.Publish(target, s => { }, false, null);
-            model.Close();
-            site.Pages["index.html"] += "<a href=\"tulips.html\">Tulips</a>";
-            site.Pages["tulips.html"] = "<html><body>Tulips of spring.</body></html>";
-            site.Pages["search.html"] = null;
+            using (var smtp = new SmtpSink())
+            {
+                IndexModel model = IndexedSite("127.0.0.1:" + smtp.Port);
+                model.SavePublishCfgInfo(target, true, site.Url("search.html"));
+                model.Publish(target, s => { }, false, null);
+                model.Close();
+                site.Pages["index.html"] += "<a href=\"tulips.html\">Tulips</a>";
+                site.Pages["tulips.html"] = "<html><body>Tulips of spring.</body></html>";
+                site.Pages["search.html"] = null;
 
-            Republish();
-            Assert.Contains("Test page " + site.Url("search.html") + " failed.", Log);
-            Assert.Equal(new[] { "1.cfs", "2.cfs" }, Slices(target));
+                Republish();
+                Assert.Contains("Test page " + site.Url("search.html") + " failed.", Log);
+                Assert.Equal(new[] { "1.cfs", "2.cfs" }, Slices(target));
+                string mail = smtp.Mail();
+                Assert.Contains("Subject: Republisher report", mail);
+                Assert.Contains("To: admin@localhost", mail);
+                Assert.Contains("Test page " + site.Url("search.html") + " failed.", mail);
 
-            site.Pages["search.html"] = "<html><body>results</body></html>";
-            Republish();
-            Assert.Contains("Deleted OK", Log);
-            Assert.Equal(new[] { "3.cfs" }, Slices(target));
-            Assert.Equal("3.cfs", File.ReadAllText(Path.Combine(target, "slices")).Trim());
-            Assert.Contains(site.Url("tulips.html"), File.ReadAllText(Path.Combine(target, "Documents.xml")));
-            Assert.Equal(2, site.Requested.Count(p => p == "search.html"));
+                site.Pages["search.html"] = "<html><body>results</body></html>";
+                Republish();
+                Assert.Contains("Deleted OK", Log);
+                Assert.Equal(new[] { "3.cfs" }, Slices(target));
+                Assert.Equal("3.cfs", File.ReadAllText(Path.Combine(target, "slices")).Trim());
+                Assert.Contains(site.Url("tulips.html"), File.ReadAllText(Path.Combine(target, "Documents.xml")));
+                Assert.Equal(2, site.Requested.Count(p => p == "search.html"));
+            }
         }
 
         [Fact]

@@ -18,8 +18,8 @@ namespace Zallavio.Tests
         sealed class Rig : IDisposable
         {
             readonly string dir = Repo.NewTempDir();
-            readonly Process ftp, smtp;
-            readonly StringBuilder mail = new StringBuilder();
+            readonly Process ftp;
+            readonly SmtpSink smtp = new SmtpSink();
             public readonly TestWebServer Site = new TestWebServer();
             public readonly string App, Index, RemoteIndex;
 
@@ -28,13 +28,9 @@ namespace Zallavio.Tests
                 Site.Pages["site/index.html"] = "<html><head><title>Garden</title></head><body>Welcome. <a href=\"roses.html\">Roses</a></body></html>";
                 Site.Pages["site/roses.html"] = "<html><head><title>Roses</title></head><body>Red roses smell sweet.</body></html>";
                 Site.Pages["search.html"] = "<html><body>results</body></html>";
-                int ftpPort = Repo.FreePort(), smtpPort = Repo.FreePort();
+                int ftpPort = Repo.FreePort();
                 ftp = Start("sh", "\"" + Repo.At("scripts", "serve-ftp") + "\" \"" + Path.Combine(dir, "ftp") + "\" " + ftpPort);
-                smtp = Start("python3", "-u -m smtpd -n -c DebuggingServer 127.0.0.1:" + smtpPort);
-                smtp.OutputDataReceived += (s, e) => { lock (mail) mail.AppendLine(e.Data); };
-                smtp.BeginOutputReadLine();
                 Repo.WaitForPort(ftpPort);
-                Repo.WaitForPort(smtpPort);
                 RemoteIndex = Path.Combine(dir, "ftp", "index");
                 App = Path.Combine(dir, "app");
                 Index = Path.Combine(dir, "index");
@@ -53,7 +49,7 @@ namespace Zallavio.Tests
                         case "UploadFtpUrl": value = "ftp://127.0.0.1:" + ftpPort + "/index/"; break;
                         case "ImportUrl": value = Site.Url("site/index.html"); break;
                         case "SearchTestUrl": value = Site.Url("search.html"); break;
-                        case "SmtpMailServerPort": value = smtpPort.ToString(); break;
+                        case "SmtpMailServerPort": value = smtp.Port.ToString(); break;
                         default: continue;
                     }
                     add.SetAttributeValue("value", value);
@@ -93,19 +89,13 @@ namespace Zallavio.Tests
 
             public string[] RemoteSlices => Directory.GetFiles(RemoteIndex, "*.cfs").Select(Path.GetFileName).OrderBy(n => n).ToArray();
 
-            public string Mail()
-            {
-                for (int i = 0; i < 50 && !mail.ToString().Contains("END MESSAGE"); i++) Thread.Sleep(100);
-                lock (mail) return mail.ToString();
-            }
+            public string Mail() => smtp.Mail();
 
             public void Dispose()
             {
-                foreach (Process p in new[] { ftp, smtp })
-                {
-                    if (!p.HasExited) p.Kill();
-                    p.WaitForExit();
-                }
+                if (!ftp.HasExited) ftp.Kill();
+                ftp.WaitForExit();
+                smtp.Dispose();
                 Site.Dispose();
                 Directory.Delete(dir, true);
             }

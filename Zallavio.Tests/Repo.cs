@@ -81,3 +81,45 @@ namespace Zallavio.Tests
         }
     }
 }
+
+namespace Zallavio.Tests
+{
+    /// <summary>An SMTP sink on 127.0.0.1 (Python 3.11's smtpd) that keeps what it is sent.</summary>
+    sealed class SmtpSink : IDisposable
+    {
+        readonly Process process;
+        readonly System.Text.StringBuilder mail = new System.Text.StringBuilder();
+        public readonly int Port = Repo.FreePort();
+
+        public SmtpSink()
+        {
+            process = Process.Start(new ProcessStartInfo("python3", "-u -m smtpd -n -c DebuggingServer 127.0.0.1:" + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            process.OutputDataReceived += (s, e) => { lock (mail) mail.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            Repo.WaitForPort(Port);
+        }
+
+        /// <summary>What was sent, once a message has ended (waits up to 5 s for one).</summary>
+        public string Mail()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                lock (mail)
+                    if (mail.ToString().Contains("END MESSAGE")) break;
+                Thread.Sleep(100);
+            }
+            lock (mail) return mail.ToString();
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
+        }
+    }
+}
