@@ -126,6 +126,45 @@ namespace Zallavio.Tests
             index.Close();
         }
 
+        /// <summary>The rows a data-set class source supplies.</summary>
+        public class RecipeRows : System.Data.DataSet
+        {
+            public RecipeRows()
+            {
+                var table = Tables.Add("Recipes");
+                table.Columns.Add("Name");
+                table.Columns.Add("Id");
+                table.Rows.Add("Porridge", "p1");
+                table.Rows.Add("Toast", "t2");
+            }
+        }
+
+        [Fact]
+        public void FoldersAndDataSetClassesAreImported()
+        {
+            string folder = Repo.NewTempDir();
+            Directory.CreateDirectory(Path.Combine(folder, "sub dir"));
+            File.WriteAllText(Path.Combine(folder, "a.html"), "<html><head><title>Page A</title></head><body>apples</body></html>");
+            File.WriteAllText(Path.Combine(folder, "sub dir", "b.txt"), "bananas");
+            File.WriteAllBytes(Path.Combine(folder, "c.bin"), new byte[] { 1, 0, 2 });
+            var conf = NewIndex();
+            var index = new DocumentIndex(conf);
+            ArrayList files = index.Import(IndexableSourceRecordFactory.CreateRecord(SourceType.FileSystemDocumentStore, "http://localhost/docs", folder, "", ""));
+            Assert.Equal(new[] { "http://localhost/docs/a.html", "http://localhost/docs/sub%20dir/b.txt" }, Uris(files));
+            Assert.Equal("Page A", ((Document)files[0]).DocumentRecord.Title);
+
+            string assembly = typeof(RecipeRows).Assembly.Location;
+            ArrayList rows = index.Import(IndexableSourceRecordFactory.CreateRecord(SourceType.CustomInMemory, assembly, typeof(RecipeRows).FullName, "Id", ""));
+            Assert.Equal(new[] { "indexablesource://source0/p1", "indexablesource://source0/t2" }, Uris(rows));
+            Assert.Single(index.GetIndexableSourceRecords());
+            rows = index.Import(IndexableSourceRecordFactory.CreateRecord(SourceType.Assembly, assembly, typeof(RecipeRows).FullName, "Id", ""));
+            Assert.Equal("indexablesource://source2/p1", ((Document)rows[0]).Uri.AbsoluteUri);
+            Assert.True(IndexableSourceUri.UriIsIndexableSource(((Document)rows[0]).Uri));
+            Assert.Equal(2, IndexableSourceUri.GetSourceID(((Document)rows[0]).Uri));
+            Assert.Equal(2, index.GetIndexableSourceRecords().Count);
+            index.Close();
+        }
+
         [Fact]
         public void AutoAssignGivesTheLocationWithTheLongestRoot()
         {
