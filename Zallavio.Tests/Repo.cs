@@ -22,10 +22,12 @@ namespace Zallavio.Tests
 
         public static string At(params string[] parts) => Path.Combine(Root, Path.Combine(parts));
 
+        /// <summary>A new empty folder, deleted when the test run ends.</summary>
         public static string NewTempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "zallavio-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { try { Directory.Delete(dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { } };
             return dir;
         }
 
