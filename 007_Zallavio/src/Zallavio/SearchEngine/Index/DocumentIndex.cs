@@ -840,18 +840,27 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveContent(string name, bool removeDocuments)
         {
+            RemoveCategory(name, removeDocuments, d => d.ContentCategories, dataAccess.RemoveContent);
+        }
+
+        /// <summary>
+        /// Removes a content category or security group (the documents' list of them, and the
+        /// call that removes the record) from the documents, or the documents with it.
+        /// </summary>
+        private void RemoveCategory(string name, bool removeDocuments, Func<DocumentRecord, ArrayList> categories, Action<string> removeRecord)
+        {
             Lock();
             lock (sync)
             {
-                foreach (DocumentRecord d in documents.Records.FindAll(d => Contains(d.ContentCategories, name)))
+                foreach (DocumentRecord d in documents.Records.FindAll(d => Contains(categories(d), name)))
                 {
                     if (removeDocuments)
                         documents.Remove(d.Uri.AbsoluteUri);
                     else
-                        RemoveNamed(d.ContentCategories, name);
+                        RemoveNamed(categories(d), name);
                     documentsChanged = true;
                 }
-                dataAccess.RemoveContent(name);
+                removeRecord(name);
                 SaveDocuments();
             }
         }
@@ -867,20 +876,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void RemoveSecurityGroup(string name, bool removeDocuments)
         {
-            Lock();
-            lock (sync)
-            {
-                foreach (DocumentRecord d in documents.Records.FindAll(d => Contains(d.SecurityGroups, name)))
-                {
-                    if (removeDocuments)
-                        documents.Remove(d.Uri.AbsoluteUri);
-                    else
-                        RemoveNamed(d.SecurityGroups, name);
-                    documentsChanged = true;
-                }
-                dataAccess.RemoveSecurityGroup(name);
-                SaveDocuments();
-            }
+            RemoveCategory(name, removeDocuments, d => d.SecurityGroups, dataAccess.RemoveSecurityGroup);
         }
 
         /// <summary>
