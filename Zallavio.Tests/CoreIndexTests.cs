@@ -64,16 +64,24 @@ namespace Zallavio.Tests
         static int HttpStatusCode500(ReaderExceptionOccurredEventArgs e) => (int)((System.Net.HttpWebResponse)e.WebException.Response).StatusCode;
 
         [Fact]
-        public void AnUnreadableStartAndACancelStopTheCrawl()
+        public void AnUnreadableStartAndACancelStopTheCrawlAndTheNextBuildTakesWhatWasRead()
         {
             using (var site = Site())
             {
                 var index = new DocumentIndex(NewIndex());
                 Assert.Throws<StartUrlCannotBeReadException>(() => index.ImportWebsite(site.Url("site/missing.html")));
+                index.Pause();
+                ArrayList added = null;
+                var import = new System.Threading.Thread(() => added = index.ImportWebsite(site.Url("site/index.html")));
+                import.Start();
+                while (index.ItemsImported == 0)
+                    System.Threading.Thread.Sleep(10);
                 index.Cancel();
-                ArrayList added = index.ImportWebsite(site.Url("site/index.html"));
+                import.Join();
                 Assert.Single(added);
                 Assert.True(index.Cancelled);
+                index.Optimize();
+                Assert.Equal(1, new SearchAgent("", index.Configuration).Search("garden", 1, 10).Count);
                 index.Close();
                 index.Close();
                 Assert.True(index.IsClosed);

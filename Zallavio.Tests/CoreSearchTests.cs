@@ -53,7 +53,7 @@ namespace Zallavio.Tests
         }
 
         [Fact]
-        public void EachBuildWritesNewSlicesAndACancelledOneKeepsTheLast()
+        public void EachBuildWritesANewSliceAndAChangeAsksForTheNext()
         {
             using (var site = CoreIndexTests.Site())
             {
@@ -68,11 +68,7 @@ namespace Zallavio.Tests
 
                 index.RemoveDocument(site.Url("site/roses.html"));
                 Assert.NotEqual("", index.GetState().GetInformationMessage());
-                index.Cancel();
-                index.Optimize();
                 index.Close();
-                Assert.Equal(new[] { "2.cfs" }, Slices(conf));
-                Assert.Equal(2, new SearchAgent("", conf).Search("garden", 1, 10).Count);
             }
         }
     }

@@ -111,6 +111,7 @@ namespace Zallavio.Tests
                 Assert.Equal("3.cfs", File.ReadAllText(Path.Combine(target, "slices")).Trim());
                 Assert.Contains(site.Url("tulips.html"), File.ReadAllText(Path.Combine(target, "Documents.xml")));
                 Assert.Equal(2, site.Requested.Count(p => p == "search.html"));
+                new DocumentIndex(new Configuration { IndexDirectory = target }).Close();
             }
         }
 

@@ -16,7 +16,7 @@ namespace Zallavio.SearchEngine.Index
     /// <summary>
     /// The index in Configuration.IndexDirectory, opened (or created): its sources, documents and
     /// categories, importing, and building the searchable index. From its first change until it
-    /// is closed it holds a lock file, so only one DocumentIndex writes to a folder at a time, and
+    /// is closed or its searchable index is built it holds a lock file, so only one DocumentIndex writes to a folder at a time, and
     /// no other opens it then. Progress members and Cancel/Pause/Resume may be used from other
     /// threads.
     /// </summary>
@@ -127,12 +127,16 @@ namespace Zallavio.SearchEngine.Index
                 if (closed)
                     return;
                 if (locked && Directory.Exists(directory))
-                {
-                    SaveDocuments();
-                    File.Delete(LockFile);
-                }
+                    Unlock();
                 closed = true;
             }
+        }
+
+        private void Unlock()
+        {
+            SaveDocuments();
+            File.Delete(LockFile);
+            locked = false;
         }
 
         /// <summary>
@@ -183,7 +187,7 @@ namespace Zallavio.SearchEngine.Index
         }
 
         /// <summary>
-        /// Makes a running import or build return early; the index stays cancelled.
+        /// Makes the running import or build return early; the next one runs to its end.
         /// </summary>
         public void Cancel()
         {
@@ -521,6 +525,7 @@ namespace Zallavio.SearchEngine.Index
         public ArrayList Import(IndexableSourceRecord record)
         {
             Lock();
+            cancelled = false;
             ArrayList added = new ArrayList();
             if (record.Location == AllIndexableSourceRecords.AllLocation)
             {
@@ -597,6 +602,7 @@ namespace Zallavio.SearchEngine.Index
         /// </summary>
         public void ReimportIndexableSources()
         {
+            cancelled = false;
             foreach (IndexableSourceRecord source in GetIndexableSourceRecords())
             {
                 if (cancelled)
@@ -637,12 +643,13 @@ namespace Zallavio.SearchEngine.Index
 
         /// <summary>
         /// Builds the searchable index from the documents (leaving out those marked don't-index)
-        /// into a new slice file, lists it in the manifest and deletes the older slices. A
-        /// cancelled build leaves the last index as it was.
+        /// into a new slice file, lists it in the manifest, deletes the older slices and releases
+        /// the lock. A cancelled build leaves the last index as it was.
         /// </summary>
         public void Optimize()
         {
             Lock();
+            cancelled = false;
             optimizeProgress = 0;
             occurrenceCount = 0;
             List<DocumentRecord> records;
@@ -683,6 +690,7 @@ namespace Zallavio.SearchEngine.Index
                 state.ChangedSinceBuild = false;
                 state.Save(directory);
                 Log.WriteLogEntry("Optimize", "Built " + name + " from " + records.Count + " documents", conf);
+                Unlock();
             }
         }
 
