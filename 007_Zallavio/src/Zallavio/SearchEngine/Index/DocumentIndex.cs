@@ -16,9 +16,9 @@ namespace Zallavio.SearchEngine.Index
     /// <summary>
     /// The index in Configuration.IndexDirectory, opened (or created): its sources, documents and
     /// categories, importing, and building the searchable index. From its first change until it
-    /// is closed or its searchable index is built it holds a lock file, so only one DocumentIndex writes to a folder at a time, and
-    /// no other opens it then. Progress members and Cancel/Pause/Resume may be used from other
-    /// threads.
+    /// is closed or its searchable index is built it holds a lock file, so only one DocumentIndex
+    /// writes to a folder at a time, and no other opens it then. Progress members and
+    /// Cancel/Pause/Resume may be used from other threads.
     /// </summary>
     public class DocumentIndex
     {
