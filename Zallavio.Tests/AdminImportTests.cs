@@ -92,26 +92,29 @@ namespace Zallavio.Tests
         }
 
         [Fact]
-        public void TestPageShowsTheFirstTenRowsOfAnXmlSource()
+        public void TestPageShowsTheFirstTenRowsOfAnXmlSourceEachTimeTestIsPressed()
         {
             string xml = Path.Combine(Repo.NewTempDir(), "recipes.xml");
-            var rows = new StringBuilder("<Recipes>");
-            for (int i = 1; i <= 12; i++)
-                rows.Append("<Recipe><Name>Dish " + i + "</Name><Id>" + i + "</Id><Body>food</Body></Recipe>");
-            File.WriteAllText(xml, rows.Append("</Recipes>").ToString());
             using (var site = new AdminSite())
             {
                 AdminClient admin = site.LogIn();
-                AdminPage test = admin.Get("ImportTestPage.aspx?type=XML&location=" + Uri.EscapeDataString(xml) + "&query=&uniqueField=Id&resultURL=&moreOptionsID=ctl00");
-                for (int i = 0; i < 50 && test.Html.Contains("reloadPage()"); i++)
+                for (int run = 1; run <= 6; run++)
                 {
-                    Thread.Sleep(200);
-                    test = admin.Get("ImportTestPage.aspx");
+                    var rows = new StringBuilder("<Recipes>");
+                    for (int i = 1; i <= 12; i++)
+                        rows.Append("<Recipe><Name>Dish " + run + "." + i + "</Name><Id>" + i + "</Id><Body>food</Body></Recipe>");
+                    File.WriteAllText(xml, rows.Append("</Recipes>").ToString());
+                    AdminPage test = admin.Get("ImportTestPage.aspx?type=XML&location=" + Uri.EscapeDataString(xml) + "&query=&uniqueField=Id&resultURL=&moreOptionsID=ctl00");
+                    for (int i = 0; i < 50 && test.Html.Contains("reloadPage()"); i++)
+                    {
+                        Thread.Sleep(200);
+                        test = admin.Get("ImportTestPage.aspx");
+                    }
+                    Assert.Contains("Finished.", test.Html);
+                    Assert.Contains("<td>Uri</td><td>Title</td><td>Text</td>", test.Html);
+                    Assert.Contains("<td>Dish " + run + ".10</td>", test.Html);
+                    Assert.DoesNotContain("Dish " + run + ".11", test.Html);
                 }
-                Assert.Contains("Finished.", test.Html);
-                Assert.Contains("<td>Uri</td><td>Title</td><td>Text</td>", test.Html);
-                Assert.Contains("<td>Dish 10</td>", test.Html);
-                Assert.DoesNotContain("Dish 11", test.Html);
             }
         }
     }

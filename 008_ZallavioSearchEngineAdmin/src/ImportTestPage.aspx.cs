@@ -162,13 +162,11 @@ namespace Zallavio.SearchEngine.Admin
         {
             activeControl.OnProcessStart();
 			if (inactiveControl!=null) inactiveControl.Disable();
-			StartAsync();
-			DelayReload();
-			// Set after StartAsync, so the background work may finish and set ReloadFinishing
-			// before this line runs and is overwritten.
 			State=PageStateHolder.PageStates.ReloadRunning;
 			activeControl.StoreControlViewState();
 			if (inactiveControl!=null) inactiveControl.StoreControlViewState();
+			StartAsync();
+			DelayReload();
         }
 
         private void EndProcess()
