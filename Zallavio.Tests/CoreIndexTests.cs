@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Zallavio.SearchEngine;
 using Zallavio.SearchEngine.DataAccess;
 using Zallavio.SearchEngine.DataAccess.IndexableSourceRecords;
@@ -72,10 +73,10 @@ namespace Zallavio.Tests
                 Assert.Throws<StartUrlCannotBeReadException>(() => index.ImportWebsite(site.Url("site/missing.html")));
                 index.Pause();
                 ArrayList added = null;
-                var import = new System.Threading.Thread(() => added = index.ImportWebsite(site.Url("site/index.html")));
+                var import = new Thread(() => added = index.ImportWebsite(site.Url("site/index.html")));
                 import.Start();
                 while (index.ItemsImported == 0)
-                    System.Threading.Thread.Sleep(10);
+                    Thread.Sleep(10);
                 index.Cancel();
                 import.Join();
                 Assert.Single(added);
