@@ -79,6 +79,15 @@ namespace Zallavio.Tests
         }
 
         [Fact]
+        public void DirectoriesPageShowsAnAddressWithMarkupCharactersAsText()
+        {
+            fx.AddDocuments("tom<jerry");
+            string html = fx.Site.LogIn().Get("Directories.aspx").Html;
+            Assert.Contains("href=\"ManageURIList.aspx?directory=" + fx.Web.Url("tom&lt;jerry") + "\"", html);
+            Assert.DoesNotContain("tom<jerry", html);
+        }
+
+        [Fact]
         public void DocumentsPageSavesLocationContentGroupsAndRemovals()
         {
             fx.AddDocuments("docs/a.html", "docs/b.html");

@@ -92,6 +92,23 @@ namespace Zallavio.Tests
         }
 
         [Fact]
+        public void ImportPageListsABrokenAddressWithAnApostropheAsText()
+        {
+            using (var web = new TestWebServer())
+            using (var site = new AdminSite())
+            {
+                web.Pages["start.html"] = "<html><body><a href=\"o'brien.html\">gone</a></body></html>";
+                AdminClient admin = site.LogIn();
+                string moreOptionsID = Regex.Match(admin.Get("Import2.aspx").Html, "var moreOptionsID = \"([^\"]+)\"").Groups[1].Value;
+                Call(admin, "ImportHelper.ashx", "StartImport", "type", "WebCrawl", "location", web.Url("start.html"),
+                    "query", "", "uniqueField", "", "resultURL", "", "moreOptionsID", moreOptionsID);
+                PollUntil(admin, "ImportHelper.ashx", "GetImportProgress", "Ended with 1 new items imported.");
+                string broken = web.Url("o&#39;brien.html");
+                Assert.Contains("href='" + broken + "'>" + broken + "</a>", Call(admin, "ImportHelper.ashx", "GetReaderExceptions"));
+            }
+        }
+
+        [Fact]
         public void TestPageShowsTheFirstTenRowsOfAnXmlSourceEachTimeTestIsPressed()
         {
             string xml = Path.Combine(Repo.NewTempDir(), "recipes.xml");

@@ -107,19 +107,19 @@ namespace Zallavio.SearchEngine.Admin {
                             IndexableSourceRecord rec = FindRecordById(IndexableSourceUri.GetSourceID(uri), sources);
                             text = rec.Location + " " + rec.Query;
                         }
-                        PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + text + "</b><br>"));
+                        PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(text) + "</b><br>"));
                         prevDom = dom;
                     }
                     else if (dom != prevDom && dom.StartsWith("file://"))
                     {
                         String text = dom;
-                        PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + text + "</b><br>"));
+                        PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(text) + "</b><br>"));
                         prevDom = dom;
                     }
                     end = URIlist[i].ToString().Substring(URIlist[i].ToString().IndexOf(dom) + dom.Length);
                     if (end.Length == 0)
                         end = "/";
-                    PlaceHolder1.Controls.Add(new LiteralControl("<a class=\"directories_list\" onmouseover=\"this.className='directories_list_over'\" onmouseout=\"this.className='directories_list'\" id=\"dir_" + URIlist[i] + "\" href=\"ManageURIList.aspx?directory=" + URIlist[i] + "\" target=\"right2\">" + end + "</a>\r\n"));
+                    PlaceHolder1.Controls.Add(new LiteralControl("<a class=\"directories_list\" onmouseover=\"this.className='directories_list_over'\" onmouseout=\"this.className='directories_list'\" id=\"dir_" + HttpUtility.HtmlEncode(URIlist[i].ToString()) + "\" href=\"ManageURIList.aspx?directory=" + HttpUtility.HtmlEncode(URIlist[i].ToString()) + "\" target=\"right2\">" + HttpUtility.HtmlEncode(end) + "</a>\r\n"));
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 
 namespace Zallavio.SearchEngine.Admin
 {
@@ -48,8 +49,8 @@ namespace Zallavio.SearchEngine.Admin
             Random r = new Random();
             string trace = CleanTags(s[0]);
             string divName = r.Next(999999999).ToString();
-            sb.Append("<br><b>URI:</b>&nbsp;<a target='ddd' href='" + e.Uri.AbsoluteUri + "'>");
-            sb.Append(e.Uri);
+            sb.Append("<br><b>URI:</b>&nbsp;<a target='ddd' href='" + HttpUtility.HtmlEncode(e.Uri.AbsoluteUri) + "'>");
+            sb.Append(HttpUtility.HtmlEncode(e.Uri.ToString()));
             sb.Append("</a><BR><BR>");
             sb.Append("<b>Error description:</b>&nbsp;");
 
