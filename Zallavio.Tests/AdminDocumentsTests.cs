@@ -115,7 +115,8 @@ namespace Zallavio.Tests
 
         /// <summary>
         /// Adds fruit (with the root, where the page has one) and veg; a second fruit and renaming
-        /// veg to fruit are refused, renaming veg to greens is kept; after use makes fruit used by
+        /// veg to fruit are refused, renaming veg to greens is kept and renaming greens to an empty
+        /// name is ignored; after use makes fruit used by
         /// a document, removing default or fruit is refused and removing greens is kept.
         /// </summary>
         void CategoryPageAddsRenamesAndRemoves(string page, string list, string nameBox, string rootBox, string add, string edit, string remove,
@@ -135,6 +136,8 @@ namespace Zallavio.Tests
             p = admin.Post(p, list, Item(p, "veg"), nameBox, "greens", edit, "Change");
             Assert.Equal("", Message(p));
             Assert.Equal(new[] { "fruit", "greens" }, Names(p));
+            p = admin.Post(p, list, Item(p, "greens"), nameBox, "", edit, "Change");
+            Assert.Equal(new[] { "fruit", "greens" }, Names(admin.Get(page)));
 
             p = use(admin, p);
             p = admin.Post(p, list, "default", remove, "Remove");

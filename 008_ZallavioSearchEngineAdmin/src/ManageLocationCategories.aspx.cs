@@ -253,30 +253,32 @@ namespace Zallavio.SearchEngine.Admin {
 					dataAccess= (XmlDataAccess) Session["dataAccess"];
 					locationNameRoot = (ArrayList)Session["locationNameRoot"];
 					bool updated = false;
-					DataAccess.Open();
+					if (TBLocationName.Text != ""){
+						DataAccess.Open();
 
-					LocationCategoryRecord lcr = DataAccess.GetLocationCategoryRecord(GetCategoryNameFromValue(str));
+						LocationCategoryRecord lcr = DataAccess.GetLocationCategoryRecord(GetCategoryNameFromValue(str));
 					
-					lcr.Name = TBLocationName.Text;
-					lcr.Root = TBLocationRoot.Text;
-					updated = DataAccess.UpdateLocationCategory(lcr);
-					if (updated){
-						int index = -1;
-						for (int i=0; i<locationNameRoot.Count; i++){
-							if (locationNameRoot[i].ToString() == str) index = i;
+						lcr.Name = TBLocationName.Text;
+						lcr.Root = TBLocationRoot.Text;
+						updated = DataAccess.UpdateLocationCategory(lcr);
+						if (updated){
+							int index = -1;
+							for (int i=0; i<locationNameRoot.Count; i++){
+								if (locationNameRoot[i].ToString() == str) index = i;
+							}
+							if (index > -1){
+								locationNameRoot.RemoveAt(index);
+								locationNameRoot.Add( TBLocationName.Text + " -> " + TBLocationRoot.Text );
+							}
+							locationNameRoot.Sort();
+							Session["locationNameRoot"] = locationNameRoot;
+							LBUri.DataSource=locationNameRoot;
+							LBUri.DataBind();
+						} else {
+							LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved" ;
 						}
-						if (index > -1){
-							locationNameRoot.RemoveAt(index);
-							locationNameRoot.Add( TBLocationName.Text + " -> " + TBLocationRoot.Text );
-						}
-						locationNameRoot.Sort();
-						Session["locationNameRoot"] = locationNameRoot;
-						LBUri.DataSource=locationNameRoot;
-						LBUri.DataBind();
-					} else {
-						LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved" ;
+						DataAccess.Close();		
 					}
-					DataAccess.Close();		
 				}else{
 					LMessage.Text = "The 'Default' location can't be edited";
 				}

@@ -249,36 +249,38 @@ namespace Zallavio.SearchEngine.Admin{
 					selItemValue = LBUri.SelectedItem.Value;
 					dataAccess = (Zallavio.SearchEngine.DataAccess.XmlDataAccess) Session["dataAccess"];
 					securityGroupNameRoot = (ArrayList) Session["securityGroupNameRoot"];
-					DataAccess.Open();
-					Zallavio.SearchEngine.DataAccess.SecurityGroupRecord sr = DataAccess.GetSecurityGroupRecord(GetCategoryNameFromValue(selItemValue));
+					if (TBSecurityName.Text != "") {
+						DataAccess.Open();
+						Zallavio.SearchEngine.DataAccess.SecurityGroupRecord sr = DataAccess.GetSecurityGroupRecord(GetCategoryNameFromValue(selItemValue));
 
-                    // set name and root
-                    sr.Name = TBSecurityName.Text;
-					sr.Root = TBSecurityRoot.Text;
+                        // set name and root
+                        sr.Name = TBSecurityName.Text;
+						sr.Root = TBSecurityRoot.Text;
 
-					ret = DataAccess.UpdateSecurityGroup(sr);
-					if (ret){
-						int replaceIndex=-1;
-						// Finds the last entry equal to the selected value; the new entry is added
-						// at the end and sorted into place.
-						for (int i=0;i<securityGroupNameRoot.Count;i++){
-							if (securityGroupNameRoot[i].ToString() == selItemValue)
-								replaceIndex = i;
-						}
+						ret = DataAccess.UpdateSecurityGroup(sr);
+						if (ret){
+							int replaceIndex=-1;
+							// Finds the last entry equal to the selected value; the new entry is added
+							// at the end and sorted into place.
+							for (int i=0;i<securityGroupNameRoot.Count;i++){
+								if (securityGroupNameRoot[i].ToString() == selItemValue)
+									replaceIndex = i;
+							}
 						
-						if (replaceIndex>-1){
-						securityGroupNameRoot.RemoveAt(replaceIndex);
-						securityGroupNameRoot.Add(TBSecurityName.Text+" -> "+TBSecurityRoot.Text);
-						}
-						securityGroupNameRoot.Sort();
-						Session["securityGroupNameRoot"]=securityGroupNameRoot;
-						LBUri.DataSource = securityGroupNameRoot;					
-						LBUri.DataBind();
-					}else{
-						// UpdateSecurityGroup returning false is reported as a name clash.
-						LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved";
-					}	
-					DataAccess.Close();
+							if (replaceIndex>-1){
+							securityGroupNameRoot.RemoveAt(replaceIndex);
+							securityGroupNameRoot.Add(TBSecurityName.Text+" -> "+TBSecurityRoot.Text);
+							}
+							securityGroupNameRoot.Sort();
+							Session["securityGroupNameRoot"]=securityGroupNameRoot;
+							LBUri.DataSource = securityGroupNameRoot;					
+							LBUri.DataBind();
+						}else{
+							// UpdateSecurityGroup returning false is reported as a name clash.
+							LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved";
+						}	
+						DataAccess.Close();
+					}
 				}else{
 					LMessage.Text = "The 'Default' location can't be edited";
 				}
