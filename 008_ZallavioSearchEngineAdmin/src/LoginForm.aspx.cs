@@ -43,7 +43,7 @@ namespace Zallavio.SearchEngine.Admin {
 
 
 			if ((settings["zallavio-search-admin-username"] == null && settings["zallavio-search-admin-password"] == null) ||
-				(settings["zallavio-search-admin-username"].CompareTo("") == 0 && settings["zallavio-search-admin-password"].CompareTo("") == 0)){
+				((settings["zallavio-search-admin-username"] ?? "").CompareTo("") == 0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo("") == 0)){
 
 				Session["validUser"]=true;
 				Response.Redirect("default.aspx");
@@ -52,7 +52,7 @@ namespace Zallavio.SearchEngine.Admin {
 
 		protected void BSubmit_Click(object sender, System.EventArgs e) {			
 			if ((settings["zallavio-search-admin-username"] == null && settings["zallavio-search-admin-password"] == null) ||
-				(settings["zallavio-search-admin-username"].CompareTo(this.TBUserName.Text) == 0 && settings["zallavio-search-admin-password"].CompareTo(this.TBUserPassword.Text) == 0)){
+				((settings["zallavio-search-admin-username"] ?? "").CompareTo(this.TBUserName.Text) == 0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo(this.TBUserPassword.Text) == 0)){
 				 
 				Session["validUser"]=true;
 				Response.Redirect("default.aspx");
