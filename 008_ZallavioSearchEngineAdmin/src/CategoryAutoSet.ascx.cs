@@ -86,19 +86,25 @@ namespace Zallavio.SearchEngine.Admin
         protected void AutoAssignBT_Click(object sender, System.EventArgs e)
         {
             Zallavio.SearchEngine.Index.DocumentIndex index = new Zallavio.SearchEngine.Index.DocumentIndex(this.Configuration);
-            if (Type == CategoryType.Location)
+            try
             {
-                index.AutoAssignDocumentLocation(!AutoAllCB.Checked);
+                if (Type == CategoryType.Location)
+                {
+                    index.AutoAssignDocumentLocation(!AutoAllCB.Checked);
+                }
+                else if (Type == CategoryType.Content)
+                {
+                    index.AutoAssignDocumentContent(!AutoAllCB.Checked);
+                }
+                else if (Type == CategoryType.Security)
+                {
+                    index.AutoAssignDocumentSecurityGroup(!AutoAllCB.Checked);
+                }
             }
-            else if (Type == CategoryType.Content)
+            finally
             {
-                index.AutoAssignDocumentContent(!AutoAllCB.Checked);
+                index.Close();
             }
-            else if (Type == CategoryType.Security)
-            {
-                index.AutoAssignDocumentSecurityGroup(!AutoAllCB.Checked);
-            }
-            index.Close();
 
             this.LMessage.Text = "Documents have been reassigned.";
         }

@@ -99,8 +99,15 @@ namespace Zallavio.SearchEngine.Admin
                 {
                     Stream receiveStream = webEx.Response.GetResponseStream();
                     StreamReader readStream = new StreamReader(receiveStream);
-                    response[0] = readStream.ReadToEnd();
-                    response[1] = ((System.Net.HttpWebResponse)(webEx.Response)).StatusCode.ToString();
+                    try
+                    {
+                        response[0] = readStream.ReadToEnd();
+                        response[1] = ((System.Net.HttpWebResponse)(webEx.Response)).StatusCode.ToString();
+                    }
+                    finally
+                    {
+                        readStream.Close();
+                    }
 
                     //trim the stack trace in response stream to the end of the page source, given that
                     //the web service will have inserted the stack trace at the end of the page source.
@@ -116,7 +123,6 @@ namespace Zallavio.SearchEngine.Admin
                     {
                         response[0] = response[0].Substring(startIndex, endIndex + 7 - startIndex);
                     }
-                    readStream.Close();
                 }
                 else
                 {
