@@ -260,7 +260,7 @@ namespace Zallavio.SearchEngine.Admin
 					(SourceType)Enum.Parse(typeof(SourceType),sourceTypeDD.SelectedItem.ToString()));
 			
 			locationLabel.Text = (att.LocationText!=null?att.LocationText:"");
-            locationLabel.Enabled = (att.LocationText!=null);
+            locationTB.Enabled = (att.LocationText!=null);
 			queryLabel.Text = (att.QueryText!=null?att.QueryText:"");
             queryTB.Enabled = (att.QueryText!=null);
 			uniqueFieldLabel.Text = (att.UniqueText!=null?att.UniqueText:"");

@@ -334,7 +334,7 @@ namespace Zallavio.SearchEngine.Admin{
 						}
 						//check for www prefixes, i.e. the request Uri is subset of the doc Uris.
 						if ((docUri.Host.ToString().Length > reqUri.Host.ToString().Length)  && 
-							(reqUri.Host.ToString().ToUpper().Insert(0,"WWW") == docUri.Host.ToString().ToUpper())){
+							(reqUri.Host.ToString().ToUpper().Insert(0,"WWW.") == docUri.Host.ToString().ToUpper())){
 							//i.e. "http://www.blah..."
 							scheam = true;
 						}

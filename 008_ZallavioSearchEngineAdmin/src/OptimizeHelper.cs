@@ -72,7 +72,7 @@ namespace Zallavio.SearchEngine.Admin
                     }
                     else
                     {
-                        ctx.Response.Write(session["Status"].ToString());
+                        ctx.Response.Write(session["Status"] as string);
                     }
                 }
                 else if (ctx.Request.Params["func"] == "GetCurrentOp")

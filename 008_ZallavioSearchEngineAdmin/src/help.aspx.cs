@@ -18,7 +18,7 @@ namespace Zallavio.SearchEngine.Admin
 
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
-			message.Text = HttpUtility.HtmlEncode(Page.Server.UrlDecode(Page.Request.Params.Get("text"))
+			message.Text = HttpUtility.HtmlEncode(Page.Server.UrlDecode(Page.Request.Params.Get("text") ?? "")
 				.Replace("&apos;", "'"));
 		}
 
