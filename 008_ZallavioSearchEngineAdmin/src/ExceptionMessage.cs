@@ -6,6 +6,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 
 namespace Zallavio.SearchEngine.Admin
 {
@@ -48,8 +49,8 @@ namespace Zallavio.SearchEngine.Admin
             Random r = new Random();
             string trace = CleanTags(s[0]);
             string divName = r.Next(999999999).ToString();
-            sb.Append("<br><b>URI:</b>&nbsp;<a target='ddd' href='" + e.Uri.AbsoluteUri + "'>");
-            sb.Append(e.Uri);
+            sb.Append("<br><b>URI:</b>&nbsp;<a target='ddd' href='" + HttpUtility.HtmlEncode(e.Uri.AbsoluteUri) + "'>");
+            sb.Append(HttpUtility.HtmlEncode(e.Uri.ToString()));
             sb.Append("</a><BR><BR>");
             sb.Append("<b>Error description:</b>&nbsp;");
 
@@ -98,8 +99,15 @@ namespace Zallavio.SearchEngine.Admin
                 {
                     Stream receiveStream = webEx.Response.GetResponseStream();
                     StreamReader readStream = new StreamReader(receiveStream);
-                    response[0] = readStream.ReadToEnd();
-                    response[1] = ((System.Net.HttpWebResponse)(webEx.Response)).StatusCode.ToString();
+                    try
+                    {
+                        response[0] = readStream.ReadToEnd();
+                        response[1] = ((System.Net.HttpWebResponse)(webEx.Response)).StatusCode.ToString();
+                    }
+                    finally
+                    {
+                        readStream.Close();
+                    }
 
                     //trim the stack trace in response stream to the end of the page source, given that
                     //the web service will have inserted the stack trace at the end of the page source.
@@ -115,7 +123,6 @@ namespace Zallavio.SearchEngine.Admin
                     {
                         response[0] = response[0].Substring(startIndex, endIndex + 7 - startIndex);
                     }
-                    readStream.Close();
                 }
                 else
                 {
