@@ -123,13 +123,13 @@ namespace Zallavio.SearchEngine.Admin
                         RealDomain = irec.Location + " " + irec.Query;
                     }
 
-					this.PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + RealDomain + "</b><br>"));
+					this.PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(RealDomain) + "</b><br>"));
 
 					currentDomain = scheme;
 				}
 				else if (scheme != currentDomain && scheme.StartsWith("file://"))
 				{
-                    this.PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + scheme + "</b><br>"));
+                    this.PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(scheme) + "</b><br>"));
 					currentDomain = scheme;
 				}
 
@@ -139,7 +139,7 @@ namespace Zallavio.SearchEngine.Admin
 					removeDomain = "/";
 
 				//Output to Screen 
-                this.PlaceHolder1.Controls.Add(new LiteralControl("<a class=\"directories_list\" onmouseover=\"this.className='directories_list_over'\" onmouseout=\"this.className='directories_list'\" id=\"dir_" + dirs[i] + "\" href=\"ManageURIList.aspx?directory=" + dirs[i] + "\" target=\"right2\">" + removeDomain + "</a>\r\n"));
+                this.PlaceHolder1.Controls.Add(new LiteralControl("<a class=\"directories_list\" onmouseover=\"this.className='directories_list_over'\" onmouseout=\"this.className='directories_list'\" id=\"dir_" + HttpUtility.HtmlEncode(dirs[i].ToString()) + "\" href=\"ManageURIList.aspx?directory=" + HttpUtility.HtmlEncode(dirs[i].ToString()) + "\" target=\"right2\">" + HttpUtility.HtmlEncode(removeDomain) + "</a>\r\n"));
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Net;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 using Zallavio.SearchEngine.Documents;
 using System.Collections.Generic;
 
@@ -14,12 +15,12 @@ namespace Zallavio.SearchEngine.Admin
         public static void FormatMessage(StringBuilder sb, string[] s, ReaderExceptionOccurredEventArgs e)
         {
             Random rd = new Random();
-            string responseStr = CleanTags(s[0]);
+            string responseStr = HttpUtility.HtmlEncode(CleanTags(s[0]));
             string uniqueNumber = rd.Next(999999999).ToString();
 
             sb.Append(@"<br><b>URI:</b>&nbsp;");
-            sb.Append(@"<a target='ddd' href='" + e.Uri.AbsoluteUri + "'>");
-            sb.Append(e.Uri);
+            sb.Append(@"<a target='ddd' href='" + HttpUtility.HtmlEncode(e.Uri.AbsoluteUri) + "'>");
+            sb.Append(HttpUtility.HtmlEncode(e.Uri.ToString()));
             sb.Append("</a><BR><BR>");
             sb.Append(@"<b>Error description:</b>&nbsp;");
             sb.Append(s[1]);
@@ -72,19 +73,24 @@ namespace Zallavio.SearchEngine.Admin
                     Stream resStream = webEx.Response.GetResponseStream();
 
                     StreamReader reader = new StreamReader(resStream);
-                    strArr[0] = reader.ReadToEnd();
-                    strArr[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
-                    
-                    int bodyIndex = -1;
-                    int startBody = strArr[0].IndexOf("<body");
-                    if (startBody >= 0)
+                    try
                     {
-                        bodyIndex = strArr[0].IndexOf("</body>");
+                        strArr[0] = reader.ReadToEnd();
+                        strArr[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
+                        
+                        int bodyIndex = -1;
+                        int startBody = strArr[0].IndexOf("<body");
+                        if (startBody >= 0)
+                        {
+                            bodyIndex = strArr[0].IndexOf("</body>");
+                        }
+                        if (startBody >= 0 && bodyIndex >= startBody)
+                            strArr[0] = strArr[0].Substring(startBody, bodyIndex + 7 - startBody);
                     }
-                    if (startBody >= 0 && bodyIndex >= startBody)
-                        strArr[0] = strArr[0].Substring(startBody, bodyIndex + 7 - startBody);
-
-                    reader.Close();
+                    finally
+                    {
+                        reader.Close();
+                    }
                 }
                 else
                 {

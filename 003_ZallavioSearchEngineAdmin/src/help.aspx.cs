@@ -14,7 +14,8 @@ namespace Zallavio.SearchEngine.Admin{
 		
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            message.Text = Page.Server.HtmlEncode(Page.Server.UrlDecode(Page.Request.Params.Get("text")).Replace("&apos;", "'"));
+            if (Page.Request.Params.Get("text") != null)
+                message.Text = Page.Server.HtmlEncode(Page.Server.UrlDecode(Page.Request.Params.Get("text")).Replace("&apos;", "'"));
 
         }
 

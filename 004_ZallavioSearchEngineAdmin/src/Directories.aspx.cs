@@ -132,13 +132,13 @@ namespace Zallavio.SearchEngine.Admin
                         IndexableSourceRecord record = FindRecordById(IndexableSourceUri.GetSourceID(searchUri), indexableSources);
                         uri = record.Location + " " + record.Query;
                     }
-                    PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + uri + "</b><br>"));
+                    PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(uri) + "</b><br>"));
                     curBuout = curBu;
                 }
                 else if (curBu != curBuout && curBu.StartsWith("file://"))
                 {
                     string uri = curBu;
-                    PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + uri + "</b><br>"));
+                    PlaceHolder1.Controls.Add(new LiteralControl("<br><b>" + HttpUtility.HtmlEncode(uri) + "</b><br>"));
                     curBuout = curBu;
                 }
 
@@ -149,9 +149,9 @@ namespace Zallavio.SearchEngine.Admin
                 PlaceHolder1.Controls.Add(new LiteralControl 
 				("<a class=\"directories_list\" onmouseover=\"this.className="
                 + "'directories_list_over'\" onmouseout=\"this.className='"
-                + "directories_list'\" id=\"dir_" + dis[i] + "\" "
-                + "href=\"ManageURIList.aspx?directory=" + dis[i] 
-                + "\" target=\"right2\">" + link + "</a>\r\n"));
+                + "directories_list'\" id=\"dir_" + HttpUtility.HtmlEncode(dis[i].ToString()) + "\" "
+                + "href=\"ManageURIList.aspx?directory=" + HttpUtility.HtmlEncode(dis[i].ToString())
+                + "\" target=\"right2\">" + HttpUtility.HtmlEncode(link) + "</a>\r\n"));
 		    }
             
 		}

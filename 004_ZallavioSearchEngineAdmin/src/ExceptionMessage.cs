@@ -126,19 +126,24 @@ namespace Zallavio.SearchEngine.Admin
 				{
 					Stream response = webEx.Response.GetResponseStream();
 					StreamReader responseReader = new StreamReader( response );
-
-					s[0] = responseReader.ReadToEnd();
-					s[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
-					int pos1 = -1, pos2 = -1;
-					pos1 = s[0].IndexOf("<body");
-					if (pos1 >= 0)
+					try
 					{
-						pos2 = s[0].IndexOf("</body>");
-					}
+						s[0] = responseReader.ReadToEnd();
+						s[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
+						int pos1 = -1, pos2 = -1;
+						pos1 = s[0].IndexOf("<body");
+						if (pos1 >= 0)
+						{
+							pos2 = s[0].IndexOf("</body>");
+						}
 
-					if (pos1 >= 0 && pos2 >= pos1)
-						s[0] = s[0].Substring(pos1,pos2+7-pos1);
-					responseReader.Close();
+						if (pos1 >= 0 && pos2 >= pos1)
+							s[0] = s[0].Substring(pos1,pos2+7-pos1);
+					}
+					finally
+					{
+						responseReader.Close();
+					}
 				}
 				else 
 				{

@@ -15,7 +15,8 @@ namespace Zallavio.SearchEngine.Admin
 
         protected void Page_Load(object sender, System.EventArgs e)
         {
-            message.Text = this.Page.Server.UrlDecode(this.Page.Request.Params.Get("text")).Replace("&apos;", "'");
+            if (this.Page.Request.Params.Get("text") != null)
+                message.Text = HttpUtility.HtmlEncode(this.Page.Server.UrlDecode(this.Page.Request.Params.Get("text")).Replace("&apos;", "'"));
         }
 
         protected override void OnInit(EventArgs e)
