@@ -98,7 +98,7 @@ namespace Zallavio.SearchEngine.Admin
              
                 // At 100% or after a cancel the index is being saved, and there is no progress
                 // left to show.
-                if(progress == 100 || this.BuildStatus.DocIndex.Cancelled)
+                if(progress == 100 || (this.BuildStatus.DocIndex != null && this.BuildStatus.DocIndex.Cancelled))
                 {
                     buildingMessage = "Please wait, saving...";
                 }
@@ -107,7 +107,7 @@ namespace Zallavio.SearchEngine.Admin
                     buildingMessage = "Please wait, indexing... "
 						+ progress
 						+ "% done. <br />("
-						+ this.BuildStatus.DocIndex.BuildStatus
+						+ (this.BuildStatus.DocIndex != null ? this.BuildStatus.DocIndex.BuildStatus : "")
 						+ ")";
                 }
 
