@@ -133,7 +133,7 @@ namespace Zallavio.SearchEngine.Admin
 					OperationLogViewer1.ResetAfterRender();
 					State = PageStateHolder.PageStates.InitialLoad;
 				}
-				else if(State == PageStateHolder.PageStates.InitialLoad)
+				else if(State == PageStateHolder.PageStates.InitialLoad && this.Page.Request.Params["type"] != null)
 				{
 					// Dropping the old sample makes the control's TestSet getter create an empty
 					// DataSet.
@@ -144,8 +144,8 @@ namespace Zallavio.SearchEngine.Admin
 					manager2.RetrieveConfiguration(config);
 
 					ImportTest_GetSampleCtrl1.Configuration = config;
-					// Enum.Parse ignores case here but throws if the type parameter is missing or
-					// not a SourceType name.
+					// Enum.Parse ignores case here but throws if the type parameter is not a
+					// SourceType name.
 					ImportTest_GetSampleCtrl1.testType = (Zallavio.SearchEngine.Index.IndexableSources.SourceType)Enum.Parse(typeof(Zallavio.SearchEngine.Index.IndexableSources.SourceType), this.Page.Request.Params["type"], true);
 					ImportTest_GetSampleCtrl1.location = this.Page.Request.Params["location"];
 					ImportTest_GetSampleCtrl1.query = this.Page.Request.Params["query"];
@@ -175,15 +175,16 @@ namespace Zallavio.SearchEngine.Admin
 			if(inactiveControl != null)
 			    inactiveControl.Disable();
 		
+			State = PageStateHolder.PageStates.ReloadRunning;
+			activeControl.StoreControlViewState();
+			if(inactiveControl != null)
+				inactiveControl.StoreControlViewState();
+
 			// DoProcess runs on a thread pool thread while this request returns and the page
 			// starts reloading.
 			StartAsync();
 
 			DelayReload();
-			State = PageStateHolder.PageStates.ReloadRunning;
-			activeControl.StoreControlViewState();
-			if(inactiveControl != null)
-				inactiveControl.StoreControlViewState();
 		}
 
 		private void EndProcess()
@@ -215,13 +216,20 @@ namespace Zallavio.SearchEngine.Admin
 
 		/// <summary>
 		/// Runs on the worker thread once DoProcess returns; EndInvoke pairs with BeginInvoke and
-		/// rethrows any exception DoProcess let escape.
+		/// rethrows any exception DoProcess let escape, which is shown as the control's error.
 		/// </summary>
 		private void MyCallback(IAsyncResult ar)
 		{
 			System.Runtime.Remoting.Messaging.AsyncResult test = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
 		    delegateWrapper d = (delegateWrapper)test.AsyncDelegate;
-			d.EndInvoke(ar);
+			try
+			{
+				d.EndInvoke(ar);
+			}
+			catch(Exception e)
+			{
+				activeControl.OnError("Exception: " + HttpUtility.HtmlEncode(e.Message));
+			}
 			// Stores ReloadFinishing in session so the next reload takes the finishing branch.
 			EndProcess();
 		}

@@ -101,7 +101,7 @@ namespace Zallavio.SearchEngine.Admin
 				}
 				else
 				{
-					if(this.State==PageStateHolder.PageStates.InitialLoad)
+					if(this.State==PageStateHolder.PageStates.InitialLoad && Page.Request.Params["type"] != null)
 					{
 						Session["TestDataSet"]=null;
 
@@ -158,13 +158,14 @@ namespace Zallavio.SearchEngine.Admin
             if (inactiveControl != null)
                 inactiveControl.Disable();
 
-            StartAsync();
-
-			this.DelayReload();
 			this.State=PageStateHolder.PageStates.ReloadRunning;
             this.activeControl.StoreControlViewState();
             if (inactiveControl != null)
                 inactiveControl.StoreControlViewState();
+
+            StartAsync();
+
+			this.DelayReload();
 		}
 
 		/// <summary>
@@ -198,7 +199,14 @@ namespace Zallavio.SearchEngine.Admin
 			System.Runtime.Remoting.Messaging.AsyncResult asyncResult = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
 			StartDelegate del = (StartDelegate) asyncResult.AsyncDelegate;
 
-			del.EndInvoke(ar);
+			try
+			{
+				del.EndInvoke(ar);
+			}
+			catch(Exception e)
+			{
+				this.activeControl.OnError("Exception: "+HttpUtility.HtmlEncode(e.Message));
+			}
 
 			this.EndProcess();
 		}
