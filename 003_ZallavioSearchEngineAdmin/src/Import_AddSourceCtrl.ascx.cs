@@ -121,7 +121,6 @@ namespace Zallavio.SearchEngine.Admin
 			if(source!= null)
 			{
 				queryTB.Text = source.Query;
-				resultURLTB.Text = source.ResultURL;
 				sourceTypeDD.SelectedValue = source.SourceType.ToString();
 				locationTB.Text = source.Location;
 				uniqueFieldTB.Text = source.UniqueColumn;
@@ -138,8 +137,11 @@ namespace Zallavio.SearchEngine.Admin
 
 			// Re-runs the type change handler so labels, enabled states, the result URL box, More
 			// Options and help texts match the type just set. On the null branch resultURLTB is
-			// only refilled here, by that handler.
+			// only refilled here, by that handler; a loaded source's result URL is set after it,
+			// because the handler puts the default there.
 			sourceTypeDD_SelectedIndexChanged(this,null);
+			if(source != null)
+				resultURLTB.Text = source.ResultURL;
 		}
 
 

@@ -148,10 +148,14 @@ namespace Zallavio.SearchEngine.Admin
         private void SourcesLB_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             // The selection is resolved back to a record through its ToString text. Re-selecting
-            // by that same text ties list item values to record.ToString().
+            // by that same text ties list item values to record.ToString(). An entry whose source
+            // is no longer loaded resolves to null and leaves nothing selected.
             Session["SelectedSource"] = GetIndexableSourceRecordFromSelectedItem(SourcesLB.SelectedItem);
-            SourcesLB.SelectedValue = Session["SelectedSource"].ToString();
-            UpdateNumberRecords();
+            if (Session["SelectedSource"] != null)
+            {
+                SourcesLB.SelectedValue = Session["SelectedSource"].ToString();
+                UpdateNumberRecords();
+            }
 
             if (SourceSelected != null)
                 SourceSelected(this, new System.EventArgs());
