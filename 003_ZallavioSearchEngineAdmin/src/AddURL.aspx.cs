@@ -63,20 +63,26 @@ namespace Zallavio.SearchEngine.Admin
                 Uri itemUri;
                 try
                 {
-                    // The Uri constructor throws on text it cannot parse; that becomes a message
-                    // on the page instead of an error page.
-                    itemUri = new Uri(AddUrlTB.Text.Trim());
+                    try
+                    {
+                        // The Uri constructor throws on text it cannot parse; that becomes a message
+                        // on the page instead of an error page.
+                        itemUri = new Uri(AddUrlTB.Text.Trim());
+                    }
+                    catch(Exception)
+                    {
+                        this.InvalidUrlLabel.Text = "The URL entered does not appear valid, please check it.";
+                        return;
+                    }
+                    // The address is stored before the script below refreshes the other frames, so
+                    // they show it.
+                    DocumentRecord docrec = new DocumentRecord(itemUri,false);
+                    this.DataAccess.AddDocument(docrec);
                 }
-                catch(Exception)
+                finally
                 {
-                    this.InvalidUrlLabel.Text = "The URL entered does not appear valid, please check it.";
-                    return;
+                    this.DataAccess.Close();
                 }
-                // The address is stored before the script below refreshes the other frames, so
-                // they show it.
-                DocumentRecord docrec = new DocumentRecord(itemUri,false);
-                this.DataAccess.AddDocument(docrec);
-                this.DataAccess.Close();
 
                 int slashIndex = itemUri.AbsoluteUri.LastIndexOf("/");
                 if (slashIndex <= 8) slashIndex = itemUri.AbsoluteUri.Length;

@@ -102,14 +102,19 @@ namespace Zallavio.SearchEngine.Admin
 			DocumentIndex document = new DocumentIndex(this.Configuration);
 			document.Open();
 
-			// When the box is unchecked, only documents still in the default category are
-			// assigned; when it is checked, every document is assigned again.
-			if(Type == CategoryType.Location)
-				document.AutoAssignDocumentLocation(!this.AutoAllCB.Checked);
-			if(Type == CategoryType.Content)
-				document.AutoAssignDocumentContent(!this.AutoAllCB.Checked);
-
-			document.Close();
+			try
+			{
+				// When the box is unchecked, only documents still in the default category are
+				// assigned; when it is checked, every document is assigned again.
+				if(Type == CategoryType.Location)
+					document.AutoAssignDocumentLocation(!this.AutoAllCB.Checked);
+				if(Type == CategoryType.Content)
+					document.AutoAssignDocumentContent(!this.AutoAllCB.Checked);
+			}
+			finally
+			{
+				document.Close();
+			}
 
 			LMessage.Text = "Documents have been reassigned.";
 		}

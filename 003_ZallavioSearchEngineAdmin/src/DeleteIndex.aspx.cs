@@ -77,8 +77,11 @@ namespace Zallavio.SearchEngine.Admin
 			{
                 // The index is marked invalid even if removal failed part-way, so search does not
                 // use a partly emptied index.
-                documentIndex.MarkIndexValid(false);
-				documentIndex.Close();
+                if (documentIndex != null)
+                {
+                    documentIndex.MarkIndexValid(false);
+                    documentIndex.Close();
+                }
 			}
 
 			Response.Redirect("default.aspx", true);
@@ -111,8 +114,11 @@ namespace Zallavio.SearchEngine.Admin
 			{
                 // The re-added documents still need a build, so the index stays marked invalid
                 // until then.
-                documentIndex.MarkIndexValid(false);
-				documentIndex.Close();
+                if (documentIndex != null)
+                {
+                    documentIndex.MarkIndexValid(false);
+                    documentIndex.Close();
+                }
 			}
 
 			Response.Redirect("default.aspx", true);

@@ -36,30 +36,33 @@ namespace Zallavio.SearchEngine.Admin
 
                         this.DataAccess.Open();
 
-						//get documents in directory
-                        documents = GetViewDocuments();
+						try {
+							//get documents in directory
+                            documents = GetViewDocuments();
                         
-                        //store the locationCategories in the session so they can be accessed as items are created
-						ArrayList locationCategories = this.DataAccess.GetLocationCategories();
-						locationNames = new ArrayList();
-						foreach (LocationCategoryRecord loc in locationCategories)
-							locationNames.Add(loc.Name);
-						// Both the records and their names are stored because postbacks restore
-						// only the name lists before rows are recreated.
-						Session["locationRecords"] = locationCategories;
-						Session["locationNames"] = locationNames;
+                            //store the locationCategories in the session so they can be accessed as items are created
+							ArrayList locationCategories = this.DataAccess.GetLocationCategories();
+							locationNames = new ArrayList();
+							foreach (LocationCategoryRecord loc in locationCategories)
+								locationNames.Add(loc.Name);
+							// Both the records and their names are stored because postbacks restore
+							// only the name lists before rows are recreated.
+							Session["locationRecords"] = locationCategories;
+							Session["locationNames"] = locationNames;
 
 						
-                        ArrayList contentCategories = this.DataAccess.GetContentCategories();
-						contentNames = new ArrayList();
-						foreach (ContentCategoryRecord cont in contentCategories)
-							contentNames.Add(cont.Name);
-						Session["contentNames"] = contentNames;
-						Session["contentRecords"] = contentCategories;
-						
-						// Closed before DataBind, so binding must not need the data access
-						// connection.
-						dataAccess.Close();
+                            ArrayList contentCategories = this.DataAccess.GetContentCategories();
+							contentNames = new ArrayList();
+							foreach (ContentCategoryRecord cont in contentCategories)
+								contentNames.Add(cont.Name);
+							Session["contentNames"] = contentNames;
+							Session["contentRecords"] = contentCategories;
+						}
+						finally {
+							// Closed before DataBind, so binding must not need the data access
+							// connection.
+							dataAccess.Close();
+						}
 
 						DocList.GridLines = GridLines.Both;
 						DocList.RepeatDirection = RepeatDirection.Vertical;
@@ -122,75 +125,78 @@ namespace Zallavio.SearchEngine.Admin
 			if (((Button)e.CommandSource).CommandName == "SaveContent"){
                                 
 				this.DataAccess.Open();
-				ArrayList docsToSave = new ArrayList();
-				ArrayList idsToRemove = new ArrayList();
-                // Reloaded from the data store so changes are compared against stored values, not
-                // against what the page showed.
-                ArrayList documentsForEdit = this.GetViewDocuments();
+				try {
+					ArrayList docsToSave = new ArrayList();
+					ArrayList idsToRemove = new ArrayList();
+                    // Reloaded from the data store so changes are compared against stored values, not
+                    // against what the page showed.
+                    ArrayList documentsForEdit = this.GetViewDocuments();
 
-				//for each document in the user interface that should remained indexed, 
-				//see if there were any changes so that dataaccess can be called to update changes.	
-				foreach(DataListItem item in DocList.Items){
-					if (((DocumentRow)item.FindControl("dataRow")).isMarkedForDeletion){
-						idsToRemove.Add(((DocumentRow)item.FindControl("dataRow")).DocRec.Uri);		
-					}
-					else {
-						DocumentRecord firstNonMatchingDoc = null;
+					//for each document in the user interface that should remained indexed, 
+					//see if there were any changes so that dataaccess can be called to update changes.	
+					foreach(DataListItem item in DocList.Items){
+						if (((DocumentRow)item.FindControl("dataRow")).isMarkedForDeletion){
+							idsToRemove.Add(((DocumentRow)item.FindControl("dataRow")).DocRec.Uri);		
+						}
+						else {
+							DocumentRecord firstNonMatchingDoc = null;
 						
-						DocumentRecord ctrlDocRec = ((DocumentRow)item.FindControl("dataRow")).DocRec;
-						// Every stored record with the same absolute URI is compared; the last
-						// differing one wins when duplicates exist.
-						foreach (DocumentRecord doc in documentsForEdit){
-							if (ctrlDocRec.Uri.AbsoluteUri == doc.Uri.AbsoluteUri){
-								if (ctrlDocRec.DontIndex != doc.DontIndex ||
-									ctrlDocRec.LocationCategory.Name != doc.LocationCategory.Name ||
-									!AllContentsMatching(ctrlDocRec,doc)){			//let last doc updated override any duplicates
+							DocumentRecord ctrlDocRec = ((DocumentRow)item.FindControl("dataRow")).DocRec;
+							// Every stored record with the same absolute URI is compared; the last
+							// differing one wins when duplicates exist.
+							foreach (DocumentRecord doc in documentsForEdit){
+								if (ctrlDocRec.Uri.AbsoluteUri == doc.Uri.AbsoluteUri){
+									if (ctrlDocRec.DontIndex != doc.DontIndex ||
+										ctrlDocRec.LocationCategory.Name != doc.LocationCategory.Name ||
+										!AllContentsMatching(ctrlDocRec,doc)){			//let last doc updated override any duplicates
 	
-									firstNonMatchingDoc = doc;
+										firstNonMatchingDoc = doc;
+									}
 								}
 							}
-						}
-						if (firstNonMatchingDoc != null){ //must update
-							firstNonMatchingDoc.LocationCategory = ctrlDocRec.LocationCategory;
-							firstNonMatchingDoc.DontIndex = ctrlDocRec.DontIndex;
-							// Cleared before copying so categories removed in the row do not
-							// survive on the record.
-							firstNonMatchingDoc.ContentCategories.Clear(); //in case last doc didn't match, want no leftovers
-							firstNonMatchingDoc.ContentCategories.AddRange(ctrlDocRec.ContentCategories);
-							docsToSave.Add(firstNonMatchingDoc);
-						}
+							if (firstNonMatchingDoc != null){ //must update
+								firstNonMatchingDoc.LocationCategory = ctrlDocRec.LocationCategory;
+								firstNonMatchingDoc.DontIndex = ctrlDocRec.DontIndex;
+								// Cleared before copying so categories removed in the row do not
+								// survive on the record.
+								firstNonMatchingDoc.ContentCategories.Clear(); //in case last doc didn't match, want no leftovers
+								firstNonMatchingDoc.ContentCategories.AddRange(ctrlDocRec.ContentCategories);
+								docsToSave.Add(firstNonMatchingDoc);
+							}
 						
-					}
-				}
-				// Taken before removals shrink the list; if every shown document was removed the
-				// empty-list label is set.
-				int curCount = documentsForEdit.Count;
-				foreach (Uri id in idsToRemove){
-					dataAccess.RemoveDocument(id);
-					// Only the first record with that URI is dropped from the rebound list,
-					// although RemoveDocument is called per marked row.
-					for (int i = 0; i < documentsForEdit.Count; i++){
-						if (id.AbsoluteUri == ((DocumentRecord)documentsForEdit[i]).Uri.AbsoluteUri){
-							documentsForEdit.RemoveAt(i);
-							break;
 						}
 					}
+					// Taken before removals shrink the list; if every shown document was removed the
+					// empty-list label is set.
+					int curCount = documentsForEdit.Count;
+					foreach (Uri id in idsToRemove){
+						dataAccess.RemoveDocument(id);
+						// Only the first record with that URI is dropped from the rebound list,
+						// although RemoveDocument is called per marked row.
+						for (int i = 0; i < documentsForEdit.Count; i++){
+							if (id.AbsoluteUri == ((DocumentRecord)documentsForEdit[i]).Uri.AbsoluteUri){
+								documentsForEdit.RemoveAt(i);
+								break;
+							}
+						}
 						 
+					}
+					if (idsToRemove.Count == curCount)
+						NoDocLabel.Text = "No documents";
+
+					// Updates run after removals, so a record both updated and removed is written
+					// last.
+					foreach (DocumentRecord doc in docsToSave){
+						dataAccess.UpdateDocument(doc);
+					}
+
+					//rebind to the items that are left in the list.
+					DocList.DataSource = documentsForEdit;
+					DocList.DataBind();			
 				}
-				if (idsToRemove.Count == curCount)
-					NoDocLabel.Text = "No documents";
-
-				// Updates run after removals, so a record both updated and removed is written
-				// last.
-				foreach (DocumentRecord doc in docsToSave){
-					dataAccess.UpdateDocument(doc);
+				finally {
+					this.DataAccess.Close();
 				}
-
-				this.DataAccess.Close();			
-
-				//rebind to the items that are left in the list.
-				DocList.DataSource = documentsForEdit;
-				DocList.DataBind();			
 
 				//refresh the left frame
 				this.Page.RegisterStartupScript("refresh","<script type='text/javascript'>top.left.location.reload();</script>");

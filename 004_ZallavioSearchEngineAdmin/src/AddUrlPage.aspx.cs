@@ -60,9 +60,15 @@ namespace Zallavio.SearchEngine.Admin
 					idx.Close();
 					return;
 				}
-				doc = new Zallavio.SearchEngine.DataAccess.DocumentRecord(uri, false);					
-				idx.AddDocument(new Zallavio.SearchEngine.Documents.Document(doc, Configuration));
-				idx.Close();
+				try
+				{
+					doc = new Zallavio.SearchEngine.DataAccess.DocumentRecord(uri, false);					
+					idx.AddDocument(new Zallavio.SearchEngine.Documents.Document(doc, Configuration));
+				}
+				finally
+				{
+					idx.Close();
+				}
 
 				int lastSlash = uri.AbsoluteUri.LastIndexOf('/');
 				if(lastSlash <= 8)

@@ -104,22 +104,27 @@ namespace Zallavio.SearchEngine.Admin
 		protected void AutoAssignBT_Click(object sender, System.EventArgs e)
 		{
 			DocumentIndex idx = new DocumentIndex(Configuration);
-			if(Type == CategoryType.Location)
+			try
 			{
-				// The flag is inverted. A checked box means reassign everything, and passing false
-				// to the index means do not restrict to documents in the default category.
-				idx.AutoAssignDocumentLocation(!AutoAllCB.Checked);
+				if(Type == CategoryType.Location)
+				{
+					// The flag is inverted. A checked box means reassign everything, and passing false
+					// to the index means do not restrict to documents in the default category.
+					idx.AutoAssignDocumentLocation(!AutoAllCB.Checked);
+				}
+				else if(Type == CategoryType.Content)
+				{
+					idx.AutoAssignDocumentContent(!AutoAllCB.Checked);
+				}
+				else if(Type == CategoryType.Security)
+				{
+					idx.AutoAssignDocumentSecurityGroup(!AutoAllCB.Checked);
+				}
 			}
-			else if(Type == CategoryType.Content)
+			finally
 			{
-				idx.AutoAssignDocumentContent(!AutoAllCB.Checked);
+				idx.Close();
 			}
-			else if(Type == CategoryType.Security)
-			{
-				idx.AutoAssignDocumentSecurityGroup(!AutoAllCB.Checked);
-			}
-			// The index stays open if an auto-assign call throws.
-			idx.Close();
 			LMessage.Text = "Documents have been reassigned.";
 		}
 	}

@@ -64,7 +64,8 @@ namespace Zallavio.SearchEngine.Admin
 			}
 			finally
 			{
-				index.Close();
+				if (index != null)
+					index.Close();
 			}
 
 			Response.Redirect("default.aspx",true);
