@@ -211,12 +211,10 @@ namespace Zallavio.SearchEngine.Admin
 				dataAccess = (Zallavio.SearchEngine.DataAccess.IDataAccess)Session["dataAccess"];
         contentNames = (ArrayList) Session["contentNames"];
         bool updateSuccessful = false;
-        if (contentToEdit != "default") 
+        if (contentToEdit != "default" && TBNewCategory.Text != "") 
         {
 					dataAccess.Open();
 					Zallavio.SearchEngine.DataAccess.ContentCategoryRecord contentRecord = dataAccess.GetContentCategoryRecord(contentToEdit);
-					// An empty text box is not rejected here, so the rename goes to the data layer
-					// as it is.
 					contentRecord.Name = TBNewCategory.Text;
 					// A false result is read as a name clash with an existing category, which sets
 					// the message below.
@@ -245,7 +243,7 @@ namespace Zallavio.SearchEngine.Admin
             LMessage.Text = "The edited category name is already in the database, therefore it wasn't saved";
 					dataAccess.Close();
         }
-        else
+        else if (contentToEdit == "default")
           LMessage.Text = "The 'Default' category can't be edited";
         LBContentCategories.DataSource = contentNames;
         LBContentCategories.DataBind();

@@ -248,7 +248,7 @@ namespace Zallavio.SearchEngine.Admin
       {
         // This compares the full item value. The default entry is stored without a root, so the
         // comparison matches it.
-        if (LBUri.SelectedItem.Value != "default")
+        if (LBUri.SelectedItem.Value != "default" && TBLocationName.Text != "")
         {
           editLocation = LBUri.SelectedItem;
           locationValue = LBUri.SelectedItem.Value;
@@ -287,7 +287,7 @@ namespace Zallavio.SearchEngine.Admin
 
 					this.DataAccess.Close();
         }
-        else
+        else if (LBUri.SelectedItem.Value == "default")
         {
           LMessage.Text = "The 'Default' location can't be edited"; 
         }

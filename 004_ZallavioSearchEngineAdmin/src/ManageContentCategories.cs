@@ -202,7 +202,7 @@ using Zallavio.SearchEngine.Web.ConfigurationEditor.Web;
 				dataAccess=(XmlDataAccess)Session["dataAccess"];
 				contentNames=(ArrayList)Session["contentNames"];
 				bool updated=false;
-				if (category != "default")
+				if (category != "default" && TBNewCategory.Text != "")
 				{
 					dataAccess.Open();
 					ContentCategoryRecord cat=dataAccess.GetContentCategoryRecord(category);
@@ -231,7 +231,7 @@ using Zallavio.SearchEngine.Web.ConfigurationEditor.Web;
 					}
 					dataAccess.Close();
 				}
-				else
+				else if (category == "default")
 				{
 					LMessage.Text="The 'Default' category can't be edited";
 				}

@@ -324,7 +324,7 @@ namespace Zallavio.SearchEngine.Admin
 			{
 				// This compares the full item value. It works because the default item is stored
 				// without a root suffix.
-				if(LBUri.SelectedItem.Value != "default")
+				if(LBUri.SelectedItem.Value != "default" && TBLocationName.Text != "")
 				{
 					selValue = LBUri.SelectedItem.Value;
 					
@@ -372,7 +372,7 @@ namespace Zallavio.SearchEngine.Admin
 					}
 					DataAccess.Close();
 				}
-				else
+				else if(LBUri.SelectedItem.Value == "default")
 				{
 					LMessage.Text = "The 'Default' location can't be edited";
 				}

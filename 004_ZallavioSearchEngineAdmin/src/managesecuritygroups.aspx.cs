@@ -317,7 +317,7 @@ namespace Zallavio.SearchEngine.Admin
 
 			if(LBUri.SelectedItem != null)
 			{
-				if(LBUri.SelectedItem.Value != "default")
+				if(LBUri.SelectedItem.Value != "default" && TBSecurityName.Text != "")
 				{
 					selValue = LBUri.SelectedItem.Value;
 					
@@ -362,7 +362,7 @@ namespace Zallavio.SearchEngine.Admin
 					}
 					DataAccess.Close();
 				}
-				else
+				else if(LBUri.SelectedItem.Value == "default")
 				{
 					LMessage.Text = "The 'Default' location can't be edited";
 				}
