@@ -11,10 +11,10 @@ namespace Zallavio.SearchEngine.Admin
 		/// One instance is kept in Application state and shared by every session, and the build
 		/// thread writes to it while page requests read it.
 		/// </summary>
-		private bool buildStarted;
-		private bool buildFinished;
+		private volatile bool buildStarted;
+		private volatile bool buildFinished;
 		private DocumentIndex docIndex;
-		private string exception;
+		private volatile string exception;
 
 		public bool Started
 		{
@@ -62,9 +62,10 @@ namespace Zallavio.SearchEngine.Admin
 		public void Finish(string exception)
 		{
 			// A failed build ends in the same state as a successful one; only Exception differs.
-			buildStarted = false;
-			buildFinished = true;
+			// Started is cleared last, so a page that sees the build stopped sees it finished.
 			this.exception = exception;
+			buildFinished = true;
+			buildStarted = false;
 		}
 
 		/// <summary>
@@ -72,8 +73,8 @@ namespace Zallavio.SearchEngine.Admin
 		/// </summary>
 		public void Finish()
 		{
-			buildStarted = false;
 			buildFinished = true;
+			buildStarted = false;
 		}
 	}
 }
