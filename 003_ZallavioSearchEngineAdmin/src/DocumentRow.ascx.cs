@@ -44,7 +44,7 @@ namespace Zallavio.SearchEngine.Admin
 			get
 			{
 				DocumentRecord retRec = new DocumentRecord(new Uri(this.HLuri.NavigateUrl));
-				retRec.LastDateIndexed = Convert.ToDateTime(LBlastDateIndexed.Text);
+				retRec.LastDateIndexed = (DateTime)ViewState["LastDateIndexed"];
 				retRec.DontIndex = this.CBdontIndex.Checked;
 				ArrayList lcs = (ArrayList)Session["locationRecords"];
 				foreach(LocationCategoryRecord lcr in lcs)
@@ -88,6 +88,7 @@ namespace Zallavio.SearchEngine.Admin
                     }
                 }
                 LBlastDateIndexed.Text = docRec.LastDateIndexed.ToShortDateString();
+                ViewState["LastDateIndexed"] = docRec.LastDateIndexed;
 				CBdontIndex.Checked = docRec.DontIndex;
 				DDlocations.SelectedValue = docRec.LocationCategory.Name;
 				LBcontent.DocRec = docRec;

@@ -111,7 +111,7 @@ namespace Zallavio.SearchEngine.Admin
 			{ 
 				Document rec = new Document(HLuri.NavigateUrl, _configuration);
 								
-				rec.LastDateIndexed = Convert.ToDateTime(LBlastDateIndexed.Text);
+				rec.LastDateIndexed = (DateTime)ViewState["LastDateIndexed"];
 				rec.DontIndex = CBdontIndex.Checked;				
 				
                 //locations
@@ -161,6 +161,7 @@ namespace Zallavio.SearchEngine.Admin
 					HLuri.Text = "..." + HLuri.Text.Substring(HLuri.Text.LastIndexOf("/") );
 				
 				LBlastDateIndexed.Text = rec.LastDateIndexed.ToShortDateString();
+				ViewState["LastDateIndexed"] = rec.LastDateIndexed;
 				CBdontIndex.Checked = rec.DontIndex;
 				
                 DDlocations.SelectedValue = rec.LocationCategory.Name;

@@ -218,7 +218,7 @@ namespace Zallavio.SearchEngine.Admin
 			IndexableSourceFieldsAttribute attr = IndexableSourceFieldsAttribute.GetAttribute(type);
             
 			locationLabel.Text = (attr.LocationText != null) ? attr.LocationText : "";
-			locationLabel.Enabled = (attr.LocationText != null) ? true : false;			
+			locationTB.Enabled = (attr.LocationText != null) ? true : false;			
 			queryLabel.Text = (attr.QueryText != null) ? attr.QueryText : "";
 			queryTB.Enabled = (attr.QueryText != null) ? true : false;			
 			uniqueFieldLabel.Text = (attr.UniqueText != null) ? attr.UniqueText : "";

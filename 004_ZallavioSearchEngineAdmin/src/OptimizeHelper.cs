@@ -74,7 +74,7 @@ namespace Zallavio.SearchEngine.Admin
 					if (docIndex != null)
 						ctx.Response.Write(docIndex.OptimizeProgress + "%");
 					else
-						ctx.Response.Write(session["Status"].ToString());
+						ctx.Response.Write(session["Status"] as string);
 				}
 				else if ( ctx.Request.Params["func"] == "GetCurrentOp" )
 				{
