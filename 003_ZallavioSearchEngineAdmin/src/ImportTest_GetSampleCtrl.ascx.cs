@@ -150,7 +150,7 @@ namespace Zallavio.SearchEngine.Admin
 			}
 			catch(Exception e1)
 			{
-				OnError("Exception: "+e1.Message);
+				OnError("Exception: "+HttpUtility.HtmlEncode(e1.Message));
 			}
 			finally
 			{
