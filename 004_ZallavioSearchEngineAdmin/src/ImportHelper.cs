@@ -159,9 +159,7 @@ namespace Zallavio.SearchEngine.Admin
 					}
 					else
 					{
-						// Throws when no import has run yet in this session, because Status is
-						// unset. The outer catch then reports it as "~Exception/".
-						ctx.Response.Write(session["Status"].ToString());
+						ctx.Response.Write(session["Status"] as string);
 					}
 				}
 				else if(ctx.Request.Params["func"] == "StopImport")
