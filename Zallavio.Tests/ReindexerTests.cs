@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -65,19 +64,19 @@ namespace Zallavio.Tests
             }
 
             /// <summary>
-            /// Runs the exe once and returns its console output. The session is over once the log is
-            /// mailed; the process itself lingers while its progress thread sleeps, so it is ended.
+            /// Runs the exe once, until it ends by itself, and returns its console output. With
+            /// terminal, its input is a terminal (script's) that stays open and sends no key.
             /// </summary>
-            public string Run()
+            public string Run(bool terminal = false)
             {
-                Process p = Start("mono", "\"" + Path.Combine(App, "Reindexer.exe") + "\"");
-                p.StandardInput.Close();
+                string exe = Path.Combine(App, "Reindexer.exe");
+                Process p = terminal ? Start("script", "-qfec \"mono \\\"" + exe + "\\\"\" /dev/null") : Start("mono", "\"" + exe + "\"");
+                if (!terminal) p.StandardInput.Close();
                 var output = new StringBuilder();
-                var done = new ManualResetEventSlim();
-                p.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); if (e.Data == null || e.Data == "Sent email") done.Set(); };
+                p.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
                 p.BeginOutputReadLine();
-                bool finished = done.Wait(60000);
-                if (!p.HasExited) p.Kill();
+                bool finished = p.WaitForExit(60000);
+                if (!finished) p.Kill();
                 p.WaitForExit();
                 Assert.True(finished, "The run did not end within a minute:\n" + output);
                 return output.ToString();
@@ -115,6 +114,16 @@ namespace Zallavio.Tests
                 Assert.EndsWith("/index/slices", output.Split('\n').Last(l => l.Contains("Uploading ")).Trim());
                 Assert.Contains("search.html", rig.Site.Requested);
                 Assert.Contains("search page returns 200", output);
+            }
+        }
+
+        [Fact]
+        public void ARunOnATerminalThatSendsNoKeyEndsByItself()
+        {
+            using (var rig = new Rig())
+            {
+                Assert.Contains("Sent email", rig.Run(terminal: true));
+                Assert.Equal("Uploaded", rig.State);
             }
         }
 

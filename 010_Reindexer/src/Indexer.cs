@@ -54,9 +54,9 @@ namespace Reindexer
                 Console.WriteLine("Press ESCAPE key to stop.");
                 // Progress and cancel threads run beside the import. finishedImport, set in
                 // finally, stops the progress thread.
-                System.Threading.Thread t = new System.Threading.Thread(UpdateProgress);
+                System.Threading.Thread t = new System.Threading.Thread(UpdateProgress) { IsBackground = true };
                 t.Start();
-                monitor = new System.Threading.Thread(MonitorCancel);
+                monitor = new System.Threading.Thread(MonitorCancel) { IsBackground = true };
                 monitor.Start();
                 System.Collections.ArrayList indexableSources = documentIndex.GetIndexableSourceRecords();
                 Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.IndexableSourceRecord indexableSource = null;
