@@ -26,8 +26,8 @@ namespace Reindexer
 
         /// <summary>
         /// Returns true only when every remote file name is present locally; it stops at the first
-        /// one that is missing. It always returns false for an empty remote list, and it fails if
-        /// the listing returned null. The remote listing is cached for Synch and GetExistingSlices.
+        /// one that is missing. It returns true for an empty remote list, and it fails if the
+        /// listing returned null. The remote listing is cached for Synch and GetExistingSlices.
         /// </summary>
         public bool CheckInitialSynch()
         {
@@ -36,7 +36,7 @@ namespace Reindexer
             string[] localFiles = Directory.GetFiles(indexDirectory);
             logger.Log(remoteFiles.Length + " files remotely and " + localFiles.Length + " locally - comparing...");            
             
-            bool foundMissingFile = false;                        
+            bool foundMissingFile = true;                        
             foreach (string remoteFile in remoteFiles)
             {
                 foundMissingFile = false;
