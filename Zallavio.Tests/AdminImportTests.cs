@@ -132,6 +132,8 @@ namespace Zallavio.Tests
                     Assert.Contains("<td>Dish " + run + ".10</td>", test.Html);
                     Assert.DoesNotContain("Dish " + run + ".11", test.Html);
                 }
+                // A reload after the sample has finished, with no source in the address, shows the page.
+                Assert.Equal(200, admin.Get("ImportTestPage.aspx").Status);
             }
         }
     }

@@ -123,7 +123,7 @@ namespace Zallavio.SearchEngine.Admin
 					return;
 				}
 
-				if(State==PageStateHolder.PageStates.InitialLoad) //as with a cancel
+				if(State==PageStateHolder.PageStates.InitialLoad && Page.Request.Params["type"]!=null) //as with a cancel
 				{
                     // Clears any earlier sample so the grid does not show stale rows while the new
                     // sample runs.
@@ -134,7 +134,7 @@ namespace Zallavio.SearchEngine.Admin
                     man.RetrieveConfiguration(configuration);
 					ImportTest_GetSampleCtrl1.Configuration = configuration;
 					// The source settings come from the query string or form; the parse throws if
-					// "type" is missing or not a known type name.
+					// "type" is not a known type name.
 					ImportTest_GetSampleCtrl1.testType = (Zallavio.SearchEngine.Index.IndexableSources.SourceType)Enum.Parse(typeof(Zallavio.SearchEngine.Index.IndexableSources.SourceType),Page.Request.Params["type"],true);
 					ImportTest_GetSampleCtrl1.location = Page.Request.Params["location"];
 					ImportTest_GetSampleCtrl1.query = Page.Request.Params["query"];

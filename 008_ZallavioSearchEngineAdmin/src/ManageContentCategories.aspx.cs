@@ -204,35 +204,33 @@ namespace Zallavio.SearchEngine.Admin {
 				dataAccess= (XmlDataAccess) Session["dataAccess"];
 				contentNames= (ArrayList)Session["contentNames"];
 				bool updated = false;
-				if (str != "default"){
+				if (str != "default" && TBNewCategory.Text != ""){
 					
-					if (TBNewCategory.Text != ""){
-						dataAccess.Open();
-						ContentCategoryRecord ccr = dataAccess.GetContentCategoryRecord(str);
+					dataAccess.Open();
+					ContentCategoryRecord ccr = dataAccess.GetContentCategoryRecord(str);
 
-						ccr.Name = TBNewCategory.Text;
-						updated = dataAccess.UpdateContentCategory(ccr);
+					ccr.Name = TBNewCategory.Text;
+					updated = dataAccess.UpdateContentCategory(ccr);
 
-						dataAccess.Close();	
+					dataAccess.Close();	
 					
-						if (updated){
-							int index = -1;
-							for (int i=0; i<contentNames.Count; i++){
-								if (contentNames[i].ToString()==str) index = i;
-							}
-							if (index > -1){
-								contentNames.RemoveAt(index);
-								contentNames.Add(TBNewCategory.Text);
-							}
-							contentNames.Sort();
-							Session["contentNames"]=contentNames;
-						}else{
-							LMessage.Text = "The edited category name is already in the database, therefore it wasn't saved" ;
-						}	
-						dataAccess.Close();	
-					}
+					if (updated){
+						int index = -1;
+						for (int i=0; i<contentNames.Count; i++){
+							if (contentNames[i].ToString()==str) index = i;
+						}
+						if (index > -1){
+							contentNames.RemoveAt(index);
+							contentNames.Add(TBNewCategory.Text);
+						}
+						contentNames.Sort();
+						Session["contentNames"]=contentNames;
+					}else{
+						LMessage.Text = "The edited category name is already in the database, therefore it wasn't saved" ;
+					}	
+					dataAccess.Close();	
 
-				}else{
+				}else if (str == "default"){
 					LMessage.Text = "The 'Default' category can't be edited";
 				}
 

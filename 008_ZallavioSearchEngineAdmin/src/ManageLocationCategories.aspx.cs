@@ -246,40 +246,38 @@ namespace Zallavio.SearchEngine.Admin {
 		protected void BEditLocation_Click(object sender, System.EventArgs e) {
 			LMessage.Text="";
 			if (LBUri.SelectedItem!=null){
-				if (LBUri.SelectedItem.Value!="default"){
+				if (LBUri.SelectedItem.Value!="default" && TBLocationName.Text != ""){
 					string str;
 					str = LBUri.SelectedItem.Value;
 									
 					dataAccess= (XmlDataAccess) Session["dataAccess"];
 					locationNameRoot = (ArrayList)Session["locationNameRoot"];
 					bool updated = false;
-					if (TBLocationName.Text != ""){
-						DataAccess.Open();
+					DataAccess.Open();
 
-						LocationCategoryRecord lcr = DataAccess.GetLocationCategoryRecord(GetCategoryNameFromValue(str));
+					LocationCategoryRecord lcr = DataAccess.GetLocationCategoryRecord(GetCategoryNameFromValue(str));
 					
-						lcr.Name = TBLocationName.Text;
-						lcr.Root = TBLocationRoot.Text;
-						updated = DataAccess.UpdateLocationCategory(lcr);
-						if (updated){
-							int index = -1;
-							for (int i=0; i<locationNameRoot.Count; i++){
-								if (locationNameRoot[i].ToString() == str) index = i;
-							}
-							if (index > -1){
-								locationNameRoot.RemoveAt(index);
-								locationNameRoot.Add( TBLocationName.Text + " -> " + TBLocationRoot.Text );
-							}
-							locationNameRoot.Sort();
-							Session["locationNameRoot"] = locationNameRoot;
-							LBUri.DataSource=locationNameRoot;
-							LBUri.DataBind();
-						} else {
-							LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved" ;
+					lcr.Name = TBLocationName.Text;
+					lcr.Root = TBLocationRoot.Text;
+					updated = DataAccess.UpdateLocationCategory(lcr);
+					if (updated){
+						int index = -1;
+						for (int i=0; i<locationNameRoot.Count; i++){
+							if (locationNameRoot[i].ToString() == str) index = i;
 						}
-						DataAccess.Close();		
+						if (index > -1){
+							locationNameRoot.RemoveAt(index);
+							locationNameRoot.Add( TBLocationName.Text + " -> " + TBLocationRoot.Text );
+						}
+						locationNameRoot.Sort();
+						Session["locationNameRoot"] = locationNameRoot;
+						LBUri.DataSource=locationNameRoot;
+						LBUri.DataBind();
+					} else {
+						LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved" ;
 					}
-				}else{
+					DataAccess.Close();		
+				}else if (LBUri.SelectedItem.Value=="default"){
 					LMessage.Text = "The 'Default' location can't be edited";
 				}
 				

@@ -245,43 +245,41 @@ namespace Zallavio.SearchEngine.Admin{
 			if (LBUri.SelectedItem!=null){
 				// Compares the full item value; "default" is the only entry stored without a root,
 				// so this matches it exactly.
-				if (LBUri.SelectedItem.Value != "default"){
+				if (LBUri.SelectedItem.Value != "default" && TBSecurityName.Text != ""){
 					selItemValue = LBUri.SelectedItem.Value;
 					dataAccess = (Zallavio.SearchEngine.DataAccess.XmlDataAccess) Session["dataAccess"];
 					securityGroupNameRoot = (ArrayList) Session["securityGroupNameRoot"];
-					if (TBSecurityName.Text != "") {
-						DataAccess.Open();
-						Zallavio.SearchEngine.DataAccess.SecurityGroupRecord sr = DataAccess.GetSecurityGroupRecord(GetCategoryNameFromValue(selItemValue));
+					DataAccess.Open();
+					Zallavio.SearchEngine.DataAccess.SecurityGroupRecord sr = DataAccess.GetSecurityGroupRecord(GetCategoryNameFromValue(selItemValue));
 
-                        // set name and root
-                        sr.Name = TBSecurityName.Text;
-						sr.Root = TBSecurityRoot.Text;
+                    // set name and root
+                    sr.Name = TBSecurityName.Text;
+					sr.Root = TBSecurityRoot.Text;
 
-						ret = DataAccess.UpdateSecurityGroup(sr);
-						if (ret){
-							int replaceIndex=-1;
-							// Finds the last entry equal to the selected value; the new entry is added
-							// at the end and sorted into place.
-							for (int i=0;i<securityGroupNameRoot.Count;i++){
-								if (securityGroupNameRoot[i].ToString() == selItemValue)
-									replaceIndex = i;
-							}
+					ret = DataAccess.UpdateSecurityGroup(sr);
+					if (ret){
+						int replaceIndex=-1;
+						// Finds the last entry equal to the selected value; the new entry is added
+						// at the end and sorted into place.
+						for (int i=0;i<securityGroupNameRoot.Count;i++){
+							if (securityGroupNameRoot[i].ToString() == selItemValue)
+								replaceIndex = i;
+						}
 						
-							if (replaceIndex>-1){
-							securityGroupNameRoot.RemoveAt(replaceIndex);
-							securityGroupNameRoot.Add(TBSecurityName.Text+" -> "+TBSecurityRoot.Text);
-							}
-							securityGroupNameRoot.Sort();
-							Session["securityGroupNameRoot"]=securityGroupNameRoot;
-							LBUri.DataSource = securityGroupNameRoot;					
-							LBUri.DataBind();
-						}else{
-							// UpdateSecurityGroup returning false is reported as a name clash.
-							LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved";
-						}	
-						DataAccess.Close();
-					}
-				}else{
+						if (replaceIndex>-1){
+						securityGroupNameRoot.RemoveAt(replaceIndex);
+						securityGroupNameRoot.Add(TBSecurityName.Text+" -> "+TBSecurityRoot.Text);
+						}
+						securityGroupNameRoot.Sort();
+						Session["securityGroupNameRoot"]=securityGroupNameRoot;
+						LBUri.DataSource = securityGroupNameRoot;					
+						LBUri.DataBind();
+					}else{
+						// UpdateSecurityGroup returning false is reported as a name clash.
+						LMessage.Text = "The edited location name is already in the database, therefore it wasn't saved";
+					}	
+					DataAccess.Close();
+				}else if (LBUri.SelectedItem.Value == "default"){
 					LMessage.Text = "The 'Default' location can't be edited";
 				}
 				TBSecurityName.Text = "";
