@@ -28,7 +28,7 @@ namespace Zallavio.SearchEngine.Admin
                 throw new Exception("The Zallavio Search Admin web app. cannot be used with Search Lite installed, please uninstall Search Lite, and install Search Pro.");
 
             if  (settings["zallavio-search-admin-username"] == null && settings["zallavio-search-admin-password"] == null ||
-                 settings["zallavio-search-admin-username"].CompareTo("") == 0 && settings["zallavio-search-admin-password"].CompareTo("") == 0)
+                 (settings["zallavio-search-admin-username"] ?? "").CompareTo("") == 0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo("") == 0)
 			{
 				Session["validUser"]=true;
 				Response.Redirect("default.aspx");
@@ -58,7 +58,7 @@ namespace Zallavio.SearchEngine.Admin
 		private void BSubmit_Click(object sender, System.EventArgs e)
 		{
 			if ((settings["zallavio-search-admin-username"] == null &&  settings["zallavio-search-admin-password"] == null ||
-				 settings["zallavio-search-admin-username"].CompareTo(TBUserName.Text) == 0 && settings["zallavio-search-admin-password"].CompareTo(TBUserPassword.Text) == 0))
+				 (settings["zallavio-search-admin-username"] ?? "").CompareTo(TBUserName.Text) == 0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo(TBUserPassword.Text) == 0))
 			{
 				Session["validUser"]=true;
 				Response.Redirect("default.aspx");

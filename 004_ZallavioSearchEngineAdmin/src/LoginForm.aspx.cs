@@ -27,7 +27,7 @@ namespace Zallavio.SearchEngine.Admin {
 
             //pass login if no username and password exist in web.config
             if((settings["zallavio-search-admin-username"]==null && settings["zallavio-search-admin-password"]==null) 
-                || (settings["zallavio-search-admin-username"].CompareTo("")==0 && settings["zallavio-search-admin-password"].CompareTo("")==0)) {
+                || ((settings["zallavio-search-admin-username"] ?? "").CompareTo("")==0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo("")==0)) {
                 Session["validUser"]=true;
                 Response.Redirect("default.aspx");
             }
@@ -51,7 +51,7 @@ namespace Zallavio.SearchEngine.Admin {
 
         protected void BSubmit_Click(object sender, System.EventArgs e) {
             if((settings["zallavio-search-admin-username"]==null && settings["zallavio-search-admin-password"]==null) 
-                || (settings["zallavio-search-admin-username"].CompareTo(TBUserName.Text)==0 && settings["zallavio-search-admin-password"].CompareTo(TBUserPassword.Text)==0)) {
+                || ((settings["zallavio-search-admin-username"] ?? "").CompareTo(TBUserName.Text)==0 && (settings["zallavio-search-admin-password"] ?? "").CompareTo(TBUserPassword.Text)==0)) {
                 Session["validUser"]=true;
                 Response.Redirect("default.aspx");
             }
