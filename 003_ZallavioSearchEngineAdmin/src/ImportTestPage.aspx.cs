@@ -216,20 +216,13 @@ namespace Zallavio.SearchEngine.Admin
 
 		/// <summary>
 		/// Runs on the worker thread once DoProcess returns; EndInvoke pairs with BeginInvoke and
-		/// rethrows any exception DoProcess let escape, which is shown as the control's error.
+		/// rethrows any exception DoProcess let escape.
 		/// </summary>
 		private void MyCallback(IAsyncResult ar)
 		{
 			System.Runtime.Remoting.Messaging.AsyncResult test = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
 		    delegateWrapper d = (delegateWrapper)test.AsyncDelegate;
-			try
-			{
-				d.EndInvoke(ar);
-			}
-			catch(Exception e)
-			{
-				activeControl.OnError("Exception: " + HttpUtility.HtmlEncode(e.Message));
-			}
+			d.EndInvoke(ar);
 			// Stores ReloadFinishing in session so the next reload takes the finishing branch.
 			EndProcess();
 		}

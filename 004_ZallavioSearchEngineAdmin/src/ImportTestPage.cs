@@ -199,14 +199,7 @@ namespace Zallavio.SearchEngine.Admin
 			System.Runtime.Remoting.Messaging.AsyncResult asyncResult = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
 			StartDelegate del = (StartDelegate) asyncResult.AsyncDelegate;
 
-			try
-			{
-				del.EndInvoke(ar);
-			}
-			catch(Exception e)
-			{
-				this.activeControl.OnError("Exception: "+HttpUtility.HtmlEncode(e.Message));
-			}
+			del.EndInvoke(ar);
 
 			this.EndProcess();
 		}
