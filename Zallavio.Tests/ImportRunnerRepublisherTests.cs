@@ -24,7 +24,8 @@ namespace Zallavio.Tests
             site.Pages["index.html"] = "<html><head><title>Garden</title></head><body>Welcome. <a href=\"roses.html\">Roses</a></body></html>";
             site.Pages["roses.html"] = "<html><head><title>Roses</title></head><body>Red roses smell sweet.</body></html>";
             site.Pages["search.html"] = "<html><body>results</body></html>";
-            index = Path.Combine(dir, "index");
+            // "cabinet" holds the letters of a bin folder, which publishing skips.
+            index = Path.Combine(dir, "cabinet", "index");
             Directory.CreateDirectory(index);
         }
 
@@ -91,6 +92,7 @@ namespace Zallavio.Tests
                 IndexModel model = IndexedSite("127.0.0.1:" + smtp.Port);
                 model.SavePublishCfgInfo(target, true, site.Url("search.html"));
                 model.Publish(target, s => { }, false, null);
+                Assert.Equal(new[] { "1.cfs" }, Slices(target));
                 model.Close();
                 site.Pages["index.html"] += "<a href=\"tulips.html\">Tulips</a>";
                 site.Pages["tulips.html"] = "<html><body>Tulips of spring.</body></html>";

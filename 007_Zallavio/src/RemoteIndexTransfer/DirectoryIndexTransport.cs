@@ -103,10 +103,10 @@ namespace RemoteIndexTransfer
 	        bool retry = true;
             foreach (System.IO.FileSystemInfo fs in directory.GetFileSystemInfos())
             {
-                // Any path containing "bin" or "app_" anywhere, including in a parent folder name,
-                // is skipped, along with the log file.
-                if ((fs.FullName.ToLower().IndexOf("bin") == -1
-                    && fs.FullName.ToLower().IndexOf("app_") == -1
+                // Folders and files named "bin" or starting with "app_" are skipped, along with the
+                // log file.
+                if ((fs.Name.ToLower() != "bin"
+                    && !fs.Name.ToLower().StartsWith("app_")
                     && !fs.FullName.ToLower().Contains(Logger.LogFileName.ToLower())))
                 {
                     string target = Path.Combine(tgtDirectory, fs.Name);

@@ -1013,9 +1013,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             FileSystemInfo[] infos = directory.GetFileSystemInfos();
             foreach (FileSystemInfo info in infos)
             {
-                if (info.FullName.ToLower().IndexOf(@"\temp") == -1
-                    && info.FullName.ToLower().IndexOf(@"\publish") == -1
-                    && !info.FullName.ToLower().Contains("lucene"))
+                if (!info.Name.ToLower().StartsWith("temp")
+                    && !info.Name.ToLower().StartsWith("publish")
+                    && !info.Name.ToLower().Contains("lucene"))
                 {
                     string destination = Path.Combine(dest, info.Name);
 
