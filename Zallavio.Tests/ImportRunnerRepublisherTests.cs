@@ -93,6 +93,8 @@ namespace Zallavio.Tests
                 model.SavePublishCfgInfo(target, true, site.Url("search.html"));
                 model.Publish(target, s => { }, false, null);
                 Assert.Equal(new[] { "1.cfs" }, Slices(target));
+                using (File.Open(Path.Combine(target, "Documents.xml"), FileMode.Open, FileAccess.Read, FileShare.None))
+                    Assert.ThrowsAny<IOException>(() => model.Publish(target, s => { }, false, null));
                 model.Close();
                 site.Pages["index.html"] += "<a href=\"tulips.html\">Tulips</a>";
                 site.Pages["tulips.html"] = "<html><body>Tulips of spring.</body></html>";

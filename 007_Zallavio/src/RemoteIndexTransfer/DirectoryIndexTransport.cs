@@ -118,7 +118,7 @@ namespace RemoteIndexTransfer
                             attempts = 0;
 	                        retry = true;
                             // Up to 20 tries, 100 ms apart, for files that are briefly locked. If
-                            // every try fails, only the log records it and the copy goes on.
+                            // every try fails, the copy stops and Upload fails.
                             while (retry && attempts++ < 20)
                             {
 	                            try
@@ -129,6 +129,8 @@ namespace RemoteIndexTransfer
 	                            }
 	                            catch (Exception e)
 	                            {
+		                            if (attempts >= 20)
+		                                throw;
 		                            log("Retrying copy of file " + fs.Name + ": " + e.Message);
 		                            Thread.Sleep(100);
 		                            retry = true;
