@@ -2,9 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Zallavio.SearchEngine;
 using Zallavio.SearchEngine.Index;
 using Zallavio.SearchEngine.Web.Design.IMT2;
+using Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish;
 using Xunit;
 
 namespace Zallavio.Tests
@@ -143,6 +145,11 @@ namespace Zallavio.Tests
                 Assert.Equal("2.cfs", File.ReadAllText(Path.Combine(remote, "slices")).Trim());
                 Assert.Contains(site.Url("tulips.html"), File.ReadAllText(Path.Combine(remote, "Documents.xml")));
                 Assert.Contains("search.html", site.Requested);
+
+                var fetcher = new FTPUploader("ftp://127.0.0.1:" + port + "/index", dir, "anonymous", "republisher@127.0.0.1", s => { });
+                Task<bool> download = Task.Run(() => fetcher.Download(new[] { "1.cfs", "slices" }));
+                Assert.True(download.Wait(10000), "Still fetching 10 s after 1.cfs failed");
+                Assert.False(download.Result);
             }
             finally
             {

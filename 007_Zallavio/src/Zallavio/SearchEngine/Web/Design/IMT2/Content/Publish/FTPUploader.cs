@@ -278,9 +278,8 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish
 
                 // waits until done for  60 mins, since this method is sync
                 int counter = 3600;
-                // Unlike Upload, this loop does not stop on failure; DownloadNextFile stops
-                // requesting, moves nextFile past the end, and the loop then exits.
-                while (nextFile < filesToUpload.Length)
+                // As in Upload, the loop ends when nextFile passes the end or a transfer fails.
+                while (nextFile < filesToUpload.Length && DownloadIsOk)
                 {
                     // sleep
                     Thread.Sleep(1000);
