@@ -102,6 +102,8 @@ namespace Zallavio.Tests
 
             public string Url(string path) => site.Url(path);
 
+            public TestWebServer Site => site;
+
             public void Pump(Func<bool> until = null)
             {
                 DateTime end = DateTime.Now.AddSeconds(20);
@@ -246,6 +248,21 @@ namespace Zallavio.Tests
             Assert.Equal("Docs", tool.LocationOf("docs/b.html"));
             Assert.Equal("Site", tool.LocationOf("news/a.html"));
             Assert.Equal("Site", tool.LocationOf("index.html"));
+        });
+
+        [Fact]
+        public void AppliedSettingsHoldForTheNextImport() => UnderXvfb(tool =>
+        {
+            var unread = new List<Uri>();
+            tool.Model.ReaderExceptionOccurred += (sender, e) => unread.Add(e.Uri);
+            string directory = tool.Model.Configuration.IndexDirectory;
+            tool.Model.ApplyConfiguration(new Configuration { IndexDirectory = directory, WebProxy = null, Logging = true });
+            tool.Site.Pages["docs/b.html"] = null;
+
+            tool.Model.ReimportIndexableSources();
+
+            Assert.Equal(new[] { new Uri(tool.Url("docs/b.html")) }, unread);
+            Assert.Contains("Cannot read " + tool.Url("docs/b.html"), File.ReadAllText(Path.Combine(directory, "log.txt")));
         });
 
         [Fact]

@@ -704,7 +704,8 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
  
              new ConfigurationManager(configuration.IndexDirectory).SaveSettings(configuration);
 
-             m_DocumentIndex = new DocumentIndex(Configuration);
+             m_Config = configuration;
+             CreateDocumentIndex();
         }
 
         internal void ReassignCategories(Hashtable docsLocations, Hashtable docs2Contents, Hashtable oldNewContentMap)
