@@ -87,7 +87,7 @@ namespace Zallavio.Tests
         [Fact]
         public void TheRepublisherCopiesANewIndexToTheFolderAndDeletesTheOldSlicesOnceTheTestPagePasses()
         {
-            string target = Path.Combine(dir, "published");
+            string target = Path.Combine(dir, "Veröffentlicht");
             Directory.CreateDirectory(target);
             using (var smtp = new SmtpSink())
             {

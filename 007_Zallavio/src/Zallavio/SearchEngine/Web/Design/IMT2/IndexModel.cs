@@ -907,7 +907,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
                 objDESCrypto.IV = new byte[8];
-                byteBuff = System.Text.ASCIIEncoding.ASCII.GetBytes(strToEncrypt);
+                byteBuff = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
 
                 return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
@@ -935,7 +935,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 objDESCrypto.IV = new byte[8];
                 byteBuff = Convert.FromBase64String(strEncrypted);
 
-                string strDecrypted = System.Text.ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                string strDecrypted = System.Text.Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
 
                 objDESCrypto = null;
