@@ -1103,7 +1103,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                                     cleanedFile = lectureFichier.ReadToEnd();
                                     cleanedFile = cleanedFile.Replace("http://www.example.com/publish", "https://www.example.com/publish");
 
-                                    string ver = assembly.FullName.Substring("Zallavio.SearchEngine, Version=".Length);
+                                    string ver = assembly.GetName().Version.ToString();
 
                                     if (ver.Length > 4)
                                         ver = ver.Replace('-', '.');
