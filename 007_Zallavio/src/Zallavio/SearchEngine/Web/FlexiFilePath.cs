@@ -21,9 +21,7 @@ namespace Zallavio.SearchEngine.Web
             //normalise to server path if path starts with ~/
             if (path.StartsWith("~/"))
             {
-                // Only the first "~/" is meant, but Replace removes every occurrence of "~/" in
-                // the path.
-                path = path.Replace("~/", "");
+                path = path.Substring(2);
                 if (String.IsNullOrEmpty(_hostingEnvironment.WebRootPath))
                 {
                     // Fills in an empty WebRootPath on the shared hosting environment, so later
