@@ -32,7 +32,7 @@ namespace Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republishe
                 {
                     // The page counts as passing if it opens without an exception; the body is
                     // never read.
-                    var responseStream = webClient.OpenRead(url);
+                    webClient.OpenRead(url).Close();
                 }
                 catch (UriFormatException e)
                 {
