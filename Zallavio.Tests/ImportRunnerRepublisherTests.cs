@@ -2,9 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Zallavio.SearchEngine;
 using Zallavio.SearchEngine.Index;
 using Zallavio.SearchEngine.Web.Design.IMT2;
+using Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish;
 using Xunit;
 
 namespace Zallavio.Tests
@@ -24,7 +26,8 @@ namespace Zallavio.Tests
             site.Pages["index.html"] = "<html><head><title>Garden</title></head><body>Welcome. <a href=\"roses.html\">Roses</a></body></html>";
             site.Pages["roses.html"] = "<html><head><title>Roses</title></head><body>Red roses smell sweet.</body></html>";
             site.Pages["search.html"] = "<html><body>results</body></html>";
-            index = Path.Combine(dir, "index");
+            // "cabinet" holds the letters of a bin folder, which publishing skips.
+            index = Path.Combine(dir, "cabinet", "index");
             Directory.CreateDirectory(index);
         }
 
@@ -84,13 +87,16 @@ namespace Zallavio.Tests
         [Fact]
         public void TheRepublisherCopiesANewIndexToTheFolderAndDeletesTheOldSlicesOnceTheTestPagePasses()
         {
-            string target = Path.Combine(dir, "published");
+            string target = Path.Combine(dir, "Veröffentlicht");
             Directory.CreateDirectory(target);
             using (var smtp = new SmtpSink())
             {
                 IndexModel model = IndexedSite("127.0.0.1:" + smtp.Port);
                 model.SavePublishCfgInfo(target, true, site.Url("search.html"));
                 model.Publish(target, s => { }, false, null);
+                Assert.Equal(new[] { "1.cfs" }, Slices(target));
+                using (File.Open(Path.Combine(target, "Documents.xml"), FileMode.Open, FileAccess.Read, FileShare.None))
+                    Assert.ThrowsAny<IOException>(() => model.Publish(target, s => { }, false, null));
                 model.Close();
                 site.Pages["index.html"] += "<a href=\"tulips.html\">Tulips</a>";
                 site.Pages["tulips.html"] = "<html><body>Tulips of spring.</body></html>";
@@ -139,6 +145,11 @@ namespace Zallavio.Tests
                 Assert.Equal("2.cfs", File.ReadAllText(Path.Combine(remote, "slices")).Trim());
                 Assert.Contains(site.Url("tulips.html"), File.ReadAllText(Path.Combine(remote, "Documents.xml")));
                 Assert.Contains("search.html", site.Requested);
+
+                var fetcher = new FTPUploader("ftp://127.0.0.1:" + port + "/index", dir, "anonymous", "republisher@127.0.0.1", s => { });
+                Task<bool> download = Task.Run(() => fetcher.Download(new[] { "1.cfs", "slices" }));
+                Assert.True(download.Wait(10000), "Still fetching 10 s after 1.cfs failed");
+                Assert.False(download.Result);
             }
             finally
             {

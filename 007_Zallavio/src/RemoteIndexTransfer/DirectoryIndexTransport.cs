@@ -103,10 +103,10 @@ namespace RemoteIndexTransfer
 	        bool retry = true;
             foreach (System.IO.FileSystemInfo fs in directory.GetFileSystemInfos())
             {
-                // Any path containing "bin" or "app_" anywhere, including in a parent folder name,
-                // is skipped, along with the log file.
-                if ((fs.FullName.ToLower().IndexOf("bin") == -1
-                    && fs.FullName.ToLower().IndexOf("app_") == -1
+                // Folders and files named "bin" or starting with "app_" are skipped, along with the
+                // log file.
+                if ((fs.Name.ToLower() != "bin"
+                    && !fs.Name.ToLower().StartsWith("app_")
                     && !fs.FullName.ToLower().Contains(Logger.LogFileName.ToLower())))
                 {
                     string target = Path.Combine(tgtDirectory, fs.Name);
@@ -118,7 +118,7 @@ namespace RemoteIndexTransfer
                             attempts = 0;
 	                        retry = true;
                             // Up to 20 tries, 100 ms apart, for files that are briefly locked. If
-                            // every try fails, only the log records it and the copy goes on.
+                            // every try fails, the copy stops and Upload fails.
                             while (retry && attempts++ < 20)
                             {
 	                            try
@@ -129,6 +129,8 @@ namespace RemoteIndexTransfer
 	                            }
 	                            catch (Exception e)
 	                            {
+		                            if (attempts >= 20)
+		                                throw;
 		                            log("Retrying copy of file " + fs.Name + ": " + e.Message);
 		                            Thread.Sleep(100);
 		                            retry = true;

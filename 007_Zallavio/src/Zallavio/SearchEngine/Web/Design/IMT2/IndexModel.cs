@@ -704,7 +704,8 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
  
              new ConfigurationManager(configuration.IndexDirectory).SaveSettings(configuration);
 
-             m_DocumentIndex = new DocumentIndex(Configuration);
+             m_Config = configuration;
+             CreateDocumentIndex();
         }
 
         internal void ReassignCategories(Hashtable docsLocations, Hashtable docs2Contents, Hashtable oldNewContentMap)
@@ -906,7 +907,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
                 objDESCrypto.IV = new byte[8];
-                byteBuff = System.Text.ASCIIEncoding.ASCII.GetBytes(strToEncrypt);
+                byteBuff = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
 
                 return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
@@ -934,7 +935,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 objDESCrypto.IV = new byte[8];
                 byteBuff = Convert.FromBase64String(strEncrypted);
 
-                string strDecrypted = System.Text.ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                string strDecrypted = System.Text.Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
 
                 objDESCrypto = null;
@@ -1013,9 +1014,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             FileSystemInfo[] infos = directory.GetFileSystemInfos();
             foreach (FileSystemInfo info in infos)
             {
-                if (info.FullName.ToLower().IndexOf(@"\temp") == -1
-                    && info.FullName.ToLower().IndexOf(@"\publish") == -1
-                    && !info.FullName.ToLower().Contains("lucene"))
+                if (!info.Name.ToLower().StartsWith("temp")
+                    && !info.Name.ToLower().StartsWith("publish")
+                    && !info.Name.ToLower().Contains("lucene"))
                 {
                     string destination = Path.Combine(dest, info.Name);
 
@@ -1102,7 +1103,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                                     cleanedFile = lectureFichier.ReadToEnd();
                                     cleanedFile = cleanedFile.Replace("http://www.example.com/publish", "https://www.example.com/publish");
 
-                                    string ver = assembly.FullName.Substring("Zallavio.SearchEngine, Version=".Length);
+                                    string ver = assembly.GetName().Version.ToString();
 
                                     if (ver.Length > 4)
                                         ver = ver.Replace('-', '.');
