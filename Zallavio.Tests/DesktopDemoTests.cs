@@ -55,7 +55,7 @@ namespace Zallavio.Tests
         public readonly string Folder = Repo.NewTempDir();
         public readonly MainForm Main;
 
-        public DesktopDemo(string crawl = null)
+        public DesktopDemo(string crawl = null, string binFolder = "bin")
         {
             if (crawl != null)
             {
@@ -63,7 +63,7 @@ namespace Zallavio.Tests
                 index.ImportWebsite(crawl);
                 index.Close();
             }
-            string bin = Directory.CreateDirectory(Path.Combine(Folder, "bin")).FullName;
+            string bin = Directory.CreateDirectory(Path.Combine(Folder, binFolder)).FullName;
             mono_runtime_set_main_args(1, new[] { Path.Combine(bin, "Programmatic_VB.NET.exe") });
             Environment.CurrentDirectory = bin;
             var shown = new ManualResetEvent(false);
@@ -82,8 +82,9 @@ namespace Zallavio.Tests
 
         public Configuration Index => new Configuration { IndexDirectory = Path.Combine(Folder, "IndexDirectory") };
 
+        /// <summary>The control field of that name, or else of that name with a leading underscore.</summary>
         public static T Field<T>(object form, string name) =>
-            (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            (T)(form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) ?? form.GetType().GetField("_" + name, BindingFlags.Instance | BindingFlags.NonPublic)).GetValue(form);
 
         public static string Text(Control form, string field) => (string)form.Invoke((Func<string>)(() => Field<Control>(form, field).Text));
 
@@ -110,10 +111,12 @@ namespace Zallavio.Tests
             }
         }
 
-        public static T OpenForm<T>() where T : Form
+        public static T OpenForm<T>() where T : Form => (T)OpenForm(typeof(T));
+
+        public static Form OpenForm(Type type)
         {
-            T form = null;
-            WaitFor(() => (form = OpenForms().OfType<T>().FirstOrDefault()) != null, typeof(T).Name);
+            Form form = null;
+            WaitFor(() => (form = OpenForms().FirstOrDefault(type.IsInstanceOfType)) != null, type.Name);
             return form;
         }
 
@@ -191,27 +194,44 @@ namespace Zallavio.Tests
             }
         }
 
-        [Fact]
-        public void TheImportDialogImportsAnXmlSourceTwice()
+        /// <summary>The dialog that the main window opens, and its two copies (the C# one looks two folders up for the index).</summary>
+        public static readonly object[][] ImportDialogs =
         {
-            using (var demo = new DesktopDemo())
+            new object[] { typeof(ImportForm), "bin" },
+            new object[] { typeof(Programmatic_VB.NET.Programmatic_VB.DB_Import_Form), "bin" },
+            new object[] { typeof(Programmatic_CSharp.DB_Import_Form), "bin/Debug" }
+        };
+
+        static Form OpenImportDialog(DesktopDemo demo, Type type)
+        {
+            if (type == typeof(ImportForm))
+                DesktopDemo.Click(demo.Main, "_launchDBBT");
+            else
+                demo.Main.Invoke((Action)(() => ((Form)Activator.CreateInstance(type)).Show()));
+            return DesktopDemo.OpenForm(type);
+        }
+
+        [Theory]
+        [MemberData(nameof(ImportDialogs))]
+        public void TheImportDialogImportsAnXmlSourceTwice(Type type, string binFolder)
+        {
+            using (var demo = new DesktopDemo(binFolder: binFolder))
             {
                 string xml = Path.Combine(demo.Folder, "plants.xml");
                 File.WriteAllText(xml, "<Plants><Plant><Name>Rose</Name><Code>r1</Code></Plant><Plant><Name>Tulip</Name><Code>t1</Code></Plant></Plants>");
-                DesktopDemo.Click(demo.Main, "_launchDBBT");
-                var dialog = DesktopDemo.OpenForm<ImportForm>();
-                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "_typeList").SelectedItem = "XML"));
+                var dialog = OpenImportDialog(demo, type);
+                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "typeList").SelectedItem = "XML"));
                 DesktopDemo.SetText(dialog, "locationTB", xml);
                 DesktopDemo.SetText(dialog, "queryTB", "Plant");
-                DesktopDemo.SetText(dialog, "_uniqueFieldTB", "Code");
+                DesktopDemo.SetText(dialog, "uniqueFieldTB", "Code");
                 for (int i = 0; i < 2; i++)
                 {
-                    DesktopDemo.Click(dialog, "_importBT");
-                    DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "_importBT") == "Import", "the end of the import");
+                    DesktopDemo.Click(dialog, "importBT");
+                    DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "importBT") == "Import", "the end of the import");
                     Assert.Equal("Number of imported records: 2", DesktopDemo.Text(dialog, "recordsImportedLabel"));
                 }
                 Thread.Sleep(1100); // the dialog's progress threads look once a second whether the import ended
-                DesktopDemo.Click(dialog, "_closeBT");
+                DesktopDemo.Click(dialog, "closeBT");
 
                 var index = new DocumentIndex(demo.Index);
                 Assert.Equal(new[] { "http://localhost/recordViewer.aspx?key=r1&keyField=Code", "http://localhost/recordViewer.aspx?key=t1&keyField=Code" },

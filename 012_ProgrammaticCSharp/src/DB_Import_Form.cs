@@ -259,6 +259,10 @@ namespace Programmatic_CSharp
 			try
 			{
                 SourceType type = GetEnumTypeFromString(_type);
+				if (importer.IsClosed)
+				{
+					importer = new DocumentIndex(Configuration);
+				}
 
                 //Create the source of data to import (databases, xml, web, etc)
 				IndexableSourceRecord dbRecord = IndexableSourceRecordFactory.CreateRecord(type, DataLocation, Query, UniqueColumn, ResultURL);

@@ -261,6 +261,10 @@ public class DB_Import_Form : System.Windows.Forms.Form
         try
         {
             SourceType indexableSourceType = GetEnumTypeFromString(_type);
+            if (importer.IsClosed)
+            {
+                importer = new DocumentIndex(Configuration);
+            }
             IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, DataLocation, Query, UniqueColumn, ResultURL);
             dataResults = importer.Import(recordsProvider);
         }
