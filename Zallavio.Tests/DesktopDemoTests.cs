@@ -240,6 +240,29 @@ namespace Zallavio.Tests
             }
         }
 
+        [Theory]
+        [MemberData(nameof(ImportDialogs))]
+        public void TheImportDialogStaysOpenWhileItImports(Type type, string binFolder)
+        {
+            using (var site = CoreIndexTests.Site())
+            using (var demo = new DesktopDemo(binFolder: binFolder))
+            {
+                site.Open.Reset();
+                var dialog = OpenImportDialog(demo, type);
+                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "typeList").SelectedItem = "WebCrawl"));
+                DesktopDemo.SetText(dialog, "locationTB", site.Url("site/index.html"));
+                DesktopDemo.Click(dialog, "importBT");
+                DesktopDemo.WaitFor(() => site.Requested.Count > 0, "the crawl");
+                dialog.Invoke((Action)dialog.Close);
+                Assert.False(dialog.IsDisposed);
+
+                site.Open.Set();
+                DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "importBT") == "Import", "the end of the import");
+                Assert.Equal("Number of imported records: 4", DesktopDemo.Text(dialog, "recordsImportedLabel"));
+                Thread.Sleep(1100); // the dialog's progress threads look once a second whether the import ended
+            }
+        }
+
         [Fact]
         public void AnAmpersandInTheUniqueFieldWarns()
         {

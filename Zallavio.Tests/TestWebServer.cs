@@ -8,13 +8,15 @@ namespace Zallavio.Tests
 {
     /// <summary>
     /// Serves the pages it is given on 127.0.0.1 from this process. A page set to null answers
-    /// 500; with a user set, every page asks for that basic-auth user.
+    /// 500; with a user set, every page asks for that basic-auth user. While Open is reset,
+    /// requests wait (after they are listed in Requested).
     /// </summary>
     sealed class TestWebServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly Dictionary<string, string> Pages = new Dictionary<string, string>();
         public readonly List<string> Requested = new List<string>();
+        public readonly ManualResetEvent Open = new ManualResetEvent(true);
         public readonly int Port = Repo.FreePort();
         public string User, Password;
 
@@ -36,6 +38,7 @@ namespace Zallavio.Tests
                 catch (Exception) { return; }
                 string path = context.Request.Url.PathAndQuery.TrimStart('/');
                 lock (Requested) Requested.Add(path);
+                Open.WaitOne();
                 string expected = User == null ? null : "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(User + ":" + Password));
                 string page;
                 if (expected != null && context.Request.Headers["Authorization"] != expected)
@@ -62,6 +65,10 @@ namespace Zallavio.Tests
             }
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            Open.Set();
+            listener.Close();
+        }
     }
 }

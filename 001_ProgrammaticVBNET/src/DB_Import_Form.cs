@@ -448,11 +448,16 @@ namespace Programmatic_VB.NET
         }
 
         /// <summary>
-        /// Closes the index if it is still open, before the form closes.
+        /// Keeps the form open while an import runs (the Close button is disabled then), and
+        /// otherwise closes the index if it is still open, before the form closes.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (((this.importer != null) & !this.importer.IsClosed))
+            if (!this.closeBT.Enabled)
+            {
+                e.Cancel = true;
+            }
+            else if (((this.importer != null) && !this.importer.IsClosed))
             {
                 this.importer.Close();
             }

@@ -306,6 +306,16 @@ namespace Programmatic_CSharp
 			this.Close();
 		}
 
+		/// <summary>
+		/// Keeps the form open while an import runs, as the disabled Close button does.
+		/// </summary>
+		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			if (!closeBT.Enabled)
+				e.Cancel = true;
+			base.OnClosing(e);
+		}
+
 		#endregion
 
 		#region Windows Form Designer generated code

@@ -336,6 +336,18 @@ public class DB_Import_Form : System.Windows.Forms.Form
     }
 
     /// <summary>
+    /// Keeps the form open while an import runs, as the disabled Close button does.
+    /// </summary>
+    protected override void OnClosing(CancelEventArgs e)
+    {
+        if (!closeBT.Enabled)
+        {
+            e.Cancel = true;
+        }
+        base.OnClosing(e);
+    }
+
+    /// <summary>
     /// When the text box is replaced, the TextChanged handler is moved to the new control, so the
     /// check runs only on the current text box.
     /// </summary>
