@@ -42,7 +42,7 @@ namespace Zallavio.Tests
     /// The desktop demo (001) as started from &lt;Folder&gt;/bin: while it runs, the command line
     /// and the working folder of this process point there, so both windows use the index in
     /// &lt;Folder&gt;/IndexDirectory, filled first by a crawl of the given site if any. The main
-    /// window runs on its own UI thread.
+    /// window (the one the exe starts, or its copy in src/Form1) runs on its own UI thread.
     /// </summary>
     sealed class DesktopDemo : IDisposable
     {
@@ -53,9 +53,9 @@ namespace Zallavio.Tests
         readonly string workingFolder = Environment.CurrentDirectory;
         readonly Thread ui;
         public readonly string Folder = Repo.NewTempDir();
-        public readonly MainForm Main;
+        public readonly Form Main;
 
-        public DesktopDemo(string crawl = null, string binFolder = "bin")
+        public DesktopDemo(string crawl = null, string binFolder = "bin", Type mainForm = null)
         {
             if (crawl != null)
             {
@@ -67,15 +67,17 @@ namespace Zallavio.Tests
             mono_runtime_set_main_args(1, new[] { Path.Combine(bin, "Programmatic_VB.NET.exe") });
             Environment.CurrentDirectory = bin;
             var shown = new ManualResetEvent(false);
-            MainForm main = null;
+            Form main = null;
             ui = new Thread(() =>
             {
-                main = new MainForm();
+                main = (Form)Activator.CreateInstance(mainForm ?? typeof(MainForm));
                 main.Shown += (s, e) => shown.Set();
                 Application.Run(main);
             }) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
+            if (mainForm == typeof(Programmatic_VB.NET.Form1))
+                CloseMessageBox(); // its welcome
             Assert.True(shown.WaitOne(30000), "the main window did not open");
             Main = main;
         }
@@ -194,6 +196,30 @@ namespace Zallavio.Tests
             }
         }
 
+        public static readonly object[][] MainWindows = { new object[] { typeof(MainForm) }, new object[] { typeof(Programmatic_VB.NET.Form1) } };
+
+        [Theory]
+        [MemberData(nameof(MainWindows))]
+        public void WhileACrawlRunsOptimizeAndClosingWaitForIt(Type mainForm)
+        {
+            using (var site = CoreIndexTests.Site())
+            using (var demo = new DesktopDemo(mainForm: mainForm))
+            {
+                site.Open.Reset();
+                DesktopDemo.SetText(demo.Main, "_crawlURLTB", site.Url("site/index.html"));
+                DesktopDemo.Click(demo.Main, "_crawlBT");
+                DesktopDemo.WaitFor(() => site.Requested.Count > 0, "the crawl");
+                DesktopDemo.Click(demo.Main, "_indexBT");
+                demo.Main.Invoke((Action)demo.Main.Close);
+                Assert.False(demo.Main.IsDisposed);
+
+                site.Open.Set();
+                Assert.Equal("Crawl ended", DesktopDemo.CloseMessageBox());
+                DesktopDemo.WaitFor(() => DesktopDemo.Text(demo.Main, "_knownDocsTB").Contains("tulips"), "the documents");
+                Assert.True(DesktopDemo.Field<Button>(demo.Main, "_indexBT").Enabled);
+            }
+        }
+
         /// <summary>The dialog that the main window opens, and its two copies (the C# one looks two folders up for the index).</summary>
         public static readonly object[][] ImportDialogs =
         {
@@ -254,7 +280,10 @@ namespace Zallavio.Tests
                 DesktopDemo.Click(dialog, "importBT");
                 DesktopDemo.WaitFor(() => site.Requested.Count > 0, "the crawl");
                 dialog.Invoke((Action)dialog.Close);
+                if (type == typeof(ImportForm)) // the dialog that the main window opens keeps it open too
+                    demo.Main.Invoke((Action)demo.Main.Close);
                 Assert.False(dialog.IsDisposed);
+                Assert.False(demo.Main.IsDisposed);
 
                 site.Open.Set();
                 DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "importBT") == "Import", "the end of the import");

@@ -56,7 +56,7 @@ namespace Programmatic_VB.NET
 			// each index opened here points at the same folder.
 			Configuration.IndexDirectory = indexDir;
 			// The indexer field is shared. RunCrawl, RunCrawlUpdater and stopCrawlBT_Click all use
-			// this instance, and UpdateKnownDocs later replaces it.
+			// this instance; Optimize stays disabled until the crawl ends.
 			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 
 			//start the crawler
@@ -70,6 +70,7 @@ namespace Programmatic_VB.NET
 			//make buttons appropriately enabled
 			stopCrawlBT.Enabled = true;
 			crawlBT.Enabled = false;
+			indexBT.Enabled = false;
 		}
 
 		/// <summary>
@@ -101,6 +102,7 @@ namespace Programmatic_VB.NET
 			//set crawl buttons correctly
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {stopCrawlBT, false});
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {crawlBT, true});
+			Invoke(new ControlEnabler(this.ControlEnable), new object[] {indexBT, true});
 
 			//alert that crawl has finished
 			System.Windows.Forms.MessageBox.Show("Crawl ended");
@@ -201,6 +203,8 @@ namespace Programmatic_VB.NET
 			//start the optimize updater
 			Thread RunOptimizeUpdaterThread = new Thread(RunOptimizeUpdater);
 			RunOptimizeUpdaterThread.Start();
+			indexBT.Enabled = false;
+			crawlBT.Enabled = false;
 		}
 
 		public void RunOptimize()
@@ -224,6 +228,7 @@ namespace Programmatic_VB.NET
 
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {stopCrawlBT, false});
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {indexBT, true});
+			Invoke(new ControlEnabler(this.ControlEnable), new object[] {crawlBT, true});
 
 			System.Windows.Forms.MessageBox.Show("Optimize ended");
 
@@ -316,10 +321,10 @@ namespace Programmatic_VB.NET
 		public void UpdateKnownDocs()
 		{
 			Configuration.IndexDirectory = indexDir;
-			// This replaces the shared indexer field with a new instance.
-			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 			try
 			{
+				// Its own instance, so the shared indexer field of a running crawl or optimize stays.
+				Zallavio.SearchEngine.Index.DocumentIndex indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 				string results = "";
 
 				ArrayList docs = indexer.GetIndexedDocuments();
@@ -370,6 +375,29 @@ namespace Programmatic_VB.NET
             }
             base.Dispose(disposing);
         }//Dispose
+
+		/// <summary>
+		/// The window stays open while a crawl, optimize or delete runs, since its threads still
+		/// write to it; they release the index when they end. Otherwise the import dialogs close
+		/// first, and one that is importing keeps this window open too.
+		/// </summary>
+		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			if (!crawlBT.Enabled || !indexBT.Enabled || !deleteIndexBT.Enabled)
+				e.Cancel = true;
+			else
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+				{
+					if (form is DB_Import_Form)
+					{
+						form.Close();
+						e.Cancel = e.Cancel || !form.IsDisposed;
+					}
+				}
+			}
+			base.OnClosing(e);
+		}
 
 		/// <summary>
 		/// Replacing the control moves the CheckedChanged handler from the old instance to the new

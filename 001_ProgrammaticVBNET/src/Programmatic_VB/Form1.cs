@@ -105,14 +105,15 @@ namespace Programmatic_VB.NET.Programmatic_VB
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             System.Threading.Thread newthread;
             // The crawl runs on its own thread so the form stays responsive, and a second thread
-            // polls its progress. The stop button can cancel only while the indexer field still
-            // refers to this crawl's instance.
+            // polls its progress. Optimize stays disabled until the crawl ends, so the indexer
+            // field holds this crawl's instance until then.
             System.Threading.Thread t = new System.Threading.Thread(RunCrawl);
             t.Start();
             newthread = new System.Threading.Thread(RunCrawlUpdater);
             newthread.Start();
             stopCrawlBT.Enabled = true;
             crawlBT.Enabled = false;
+            indexBT.Enabled = false;
         }
 
         /// <summary>
@@ -141,6 +142,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             // rather than setting the properties from this thread.
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopCrawlBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
+            Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
             System.Windows.Forms.MessageBox.Show("Crawl ended");
             // Reopens the index to refresh the document list after the crawl has closed it.
             UpdateKnownDocs();
@@ -215,6 +217,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             newthread.Start();
             stopOptimizeBT.Enabled = true;
             indexBT.Enabled = false;
+            crawlBT.Enabled = false;
         }
 
         /// <summary>
@@ -236,6 +239,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             OptimizeerFinished = true;
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopOptimizeBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
+            Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
             System.Windows.Forms.MessageBox.Show("Optimize ended");
         }
 
@@ -329,9 +333,9 @@ namespace Programmatic_VB.NET.Programmatic_VB
         public void UpdateKnownDocs()
         {
             Configuration.IndexDirectory = indexDir;
-            indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             try
             {
+                Zallavio.SearchEngine.Index.DocumentIndex indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
                 string text;
                 text = "";
                 System.Collections.ArrayList docs = indexer.GetIndexedDocuments();
@@ -384,6 +388,31 @@ namespace Programmatic_VB.NET.Programmatic_VB
                 }
             }
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// The window stays open while a crawl, optimize or delete runs, since its threads still
+        /// write to it; they release the index when they end. Otherwise the import dialogs close
+        /// first, and one that is importing keeps this window open too.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            if (!crawlBT.Enabled || !indexBT.Enabled || !deleteIndexBT.Enabled)
+            {
+                e.Cancel = true;
+            }
+            else
+            {
+                foreach (System.Windows.Forms.Form form in new System.Collections.ArrayList(System.Windows.Forms.Application.OpenForms))
+                {
+                    if (form is global::Programmatic_VB.NET.DB_Import_Form)
+                    {
+                        form.Close();
+                        e.Cancel = e.Cancel || !form.IsDisposed;
+                    }
+                }
+            }
+            base.OnClosing(e);
         }
 
         internal virtual System.Windows.Forms.CheckBox checkBox1
