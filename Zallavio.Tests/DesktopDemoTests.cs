@@ -128,6 +128,7 @@ namespace Zallavio.Tests
             Form box = null;
             WaitFor(() => (box = OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null, "a message box");
             box.BeginInvoke((Action)box.Close);
+            WaitFor(() => !box.Visible, "the message box to close");
             return Field<string>(box, "msgbox_text");
         }
 
@@ -217,6 +218,20 @@ namespace Zallavio.Tests
                 Assert.Equal("Crawl ended", DesktopDemo.CloseMessageBox());
                 DesktopDemo.WaitFor(() => DesktopDemo.Text(demo.Main, "_knownDocsTB").Contains("tulips"), "the documents");
                 Assert.True(DesktopDemo.Field<Button>(demo.Main, "_indexBT").Enabled);
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(MainWindows))]
+        public void DeleteReportsALockedIndex(Type mainForm)
+        {
+            using (var demo = new DesktopDemo(mainForm: mainForm))
+            {
+                File.WriteAllText(Path.Combine(demo.Index.IndexDirectory, "write.lock"), ""); // as another program's open index leaves it
+                DesktopDemo.Click(demo.Main, "_deleteIndexBT");
+                Assert.StartsWith("An error occurred: The index in ", DesktopDemo.CloseMessageBox());
+                Assert.Equal("Delete", DesktopDemo.Text(demo.Main, "_deleteIndexBT"));
+                Assert.StartsWith("An error occurred: The index in ", DesktopDemo.CloseMessageBox()); // the list's refresh
             }
         }
 

@@ -165,27 +165,39 @@ namespace Programmatic_VB.NET
 		public void RunDelete()
 		{
 			Configuration.IndexDirectory = indexDir;
+			Zallavio.SearchEngine.Index.DocumentIndex deleteIndexer = null;
+			string message = "Index deleted";
 
-			//Setup index
-			Zallavio.SearchEngine.Index.DocumentIndex deleteIndexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-
-			//Seek out all indexed documents
-			ArrayList docs = deleteIndexer.GetIndexedDocuments();
-
-			//Delete each of them
-			foreach (Zallavio.SearchEngine.Documents.Document doc in docs)
+			try
 			{
-				deleteIndexer.RemoveDocument(doc.Uri.AbsoluteUri);
-			}
+				//Setup index
+				deleteIndexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 
-			deleteIndexer.Close();
+				//Seek out all indexed documents
+				ArrayList docs = deleteIndexer.GetIndexedDocuments();
+
+				//Delete each of them
+				foreach (Zallavio.SearchEngine.Documents.Document doc in docs)
+				{
+					deleteIndexer.RemoveDocument(doc.Uri.AbsoluteUri);
+				}
+			}
+			catch (Exception ex)
+			{
+				message = "An error occurred: " + ex.Message;
+			}
+			finally
+			{
+				if (deleteIndexer != null)
+					deleteIndexer.Close();
+			}
 
 			// Enabled is restored before the text. Both calls are synchronous, so the user sees
 			// both changes before the message box.
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {deleteIndexBT, true});
 			Invoke(new TextUpdater(this.TextUpdate), new object[] {deleteIndexBT, "Delete"});
 
-			System.Windows.Forms.MessageBox.Show("Index deleted");
+			System.Windows.Forms.MessageBox.Show(message);
 
 			//update known documents
 			UpdateKnownDocs();

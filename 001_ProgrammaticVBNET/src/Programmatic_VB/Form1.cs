@@ -192,17 +192,32 @@ namespace Programmatic_VB.NET.Programmatic_VB
         public void RunDelete()
         {
             Configuration.IndexDirectory = indexDir;
-            Zallavio.SearchEngine.Index.DocumentIndex index = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Collections.ArrayList docs = index.GetIndexedDocuments();
-            foreach (Zallavio.SearchEngine.Documents.Document d in docs)
+            Zallavio.SearchEngine.Index.DocumentIndex index = null;
+            string message = "Index deleted";
+            try
             {
-                index.RemoveDocument(d.Uri.AbsoluteUri);
+                index = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+                System.Collections.ArrayList docs = index.GetIndexedDocuments();
+                foreach (Zallavio.SearchEngine.Documents.Document d in docs)
+                {
+                    index.RemoveDocument(d.Uri.AbsoluteUri);
+                }
             }
-            index.Close();
+            catch (System.Exception ex)
+            {
+                message = "An error occurred: " + ex.Message;
+            }
+            finally
+            {
+                if (index != null)
+                {
+                    index.Close();
+                }
+            }
             // Restores the button through Invoke because this method runs on a worker thread.
             Invoke(new ControlEnabler(ControlEnable), new object[] { deleteIndexBT, true });
             Invoke(new TextUpdater(TextUpdate), new object[] { deleteIndexBT, "Delete" });
-            System.Windows.Forms.MessageBox.Show("Index deleted");
+            System.Windows.Forms.MessageBox.Show(message);
             UpdateKnownDocs();
         }
 
