@@ -620,7 +620,8 @@ namespace Programmatic_VB.NET
                 {
                     this.importer = new DocumentIndex(this.Configuration);
                 }
-                IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(type, this.DataLocation, this.Query, this.UniqueColumn, this.ResultURL);
+                string[] fields = (string[])this.Invoke(new Func<string[]>(() => new string[] { this.DataLocation, this.Query, this.UniqueColumn, this.ResultURL }));
+                IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(type, fields[0], fields[1], fields[2], fields[3]);
                 list = this.importer.Import(record);
             }
             catch (Exception exception)

@@ -84,7 +84,7 @@ namespace Programmatic_VB.NET
 			//try to index any web pages accessible from crawlURLTB
 			try
 			{
-				indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord(crawlURLTB.Text));
+				indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord((string)Invoke(new Func<string>(() => crawlURLTB.Text))));
 			}
 			catch (Exception ex)
 			{

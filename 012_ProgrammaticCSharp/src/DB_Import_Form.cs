@@ -265,7 +265,8 @@ namespace Programmatic_CSharp
 				}
 
                 //Create the source of data to import (databases, xml, web, etc)
-				IndexableSourceRecord dbRecord = IndexableSourceRecordFactory.CreateRecord(type, DataLocation, Query, UniqueColumn, ResultURL);
+				string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { DataLocation, Query, UniqueColumn, ResultURL }));
+				IndexableSourceRecord dbRecord = IndexableSourceRecordFactory.CreateRecord(type, fields[0], fields[1], fields[2], fields[3]);
 
 				// Start the import
 				data = importer.Import(dbRecord);

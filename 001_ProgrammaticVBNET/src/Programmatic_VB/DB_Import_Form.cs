@@ -265,7 +265,8 @@ public class DB_Import_Form : System.Windows.Forms.Form
             {
                 importer = new DocumentIndex(Configuration);
             }
-            IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, DataLocation, Query, UniqueColumn, ResultURL);
+            string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { DataLocation, Query, UniqueColumn, ResultURL }));
+            IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, fields[0], fields[1], fields[2], fields[3]);
             dataResults = importer.Import(recordsProvider);
         }
         catch (System.Exception ex2)

@@ -125,7 +125,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             crawlerFinished = false;
             try
             {
-                indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord(crawlURLTB.Text));
+                indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord((string)Invoke(new System.Func<string>(() => crawlURLTB.Text))));
             }
             catch (System.Exception ex)
             {
