@@ -511,6 +511,8 @@ namespace Programmatic_VB.NET
             this.importBT.Text = "Importing...";
             this.closeBT.Enabled = false;
             this.importBT.Enabled = false;
+            // Reset before either thread starts, so the updater polls until this import ends.
+            this.importEnded = false;
             ThreadStart start = new ThreadStart(this.DoImport);
             Thread thread = new Thread(start);
             thread.Start();
@@ -610,9 +612,6 @@ namespace Programmatic_VB.NET
             string message = "";
             ArrayList list = null;
             bool failed = false;
-            // Reset here as well as in the constructor, so the flag is false while this import
-            // runs.
-            this.importEnded = false;
             try
             {
                 SourceType type = this.GetEnumTypeFromString(this._type);

@@ -58,6 +58,7 @@ namespace Programmatic_VB.NET
 			// The indexer field is shared. RunCrawl, RunCrawlUpdater and stopCrawlBT_Click all use
 			// this instance; Optimize stays disabled until the crawl ends.
 			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+			crawlerFinished = false;
 
 			//start the crawler
 			Thread RunCrawlThread = new Thread(RunCrawl);
@@ -79,8 +80,6 @@ namespace Programmatic_VB.NET
 		/// </summary>
 		public void RunCrawl()
 		{
-			crawlerFinished = false;
-
 			//try to index any web pages accessible from crawlURLTB
 			try
 			{
@@ -207,6 +206,8 @@ namespace Programmatic_VB.NET
 		{
 			Configuration.IndexDirectory = indexDir;
 			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+			// Reset before either thread starts, so the updater polls until this optimize ends.
+			OptimizerFinished = false;
 
 			//start the index optimizer
 			Thread RunOptimizeThread = new Thread(RunOptimize);
@@ -221,9 +222,6 @@ namespace Programmatic_VB.NET
 
 		public void RunOptimize()
 		{
-			// Set at the start of this worker thread; the updater thread stops once it turns true.
-			OptimizerFinished = false;
-
 			try
 			{
 				indexer.Optimize();

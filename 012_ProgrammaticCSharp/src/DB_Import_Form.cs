@@ -179,6 +179,8 @@ namespace Programmatic_CSharp
 			// re-enables them.
 			closeBT.Enabled = false;
 			importBT.Enabled = false;
+			// Reset before either thread starts, so the updater polls until this import ends.
+			importEnded = false;
 
 			// Create a new import process
 			Thread importThread = new Thread( new ThreadStart(DoImport));
@@ -254,7 +256,6 @@ namespace Programmatic_CSharp
 			bool exceptionOccured = false;
 			String exMessage = "";
 			ArrayList data = null;
-			importEnded = false;
 
 			try
 			{

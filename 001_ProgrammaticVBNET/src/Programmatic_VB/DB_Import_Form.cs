@@ -160,6 +160,8 @@ public class DB_Import_Form : System.Windows.Forms.Form
         importBT.Text = "Importing...";
         closeBT.Enabled = false;
         importBT.Enabled = false;
+        // Reset before either thread starts, so the updater polls until this import ends.
+        importEnded = false;
         Thread importThread;
         Thread t = new Thread(DoImport);
         t.Start();
@@ -257,7 +259,6 @@ public class DB_Import_Form : System.Windows.Forms.Form
         bool exThrown = false;
         output = "";
         System.Collections.ArrayList dataResults = null;
-        importEnded = false;
         try
         {
             SourceType indexableSourceType = GetEnumTypeFromString(_type);

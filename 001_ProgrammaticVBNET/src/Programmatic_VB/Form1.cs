@@ -107,6 +107,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             // The crawl runs on its own thread so the form stays responsive, and a second thread
             // polls its progress. Optimize stays disabled until the crawl ends, so the indexer
             // field holds this crawl's instance until then.
+            crawlerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunCrawl);
             t.Start();
             newthread = new System.Threading.Thread(RunCrawlUpdater);
@@ -117,12 +118,11 @@ namespace Programmatic_VB.NET.Programmatic_VB
         }
 
         /// <summary>
-        /// Runs on a worker thread. The finished flag is reset first so the updater keeps polling
-        /// until the import ends, whether it completes, is cancelled or fails.
+        /// Runs on a worker thread. The finished flag is reset before it starts, so the updater
+        /// keeps polling until the import ends, whether it completes, is cancelled or fails.
         /// </summary>
         public void RunCrawl()
         {
-            crawlerFinished = false;
             try
             {
                 indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord((string)Invoke(new System.Func<string>(() => crawlURLTB.Text))));
@@ -226,6 +226,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             System.Threading.Thread newthread;
+            OptimizeerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunOptimize);
             t.Start();
             newthread = new System.Threading.Thread(RunOptimizeUpdater);
@@ -241,7 +242,6 @@ namespace Programmatic_VB.NET.Programmatic_VB
         /// </summary>
         public void RunOptimize()
         {
-            OptimizeerFinished = false;
             try
             {
                 indexer.Optimize();
