@@ -42,7 +42,7 @@ namespace Zallavio.Tests
     /// The desktop demo (001) as started from &lt;Folder&gt;/bin: while it runs, the command line
     /// and the working folder of this process point there, so both windows use the index in
     /// &lt;Folder&gt;/IndexDirectory, filled first by a crawl of the given site if any. The main
-    /// window runs on its own UI thread.
+    /// window (the one the exe starts, or its copy in src/Form1) runs on its own UI thread.
     /// </summary>
     sealed class DesktopDemo : IDisposable
     {
@@ -53,9 +53,9 @@ namespace Zallavio.Tests
         readonly string workingFolder = Environment.CurrentDirectory;
         readonly Thread ui;
         public readonly string Folder = Repo.NewTempDir();
-        public readonly MainForm Main;
+        public readonly Form Main;
 
-        public DesktopDemo(string crawl = null)
+        public DesktopDemo(string crawl = null, string binFolder = "bin", Type mainForm = null)
         {
             if (crawl != null)
             {
@@ -63,27 +63,30 @@ namespace Zallavio.Tests
                 index.ImportWebsite(crawl);
                 index.Close();
             }
-            string bin = Directory.CreateDirectory(Path.Combine(Folder, "bin")).FullName;
+            string bin = Directory.CreateDirectory(Path.Combine(Folder, binFolder)).FullName;
             mono_runtime_set_main_args(1, new[] { Path.Combine(bin, "Programmatic_VB.NET.exe") });
             Environment.CurrentDirectory = bin;
             var shown = new ManualResetEvent(false);
-            MainForm main = null;
+            Form main = null;
             ui = new Thread(() =>
             {
-                main = new MainForm();
+                main = (Form)Activator.CreateInstance(mainForm ?? typeof(MainForm));
                 main.Shown += (s, e) => shown.Set();
                 Application.Run(main);
             }) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
+            if (mainForm == typeof(Programmatic_VB.NET.Form1))
+                CloseMessageBox(); // its welcome
             Assert.True(shown.WaitOne(30000), "the main window did not open");
             Main = main;
         }
 
         public Configuration Index => new Configuration { IndexDirectory = Path.Combine(Folder, "IndexDirectory") };
 
+        /// <summary>The control field of that name, or else of that name with a leading underscore.</summary>
         public static T Field<T>(object form, string name) =>
-            (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            (T)(form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) ?? form.GetType().GetField("_" + name, BindingFlags.Instance | BindingFlags.NonPublic)).GetValue(form);
 
         public static string Text(Control form, string field) => (string)form.Invoke((Func<string>)(() => Field<Control>(form, field).Text));
 
@@ -110,10 +113,12 @@ namespace Zallavio.Tests
             }
         }
 
-        public static T OpenForm<T>() where T : Form
+        public static T OpenForm<T>() where T : Form => (T)OpenForm(typeof(T));
+
+        public static Form OpenForm(Type type)
         {
-            T form = null;
-            WaitFor(() => (form = OpenForms().OfType<T>().FirstOrDefault()) != null, typeof(T).Name);
+            Form form = null;
+            WaitFor(() => (form = OpenForms().FirstOrDefault(type.IsInstanceOfType)) != null, type.Name);
             return form;
         }
 
@@ -123,6 +128,7 @@ namespace Zallavio.Tests
             Form box = null;
             WaitFor(() => (box = OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null, "a message box");
             box.BeginInvoke((Action)box.Close);
+            WaitFor(() => !box.Visible, "the message box to close");
             return Field<string>(box, "msgbox_text");
         }
 
@@ -191,32 +197,113 @@ namespace Zallavio.Tests
             }
         }
 
-        [Fact]
-        public void TheImportDialogImportsAnXmlSourceTwice()
+        public static readonly object[][] MainWindows = { new object[] { typeof(MainForm) }, new object[] { typeof(Programmatic_VB.NET.Form1) } };
+
+        [Theory]
+        [MemberData(nameof(MainWindows))]
+        public void WhileACrawlRunsOptimizeAndClosingWaitForIt(Type mainForm)
         {
-            using (var demo = new DesktopDemo())
+            using (var site = CoreIndexTests.Site())
+            using (var demo = new DesktopDemo(mainForm: mainForm))
+            {
+                site.Open.Reset();
+                DesktopDemo.SetText(demo.Main, "_crawlURLTB", site.Url("site/index.html"));
+                DesktopDemo.Click(demo.Main, "_crawlBT");
+                DesktopDemo.WaitFor(() => site.Requested.Count > 0, "the crawl");
+                DesktopDemo.Click(demo.Main, "_indexBT");
+                demo.Main.Invoke((Action)demo.Main.Close);
+                Assert.False(demo.Main.IsDisposed);
+
+                site.Open.Set();
+                Assert.Equal("Crawl ended", DesktopDemo.CloseMessageBox());
+                DesktopDemo.WaitFor(() => DesktopDemo.Text(demo.Main, "_knownDocsTB").Contains("tulips"), "the documents");
+                Assert.True(DesktopDemo.Field<Button>(demo.Main, "_indexBT").Enabled);
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(MainWindows))]
+        public void DeleteReportsALockedIndex(Type mainForm)
+        {
+            using (var demo = new DesktopDemo(mainForm: mainForm))
+            {
+                File.WriteAllText(Path.Combine(demo.Index.IndexDirectory, "write.lock"), ""); // as another program's open index leaves it
+                DesktopDemo.Click(demo.Main, "_deleteIndexBT");
+                Assert.StartsWith("An error occurred: The index in ", DesktopDemo.CloseMessageBox());
+                Assert.Equal("Delete", DesktopDemo.Text(demo.Main, "_deleteIndexBT"));
+                Assert.StartsWith("An error occurred: The index in ", DesktopDemo.CloseMessageBox()); // the list's refresh
+            }
+        }
+
+        /// <summary>The dialog that the main window opens, and its two copies (the C# one looks two folders up for the index).</summary>
+        public static readonly object[][] ImportDialogs =
+        {
+            new object[] { typeof(ImportForm), "bin" },
+            new object[] { typeof(Programmatic_VB.NET.Programmatic_VB.DB_Import_Form), "bin" },
+            new object[] { typeof(Programmatic_CSharp.DB_Import_Form), "bin/Debug" }
+        };
+
+        static Form OpenImportDialog(DesktopDemo demo, Type type)
+        {
+            if (type == typeof(ImportForm))
+                DesktopDemo.Click(demo.Main, "_launchDBBT");
+            else
+                demo.Main.Invoke((Action)(() => ((Form)Activator.CreateInstance(type)).Show()));
+            return DesktopDemo.OpenForm(type);
+        }
+
+        [Theory]
+        [MemberData(nameof(ImportDialogs))]
+        public void TheImportDialogImportsAnXmlSourceTwice(Type type, string binFolder)
+        {
+            using (var demo = new DesktopDemo(binFolder: binFolder))
             {
                 string xml = Path.Combine(demo.Folder, "plants.xml");
                 File.WriteAllText(xml, "<Plants><Plant><Name>Rose</Name><Code>r1</Code></Plant><Plant><Name>Tulip</Name><Code>t1</Code></Plant></Plants>");
-                DesktopDemo.Click(demo.Main, "_launchDBBT");
-                var dialog = DesktopDemo.OpenForm<ImportForm>();
-                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "_typeList").SelectedItem = "XML"));
+                var dialog = OpenImportDialog(demo, type);
+                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "typeList").SelectedItem = "XML"));
                 DesktopDemo.SetText(dialog, "locationTB", xml);
                 DesktopDemo.SetText(dialog, "queryTB", "Plant");
-                DesktopDemo.SetText(dialog, "_uniqueFieldTB", "Code");
+                DesktopDemo.SetText(dialog, "uniqueFieldTB", "Code");
                 for (int i = 0; i < 2; i++)
                 {
-                    DesktopDemo.Click(dialog, "_importBT");
-                    DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "_importBT") == "Import", "the end of the import");
+                    DesktopDemo.Click(dialog, "importBT");
+                    DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "importBT") == "Import", "the end of the import");
                     Assert.Equal("Number of imported records: 2", DesktopDemo.Text(dialog, "recordsImportedLabel"));
                 }
                 Thread.Sleep(1100); // the dialog's progress threads look once a second whether the import ended
-                DesktopDemo.Click(dialog, "_closeBT");
+                DesktopDemo.Click(dialog, "closeBT");
 
                 var index = new DocumentIndex(demo.Index);
                 Assert.Equal(new[] { "http://localhost/recordViewer.aspx?key=r1&keyField=Code", "http://localhost/recordViewer.aspx?key=t1&keyField=Code" },
                     index.GetIndexedDocuments().Cast<SearchEngine.Documents.Document>().Select(d => d.Uri.AbsoluteUri).OrderBy(u => u));
                 index.Close();
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(ImportDialogs))]
+        public void TheImportDialogStaysOpenWhileItImports(Type type, string binFolder)
+        {
+            using (var site = CoreIndexTests.Site())
+            using (var demo = new DesktopDemo(binFolder: binFolder))
+            {
+                site.Open.Reset();
+                var dialog = OpenImportDialog(demo, type);
+                dialog.Invoke((Action)(() => DesktopDemo.Field<ComboBox>(dialog, "typeList").SelectedItem = "WebCrawl"));
+                DesktopDemo.SetText(dialog, "locationTB", site.Url("site/index.html"));
+                DesktopDemo.Click(dialog, "importBT");
+                DesktopDemo.WaitFor(() => site.Requested.Count > 0, "the crawl");
+                dialog.Invoke((Action)dialog.Close);
+                if (type == typeof(ImportForm)) // the dialog that the main window opens keeps it open too
+                    demo.Main.Invoke((Action)demo.Main.Close);
+                Assert.False(dialog.IsDisposed);
+                Assert.False(demo.Main.IsDisposed);
+
+                site.Open.Set();
+                DesktopDemo.WaitFor(() => DesktopDemo.Text(dialog, "importBT") == "Import", "the end of the import");
+                Assert.Equal("Number of imported records: 4", DesktopDemo.Text(dialog, "recordsImportedLabel"));
+                Thread.Sleep(1100); // the dialog's progress threads look once a second whether the import ended
             }
         }
 

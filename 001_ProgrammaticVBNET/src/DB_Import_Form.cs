@@ -448,11 +448,16 @@ namespace Programmatic_VB.NET
         }
 
         /// <summary>
-        /// Closes the index if it is still open, before the form closes.
+        /// Keeps the form open while an import runs (the Close button is disabled then), and
+        /// otherwise closes the index if it is still open, before the form closes.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (((this.importer != null) & !this.importer.IsClosed))
+            if (!this.closeBT.Enabled)
+            {
+                e.Cancel = true;
+            }
+            else if (((this.importer != null) && !this.importer.IsClosed))
             {
                 this.importer.Close();
             }
@@ -506,6 +511,8 @@ namespace Programmatic_VB.NET
             this.importBT.Text = "Importing...";
             this.closeBT.Enabled = false;
             this.importBT.Enabled = false;
+            // Reset before either thread starts, so the updater polls until this import ends.
+            this.importEnded = false;
             ThreadStart start = new ThreadStart(this.DoImport);
             Thread thread = new Thread(start);
             thread.Start();
@@ -605,9 +612,6 @@ namespace Programmatic_VB.NET
             string message = "";
             ArrayList list = null;
             bool failed = false;
-            // Reset here as well as in the constructor, so the flag is false while this import
-            // runs.
-            this.importEnded = false;
             try
             {
                 SourceType type = this.GetEnumTypeFromString(this._type);
@@ -615,7 +619,8 @@ namespace Programmatic_VB.NET
                 {
                     this.importer = new DocumentIndex(this.Configuration);
                 }
-                IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(type, this.DataLocation, this.Query, this.UniqueColumn, this.ResultURL);
+                string[] fields = (string[])this.Invoke(new Func<string[]>(() => new string[] { this.DataLocation, this.Query, this.UniqueColumn, this.ResultURL }));
+                IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(type, fields[0], fields[1], fields[2], fields[3]);
                 list = this.importer.Import(record);
             }
             catch (Exception exception)

@@ -56,8 +56,9 @@ namespace Programmatic_VB.NET
 			// each index opened here points at the same folder.
 			Configuration.IndexDirectory = indexDir;
 			// The indexer field is shared. RunCrawl, RunCrawlUpdater and stopCrawlBT_Click all use
-			// this instance, and UpdateKnownDocs later replaces it.
+			// this instance; Optimize stays disabled until the crawl ends.
 			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+			crawlerFinished = false;
 
 			//start the crawler
 			Thread RunCrawlThread = new Thread(RunCrawl);
@@ -70,6 +71,7 @@ namespace Programmatic_VB.NET
 			//make buttons appropriately enabled
 			stopCrawlBT.Enabled = true;
 			crawlBT.Enabled = false;
+			indexBT.Enabled = false;
 		}
 
 		/// <summary>
@@ -78,12 +80,10 @@ namespace Programmatic_VB.NET
 		/// </summary>
 		public void RunCrawl()
 		{
-			crawlerFinished = false;
-
 			//try to index any web pages accessible from crawlURLTB
 			try
 			{
-				indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord(crawlURLTB.Text));
+				indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord((string)Invoke(new Func<string>(() => crawlURLTB.Text))));
 			}
 			catch (Exception ex)
 			{
@@ -101,6 +101,7 @@ namespace Programmatic_VB.NET
 			//set crawl buttons correctly
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {stopCrawlBT, false});
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {crawlBT, true});
+			Invoke(new ControlEnabler(this.ControlEnable), new object[] {indexBT, true});
 
 			//alert that crawl has finished
 			System.Windows.Forms.MessageBox.Show("Crawl ended");
@@ -163,27 +164,39 @@ namespace Programmatic_VB.NET
 		public void RunDelete()
 		{
 			Configuration.IndexDirectory = indexDir;
+			Zallavio.SearchEngine.Index.DocumentIndex deleteIndexer = null;
+			string message = "Index deleted";
 
-			//Setup index
-			Zallavio.SearchEngine.Index.DocumentIndex deleteIndexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-
-			//Seek out all indexed documents
-			ArrayList docs = deleteIndexer.GetIndexedDocuments();
-
-			//Delete each of them
-			foreach (Zallavio.SearchEngine.Documents.Document doc in docs)
+			try
 			{
-				deleteIndexer.RemoveDocument(doc.Uri.AbsoluteUri);
-			}
+				//Setup index
+				deleteIndexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 
-			deleteIndexer.Close();
+				//Seek out all indexed documents
+				ArrayList docs = deleteIndexer.GetIndexedDocuments();
+
+				//Delete each of them
+				foreach (Zallavio.SearchEngine.Documents.Document doc in docs)
+				{
+					deleteIndexer.RemoveDocument(doc.Uri.AbsoluteUri);
+				}
+			}
+			catch (Exception ex)
+			{
+				message = "An error occurred: " + ex.Message;
+			}
+			finally
+			{
+				if (deleteIndexer != null)
+					deleteIndexer.Close();
+			}
 
 			// Enabled is restored before the text. Both calls are synchronous, so the user sees
 			// both changes before the message box.
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {deleteIndexBT, true});
 			Invoke(new TextUpdater(this.TextUpdate), new object[] {deleteIndexBT, "Delete"});
 
-			System.Windows.Forms.MessageBox.Show("Index deleted");
+			System.Windows.Forms.MessageBox.Show(message);
 
 			//update known documents
 			UpdateKnownDocs();
@@ -193,6 +206,8 @@ namespace Programmatic_VB.NET
 		{
 			Configuration.IndexDirectory = indexDir;
 			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+			// Reset before either thread starts, so the updater polls until this optimize ends.
+			OptimizerFinished = false;
 
 			//start the index optimizer
 			Thread RunOptimizeThread = new Thread(RunOptimize);
@@ -201,13 +216,12 @@ namespace Programmatic_VB.NET
 			//start the optimize updater
 			Thread RunOptimizeUpdaterThread = new Thread(RunOptimizeUpdater);
 			RunOptimizeUpdaterThread.Start();
+			indexBT.Enabled = false;
+			crawlBT.Enabled = false;
 		}
 
 		public void RunOptimize()
 		{
-			// Set at the start of this worker thread; the updater thread stops once it turns true.
-			OptimizerFinished = false;
-
 			try
 			{
 				indexer.Optimize();
@@ -224,6 +238,7 @@ namespace Programmatic_VB.NET
 
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {stopCrawlBT, false});
 			Invoke(new ControlEnabler(this.ControlEnable), new object[] {indexBT, true});
+			Invoke(new ControlEnabler(this.ControlEnable), new object[] {crawlBT, true});
 
 			System.Windows.Forms.MessageBox.Show("Optimize ended");
 
@@ -316,10 +331,10 @@ namespace Programmatic_VB.NET
 		public void UpdateKnownDocs()
 		{
 			Configuration.IndexDirectory = indexDir;
-			// This replaces the shared indexer field with a new instance.
-			indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 			try
 			{
+				// Its own instance, so the shared indexer field of a running crawl or optimize stays.
+				Zallavio.SearchEngine.Index.DocumentIndex indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
 				string results = "";
 
 				ArrayList docs = indexer.GetIndexedDocuments();
@@ -370,6 +385,29 @@ namespace Programmatic_VB.NET
             }
             base.Dispose(disposing);
         }//Dispose
+
+		/// <summary>
+		/// The window stays open while a crawl, optimize or delete runs, since its threads still
+		/// write to it; they release the index when they end. Otherwise the import dialogs close
+		/// first, and one that is importing keeps this window open too.
+		/// </summary>
+		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			if (!crawlBT.Enabled || !indexBT.Enabled || !deleteIndexBT.Enabled)
+				e.Cancel = true;
+			else
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+				{
+					if (form is DB_Import_Form)
+					{
+						form.Close();
+						e.Cancel = e.Cancel || !form.IsDisposed;
+					}
+				}
+			}
+			base.OnClosing(e);
+		}
 
 		/// <summary>
 		/// Replacing the control moves the CheckedChanged handler from the old instance to the new

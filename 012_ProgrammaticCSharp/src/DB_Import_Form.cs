@@ -179,6 +179,8 @@ namespace Programmatic_CSharp
 			// re-enables them.
 			closeBT.Enabled = false;
 			importBT.Enabled = false;
+			// Reset before either thread starts, so the updater polls until this import ends.
+			importEnded = false;
 
 			// Create a new import process
 			Thread importThread = new Thread( new ThreadStart(DoImport));
@@ -254,14 +256,18 @@ namespace Programmatic_CSharp
 			bool exceptionOccured = false;
 			String exMessage = "";
 			ArrayList data = null;
-			importEnded = false;
 
 			try
 			{
                 SourceType type = GetEnumTypeFromString(_type);
+				if (importer.IsClosed)
+				{
+					importer = new DocumentIndex(Configuration);
+				}
 
                 //Create the source of data to import (databases, xml, web, etc)
-				IndexableSourceRecord dbRecord = IndexableSourceRecordFactory.CreateRecord(type, DataLocation, Query, UniqueColumn, ResultURL);
+				string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { DataLocation, Query, UniqueColumn, ResultURL }));
+				IndexableSourceRecord dbRecord = IndexableSourceRecordFactory.CreateRecord(type, fields[0], fields[1], fields[2], fields[3]);
 
 				// Start the import
 				data = importer.Import(dbRecord);
@@ -300,6 +306,16 @@ namespace Programmatic_CSharp
 		private void closeBT_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
+		}
+
+		/// <summary>
+		/// Keeps the form open while an import runs, as the disabled Close button does.
+		/// </summary>
+		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			if (!closeBT.Enabled)
+				e.Cancel = true;
+			base.OnClosing(e);
 		}
 
 		#endregion

@@ -160,6 +160,8 @@ public class DB_Import_Form : System.Windows.Forms.Form
         importBT.Text = "Importing...";
         closeBT.Enabled = false;
         importBT.Enabled = false;
+        // Reset before either thread starts, so the updater polls until this import ends.
+        importEnded = false;
         Thread importThread;
         Thread t = new Thread(DoImport);
         t.Start();
@@ -257,11 +259,15 @@ public class DB_Import_Form : System.Windows.Forms.Form
         bool exThrown = false;
         output = "";
         System.Collections.ArrayList dataResults = null;
-        importEnded = false;
         try
         {
             SourceType indexableSourceType = GetEnumTypeFromString(_type);
-            IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, DataLocation, Query, UniqueColumn, ResultURL);
+            if (importer.IsClosed)
+            {
+                importer = new DocumentIndex(Configuration);
+            }
+            string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { DataLocation, Query, UniqueColumn, ResultURL }));
+            IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, fields[0], fields[1], fields[2], fields[3]);
             dataResults = importer.Import(recordsProvider);
         }
         catch (System.Exception ex2)
@@ -329,6 +335,18 @@ public class DB_Import_Form : System.Windows.Forms.Form
     private void closeBT_Click(object sender, System.EventArgs e)
     {
         Close();
+    }
+
+    /// <summary>
+    /// Keeps the form open while an import runs, as the disabled Close button does.
+    /// </summary>
+    protected override void OnClosing(CancelEventArgs e)
+    {
+        if (!closeBT.Enabled)
+        {
+            e.Cancel = true;
+        }
+        base.OnClosing(e);
     }
 
     /// <summary>

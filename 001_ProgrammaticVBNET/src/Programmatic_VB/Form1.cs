@@ -105,26 +105,27 @@ namespace Programmatic_VB.NET.Programmatic_VB
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             System.Threading.Thread newthread;
             // The crawl runs on its own thread so the form stays responsive, and a second thread
-            // polls its progress. The stop button can cancel only while the indexer field still
-            // refers to this crawl's instance.
+            // polls its progress. Optimize stays disabled until the crawl ends, so the indexer
+            // field holds this crawl's instance until then.
+            crawlerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunCrawl);
             t.Start();
             newthread = new System.Threading.Thread(RunCrawlUpdater);
             newthread.Start();
             stopCrawlBT.Enabled = true;
             crawlBT.Enabled = false;
+            indexBT.Enabled = false;
         }
 
         /// <summary>
-        /// Runs on a worker thread. The finished flag is reset first so the updater keeps polling
-        /// until the import ends, whether it completes, is cancelled or fails.
+        /// Runs on a worker thread. The finished flag is reset before it starts, so the updater
+        /// keeps polling until the import ends, whether it completes, is cancelled or fails.
         /// </summary>
         public void RunCrawl()
         {
-            crawlerFinished = false;
             try
             {
-                indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord(crawlURLTB.Text));
+                indexer.Import(new Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.WebsiteBasedIndexableSourceRecord((string)Invoke(new System.Func<string>(() => crawlURLTB.Text))));
             }
             catch (System.Exception ex)
             {
@@ -141,6 +142,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             // rather than setting the properties from this thread.
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopCrawlBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
+            Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
             System.Windows.Forms.MessageBox.Show("Crawl ended");
             // Reopens the index to refresh the document list after the crawl has closed it.
             UpdateKnownDocs();
@@ -190,17 +192,32 @@ namespace Programmatic_VB.NET.Programmatic_VB
         public void RunDelete()
         {
             Configuration.IndexDirectory = indexDir;
-            Zallavio.SearchEngine.Index.DocumentIndex index = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Collections.ArrayList docs = index.GetIndexedDocuments();
-            foreach (Zallavio.SearchEngine.Documents.Document d in docs)
+            Zallavio.SearchEngine.Index.DocumentIndex index = null;
+            string message = "Index deleted";
+            try
             {
-                index.RemoveDocument(d.Uri.AbsoluteUri);
+                index = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
+                System.Collections.ArrayList docs = index.GetIndexedDocuments();
+                foreach (Zallavio.SearchEngine.Documents.Document d in docs)
+                {
+                    index.RemoveDocument(d.Uri.AbsoluteUri);
+                }
             }
-            index.Close();
+            catch (System.Exception ex)
+            {
+                message = "An error occurred: " + ex.Message;
+            }
+            finally
+            {
+                if (index != null)
+                {
+                    index.Close();
+                }
+            }
             // Restores the button through Invoke because this method runs on a worker thread.
             Invoke(new ControlEnabler(ControlEnable), new object[] { deleteIndexBT, true });
             Invoke(new TextUpdater(TextUpdate), new object[] { deleteIndexBT, "Delete" });
-            System.Windows.Forms.MessageBox.Show("Index deleted");
+            System.Windows.Forms.MessageBox.Show(message);
             UpdateKnownDocs();
         }
 
@@ -209,12 +226,14 @@ namespace Programmatic_VB.NET.Programmatic_VB
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             System.Threading.Thread newthread;
+            OptimizeerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunOptimize);
             t.Start();
             newthread = new System.Threading.Thread(RunOptimizeUpdater);
             newthread.Start();
             stopOptimizeBT.Enabled = true;
             indexBT.Enabled = false;
+            crawlBT.Enabled = false;
         }
 
         /// <summary>
@@ -223,7 +242,6 @@ namespace Programmatic_VB.NET.Programmatic_VB
         /// </summary>
         public void RunOptimize()
         {
-            OptimizeerFinished = false;
             try
             {
                 indexer.Optimize();
@@ -236,6 +254,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             OptimizeerFinished = true;
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopOptimizeBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
+            Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
             System.Windows.Forms.MessageBox.Show("Optimize ended");
         }
 
@@ -329,9 +348,9 @@ namespace Programmatic_VB.NET.Programmatic_VB
         public void UpdateKnownDocs()
         {
             Configuration.IndexDirectory = indexDir;
-            indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             try
             {
+                Zallavio.SearchEngine.Index.DocumentIndex indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
                 string text;
                 text = "";
                 System.Collections.ArrayList docs = indexer.GetIndexedDocuments();
@@ -384,6 +403,31 @@ namespace Programmatic_VB.NET.Programmatic_VB
                 }
             }
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// The window stays open while a crawl, optimize or delete runs, since its threads still
+        /// write to it; they release the index when they end. Otherwise the import dialogs close
+        /// first, and one that is importing keeps this window open too.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            if (!crawlBT.Enabled || !indexBT.Enabled || !deleteIndexBT.Enabled)
+            {
+                e.Cancel = true;
+            }
+            else
+            {
+                foreach (System.Windows.Forms.Form form in new System.Collections.ArrayList(System.Windows.Forms.Application.OpenForms))
+                {
+                    if (form is global::Programmatic_VB.NET.DB_Import_Form)
+                    {
+                        form.Close();
+                        e.Cancel = e.Cancel || !form.IsDisposed;
+                    }
+                }
+            }
+            base.OnClosing(e);
         }
 
         internal virtual System.Windows.Forms.CheckBox checkBox1
