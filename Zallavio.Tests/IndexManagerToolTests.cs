@@ -20,6 +20,8 @@ namespace Zallavio.Tests
     /// <summary>
     /// The Index Manager Tool's Locations tab, in a window over an IndexModel on a crawled index.
     /// Each test runs again in a child test run under xvfb-run, so this process opens no display.
+    /// The server runs with -noreset: a reset after an early short connection ends refused the
+    /// window's connection now and then.
     /// </summary>
     public class IndexManagerToolTests
     {
@@ -33,7 +35,7 @@ namespace Zallavio.Tests
                     test(tool);
                 return;
             }
-            var start = new ProcessStartInfo("xvfb-run", "-a -s \"-screen 0 1280x1024x24\" mono \"" + Environment.GetCommandLineArgs()[0] + "\" \""
+            var start = new ProcessStartInfo("xvfb-run", "-a -s \"-screen 0 1280x1024x24 -noreset\" mono \"" + Environment.GetCommandLineArgs()[0] + "\" \""
                 + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Zallavio.Tests.dll") + "\" -method " + typeof(IndexManagerToolTests).FullName + "." + name + " -noshadow -nologo")
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables[ChildVariable] = name;
