@@ -21,7 +21,8 @@ namespace Zallavio.Tests
     /// The Index Manager Tool's Locations tab, in a window over an IndexModel on a crawled index.
     /// Each test runs again in a child test run under xvfb-run, so this process opens no display.
     /// The server runs with -noreset: a reset after an early short connection ends refused the
-    /// window's connection now and then.
+    /// window's connection now and then. Mono now and then hangs unloading the child's test domain
+    /// after the child has reported; timeout ends it then (exit code 137), and its report decides.
     /// </summary>
     public class IndexManagerToolTests
     {
@@ -35,7 +36,7 @@ namespace Zallavio.Tests
                     test(tool);
                 return;
             }
-            var start = new ProcessStartInfo("xvfb-run", "-a -s \"-screen 0 1280x1024x24 -noreset\" mono \"" + Environment.GetCommandLineArgs()[0] + "\" \""
+            var start = new ProcessStartInfo("xvfb-run", "-a -s \"-screen 0 1280x1024x24 -noreset\" timeout -s KILL 60 mono \"" + Environment.GetCommandLineArgs()[0] + "\" \""
                 + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Zallavio.Tests.dll") + "\" -method " + typeof(IndexManagerToolTests).FullName + "." + name + " -noshadow -nologo")
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables[ChildVariable] = name;
@@ -44,7 +45,7 @@ namespace Zallavio.Tests
                 var error = child.StandardError.ReadToEndAsync();
                 string output = child.StandardOutput.ReadToEnd();
                 child.WaitForExit();
-                Assert.True(child.ExitCode == 0, output + error.Result);
+                Assert.True(child.ExitCode == 0 || child.ExitCode == 137, output + error.Result);
                 Assert.Contains("Total: 1, Errors: 0, Failed: 0, Skipped: 0", output);
             }
         }
