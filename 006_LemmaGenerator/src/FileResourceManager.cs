@@ -38,9 +38,9 @@ internal class FileResourceManager:IResMan
                 {
                     // Splits at the first colon. Lines without one are skipped, and a repeated
                     // word keeps its last value.
-                    int equalSign = current.IndexOf(':');
-                    if (equalSign > -1)
-                        lemmas[current.Substring(0, equalSign)] = current.Substring(equalSign + 1);
+                    int colon = current.IndexOf(':');
+                    if (colon > -1)
+                        lemmas[current.Substring(0, colon)] = current.Substring(colon + 1);
                 }
             }
         }
