@@ -61,14 +61,14 @@ namespace Zallavio.SearchEngine
             {
                 // For AfterMakingPaperToIndex, Data is taken as an object array with the document
                 // at index 0 and its link list at index 1.
-                Documents.Document d = (e.ActionData.Data as object[])[0] as Documents.Document;
-                ArrayList Links = (e.ActionData.Data as object[])[1] as ArrayList;
+                Documents.Document doc = (e.ActionData.Data as object[])[0] as Documents.Document;
+                ArrayList links = (e.ActionData.Data as object[])[1] as ArrayList;
                 sw.WriteLine("##################################################################");
-                sw.WriteLine(d.Uri.AbsoluteUri);
+                sw.WriteLine(doc.Uri.AbsoluteUri);
                 sw.WriteLine("------------------------------------------------------------------");
                 // Every item in the list is cast to Uri, so any other item type throws here.
-                foreach(Uri Link in Links)
-                    sw.WriteLine(Link.AbsoluteUri);
+                foreach(Uri link in links)
+                    sw.WriteLine(link.AbsoluteUri);
                 // Flushing after each page keeps the file complete up to the last indexed page
                 // even if the crawl stops early.
                 sw.Flush();
