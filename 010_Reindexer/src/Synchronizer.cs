@@ -36,18 +36,18 @@ namespace Reindexer
             string[] localFiles = Directory.GetFiles(indexDirectory);
             logger.Log(remoteFiles.Length + " files remotely and " + localFiles.Length + " locally - comparing...");            
             
-            bool foundMissingFile = true;                        
+            bool foundLocally = true;                        
             foreach (string remoteFile in remoteFiles)
             {
-                foundMissingFile = false;
+                foundLocally = false;
                 foreach (string localFile in localFiles)
                 {
                     if (Path.GetFileName(localFile) == remoteFile)
                     {
-                        foundMissingFile = true;
+                        foundLocally = true;
                     }
                 }
-                if (!foundMissingFile)
+                if (!foundLocally)
                 {
                     logger.Log(remoteFile + " is not present locally.");
                     break;
@@ -56,8 +56,8 @@ namespace Reindexer
             haveCheckedInit = true;
             // When everything is present locally, only the XML files are fetched again. Otherwise
             // everything is downloaded.
-            needFullDownload = !foundMissingFile;
-            return foundMissingFile;
+            needFullDownload = !foundLocally;
+            return foundLocally;
         }
 
         public bool Synch()
