@@ -89,7 +89,7 @@ namespace Reindexer
 
         /// <summary>
         /// Slices are remote files whose name without its extension parses as an int, for example
-        /// "12.dat". Other index files are excluded.
+        /// "12.cfs". Other index files are excluded.
         /// </summary>
         public string[] GetExistingSlices()
         {
