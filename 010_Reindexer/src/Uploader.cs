@@ -46,8 +46,7 @@ namespace Reindexer
                 {
                     result = reader.ReadToEnd();
                 }
-                string[] files = result.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                return files;
+                return result.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             }
             catch (Exception e)
             {
