@@ -55,7 +55,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
 
         private System.Windows.Forms.Button _stopCrawlBT;
 
-        private bool OptimizeerFinished;
+        private bool OptimizerFinished;
 
         private System.Windows.Forms.Label _label4;
 
@@ -226,7 +226,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
             System.Threading.Thread newthread;
-            OptimizeerFinished = false;
+            OptimizerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunOptimize);
             t.Start();
             newthread = new System.Threading.Thread(RunOptimizeUpdater);
@@ -251,7 +251,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             {
                 System.Windows.Forms.MessageBox.Show("An error occurred: " + ex.Message);
             }
-            OptimizeerFinished = true;
+            OptimizerFinished = true;
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopOptimizeBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
             Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
@@ -265,7 +265,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
         /// </summary>
         public void RunOptimizeUpdater()
         {
-            while (!OptimizeerFinished)
+            while (!OptimizerFinished)
             {
                 System.Threading.Thread.Sleep(100);
                 if (indexer.OptimizeProgress < 100)
