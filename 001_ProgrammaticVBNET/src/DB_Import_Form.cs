@@ -514,11 +514,11 @@ namespace Programmatic_VB.NET
             // Reset before either thread starts, so the updater polls until this import ends.
             this.importEnded = false;
             ThreadStart start = new ThreadStart(this.DoImport);
-            Thread thread = new Thread(start);
-            thread.Start();
+            Thread importThread = new Thread(start);
+            importThread.Start();
             ThreadStart start2 = new ThreadStart(this.ImportUpdater);
-            Thread thread2 = new Thread(start2);
-            thread2.Start();
+            Thread updaterThread = new Thread(start2);
+            updaterThread.Start();
         }
 
         /// <summary>

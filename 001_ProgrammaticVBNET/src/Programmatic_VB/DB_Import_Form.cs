@@ -162,11 +162,11 @@ public class DB_Import_Form : System.Windows.Forms.Form
         importBT.Enabled = false;
         // Reset before either thread starts, so the updater polls until this import ends.
         importEnded = false;
-        Thread importThread;
-        Thread t = new Thread(DoImport);
-        t.Start();
-        importThread = new Thread(ImportUpdater);
+        Thread updaterThread;
+        Thread importThread = new Thread(DoImport);
         importThread.Start();
+        updaterThread = new Thread(ImportUpdater);
+        updaterThread.Start();
     }
 
     /// <summary>

@@ -103,15 +103,15 @@ namespace Programmatic_VB.NET.Programmatic_VB
         {
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Threading.Thread newthread;
+            System.Threading.Thread updaterThread;
             // The crawl runs on its own thread so the form stays responsive, and a second thread
             // polls its progress. Optimize stays disabled until the crawl ends, so the indexer
             // field holds this crawl's instance until then.
             crawlerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunCrawl);
             t.Start();
-            newthread = new System.Threading.Thread(RunCrawlUpdater);
-            newthread.Start();
+            updaterThread = new System.Threading.Thread(RunCrawlUpdater);
+            updaterThread.Start();
             stopCrawlBT.Enabled = true;
             crawlBT.Enabled = false;
             indexBT.Enabled = false;
@@ -225,12 +225,12 @@ namespace Programmatic_VB.NET.Programmatic_VB
         {
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Threading.Thread newthread;
+            System.Threading.Thread updaterThread;
             OptimizerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunOptimize);
             t.Start();
-            newthread = new System.Threading.Thread(RunOptimizeUpdater);
-            newthread.Start();
+            updaterThread = new System.Threading.Thread(RunOptimizeUpdater);
+            updaterThread.Start();
             stopOptimizeBT.Enabled = true;
             indexBT.Enabled = false;
             crawlBT.Enabled = false;
