@@ -418,13 +418,11 @@ namespace Programmatic_VB.NET
         /// </summary>
         internal void InitDBTypes()
         {
-            Type type = typeof(SourceType);
             this.typeList.Items.Clear();
-            string[] strArray = Enum.GetNames(type);
-            for (int i = 0; i < strArray.Length; i++)
+            string[] names = Enum.GetNames(typeof(SourceType));
+            for (int i = 0; i < names.Length; i++)
             {
-                string str = strArray[i];
-                this.typeList.Items.Add(str);
+                this.typeList.Items.Add(names[i]);
             }
         }
 
@@ -513,11 +511,9 @@ namespace Programmatic_VB.NET
             this.importBT.Enabled = false;
             // Reset before either thread starts, so the updater polls until this import ends.
             this.importEnded = false;
-            ThreadStart start = new ThreadStart(this.DoImport);
-            Thread importThread = new Thread(start);
+            Thread importThread = new Thread(new ThreadStart(this.DoImport));
             importThread.Start();
-            ThreadStart start2 = new ThreadStart(this.ImportUpdater);
-            Thread updaterThread = new Thread(start2);
+            Thread updaterThread = new Thread(new ThreadStart(this.ImportUpdater));
             updaterThread.Start();
         }
 
@@ -541,9 +537,8 @@ namespace Programmatic_VB.NET
             catch (Exception exception)
             {
                 ProjectData.SetProjectError(exception);
-                Exception exception2 = exception;
                 this.importEnded = true;
-                this.UpdateForm(-1, exception2.Message, true);
+                this.UpdateForm(-1, exception.Message, true);
                 ProjectData.ClearProjectError();
             }
         }
@@ -554,13 +549,9 @@ namespace Programmatic_VB.NET
         /// </summary>
         public void UpdateForm(int itemsImported, string exMessage, bool finished)
         {
-            object[] args;
             if (this.recordsImportedLabel.InvokeRequired)
             {
-                Label label = this.recordsImportedLabel;
-                UpdateImportDelegate method = new UpdateImportDelegate(this.UpdateImport_Invoked);
-                args = new object[] { itemsImported, exMessage };
-                label.Invoke(method, args);
+                this.recordsImportedLabel.Invoke(new UpdateImportDelegate(this.UpdateImport_Invoked), new object[] { itemsImported, exMessage });
             }
             else
             {
@@ -626,9 +617,8 @@ namespace Programmatic_VB.NET
             catch (Exception exception)
             {
                 ProjectData.SetProjectError(exception);
-                Exception exception2 = exception;
                 failed = true;
-                message = ("Exception: " + exception2.Message);
+                message = ("Exception: " + exception.Message);
                 ProjectData.ClearProjectError();
             }
             finally

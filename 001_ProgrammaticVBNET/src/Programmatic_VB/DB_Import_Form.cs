@@ -89,11 +89,10 @@ public class DB_Import_Form : System.Windows.Forms.Form
     /// </summary>
     internal void InitDBTypes()
     {
-        Type theType = typeof(SourceType);
         typeList.Items.Clear();
-        foreach (string str in Enum.GetNames(theType))
+        foreach (string name in Enum.GetNames(typeof(SourceType)))
         {
-            typeList.Items.Add(str);
+            typeList.Items.Add(name);
         }
     }
 
@@ -190,9 +189,8 @@ public class DB_Import_Form : System.Windows.Forms.Form
         catch (System.Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            System.Exception ex2 = ex;
             importEnded = true;
-            UpdateForm(-1, ex2.Message, true);
+            UpdateForm(-1, ex.Message, true);
             ProjectData.ClearProjectError();
         }
     }
@@ -270,10 +268,9 @@ public class DB_Import_Form : System.Windows.Forms.Form
             IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, fields[0], fields[1], fields[2], fields[3]);
             dataResults = importer.Import(recordsProvider);
         }
-        catch (System.Exception ex2)
+        catch (System.Exception ex)
         {
-            ProjectData.SetProjectError(ex2);
-            System.Exception ex = ex2;
+            ProjectData.SetProjectError(ex);
             exThrown = true;
             output = "Exception: " + ex.Message;
             ProjectData.ClearProjectError();
