@@ -433,7 +433,7 @@ namespace Programmatic_VB.NET
             this._configuration = new Configuration();
             // The relative segment is resolved against the executable's folder, giving a sibling
             // IndexDirectory of that folder.
-            this.Configuration.IndexDirectory = @Path.Combine(System.Windows.Forms.Application.StartupPath, @"..\IndexDirectory");
+            this.Configuration.IndexDirectory = Path.Combine(System.Windows.Forms.Application.StartupPath, @"..\IndexDirectory");
             this.InitDBTypes();
             this.locationTB.Text = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=..\\Test.mdb";
             this.queryTB.Text = "SELECT col2,col3,col4 FROM Table1";

@@ -116,7 +116,7 @@ public class DB_Import_Form : System.Windows.Forms.Form
     {
         // Enum.Parse throws ArgumentException for a name that is not a SourceType member. In
         // DoImport that ends up as the "Exception: ..." message.
-        return unchecked((SourceType)Conversions.ToInteger(Enum.Parse(typeof(SourceType), type)));
+        return (SourceType)Conversions.ToInteger(Enum.Parse(typeof(SourceType), type));
     }
 
     private void typeList_SelectedIndexChanged(object sender, System.EventArgs e)
