@@ -37,15 +37,15 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value_EventHandler = new EventHandler(launchDBBT_Click);
+				EventHandler handler = new EventHandler(launchDBBT_Click);
 				if (_launchDBBT != null)
 				{
-					_launchDBBT.Click -= value_EventHandler;
+					_launchDBBT.Click -= handler;
 				}
 				_launchDBBT = value;
 				if (_launchDBBT != null)
 				{
-					_launchDBBT.Click += value_EventHandler;
+					_launchDBBT.Click += handler;
 				}
 			}
 		}
@@ -422,16 +422,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = checkBox1_CheckedChanged;
+				EventHandler handler = checkBox1_CheckedChanged;
 				if (_checkBox1 != null)
 				{
-					_checkBox1.CheckedChanged -= obj_EventHandler;
+					_checkBox1.CheckedChanged -= handler;
 				}
 
 				_checkBox1 = value;
 				if (_checkBox1 != null)
 				{
-					_checkBox1.CheckedChanged += obj_EventHandler;
+					_checkBox1.CheckedChanged += handler;
 				}
 			}
 		}
@@ -457,16 +457,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = deleteIndexBT_Click;
+				EventHandler handler = deleteIndexBT_Click;
 				if (_deleteIndexBT != null)
 				{
-					_deleteIndexBT.Click -= obj_EventHandler;
+					_deleteIndexBT.Click -= handler;
 				}
 
 				_deleteIndexBT = value;
 				if (_deleteIndexBT != null)
 				{
-					_deleteIndexBT.Click += obj_EventHandler;
+					_deleteIndexBT.Click += handler;
 				}
 			}
 		}
@@ -520,16 +520,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = searchBT_Click;
+				EventHandler handler = searchBT_Click;
 				if (_searchBT != null)
 				{
-					_searchBT.Click -= obj_EventHandler;
+					_searchBT.Click -= handler;
 				}
 
 				_searchBT = value;
 				if (_searchBT != null)
 				{
-					_searchBT.Click += obj_EventHandler;
+					_searchBT.Click += handler;
 				}
 			}
 		}
@@ -555,16 +555,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = indexBT_Click;
+				EventHandler handler = indexBT_Click;
 				if (_indexBT != null)
 				{
-					_indexBT.Click -= obj_EventHandler;
+					_indexBT.Click -= handler;
 				}
 
 				_indexBT = value;
 				if (_indexBT != null)
 				{
-					_indexBT.Click += obj_EventHandler;
+					_indexBT.Click += handler;
 				}
 			}
 		}
@@ -590,16 +590,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = stopCrawlBT_Click;
+				EventHandler handler = stopCrawlBT_Click;
 				if (_stopCrawlBT != null)
 				{
-					_stopCrawlBT.Click -= obj_EventHandler;
+					_stopCrawlBT.Click -= handler;
 				}
 
 				_stopCrawlBT = value;
 				if (_stopCrawlBT != null)
 				{
-					_stopCrawlBT.Click += obj_EventHandler;
+					_stopCrawlBT.Click += handler;
 				}
 			}
 		}
@@ -618,16 +618,16 @@ namespace Programmatic_VB.NET
 			[DebuggerNonUserCode(), MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler obj_EventHandler = crawlBT_Click;
+				EventHandler handler = crawlBT_Click;
 				if (_crawlBT != null)
 				{
-					_crawlBT.Click -= obj_EventHandler;
+					_crawlBT.Click -= handler;
 				}
 
 				_crawlBT = value;
 				if (_crawlBT != null)
 				{
-					_crawlBT.Click += obj_EventHandler;
+					_crawlBT.Click += handler;
 				}
 			}
 		}
