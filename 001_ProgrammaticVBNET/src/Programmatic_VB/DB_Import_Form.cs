@@ -89,11 +89,10 @@ public class DB_Import_Form : System.Windows.Forms.Form
     /// </summary>
     internal void InitDBTypes()
     {
-        Type theType = typeof(SourceType);
         typeList.Items.Clear();
-        foreach (string str in Enum.GetNames(theType))
+        foreach (string name in Enum.GetNames(typeof(SourceType)))
         {
-            typeList.Items.Add(str);
+            typeList.Items.Add(name);
         }
     }
 
@@ -117,7 +116,7 @@ public class DB_Import_Form : System.Windows.Forms.Form
     {
         // Enum.Parse throws ArgumentException for a name that is not a SourceType member. In
         // DoImport that ends up as the "Exception: ..." message.
-        return unchecked((SourceType)Conversions.ToInteger(Enum.Parse(typeof(SourceType), type)));
+        return (SourceType)Conversions.ToInteger(Enum.Parse(typeof(SourceType), type));
     }
 
     private void typeList_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -162,11 +161,11 @@ public class DB_Import_Form : System.Windows.Forms.Form
         importBT.Enabled = false;
         // Reset before either thread starts, so the updater polls until this import ends.
         importEnded = false;
-        Thread importThread;
-        Thread t = new Thread(DoImport);
-        t.Start();
-        importThread = new Thread(ImportUpdater);
+        Thread updaterThread;
+        Thread importThread = new Thread(DoImport);
         importThread.Start();
+        updaterThread = new Thread(ImportUpdater);
+        updaterThread.Start();
     }
 
     /// <summary>
@@ -190,9 +189,8 @@ public class DB_Import_Form : System.Windows.Forms.Form
         catch (System.Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            System.Exception ex2 = ex;
             importEnded = true;
-            UpdateForm(-1, ex2.Message, true);
+            UpdateForm(-1, ex.Message, true);
             ProjectData.ClearProjectError();
         }
     }
@@ -270,10 +268,9 @@ public class DB_Import_Form : System.Windows.Forms.Form
             IndexableSourceRecord recordsProvider = IndexableSourceRecordFactory.CreateRecord(indexableSourceType, fields[0], fields[1], fields[2], fields[3]);
             dataResults = importer.Import(recordsProvider);
         }
-        catch (System.Exception ex2)
+        catch (System.Exception ex)
         {
-            ProjectData.SetProjectError(ex2);
-            System.Exception ex = ex2;
+            ProjectData.SetProjectError(ex);
             exThrown = true;
             output = "Exception: " + ex.Message;
             ProjectData.ClearProjectError();

@@ -55,7 +55,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
 
         private System.Windows.Forms.Button _stopCrawlBT;
 
-        private bool OptimizeerFinished;
+        private bool OptimizerFinished;
 
         private System.Windows.Forms.Label _label4;
 
@@ -103,15 +103,15 @@ namespace Programmatic_VB.NET.Programmatic_VB
         {
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Threading.Thread newthread;
+            System.Threading.Thread updaterThread;
             // The crawl runs on its own thread so the form stays responsive, and a second thread
             // polls its progress. Optimize stays disabled until the crawl ends, so the indexer
             // field holds this crawl's instance until then.
             crawlerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunCrawl);
             t.Start();
-            newthread = new System.Threading.Thread(RunCrawlUpdater);
-            newthread.Start();
+            updaterThread = new System.Threading.Thread(RunCrawlUpdater);
+            updaterThread.Start();
             stopCrawlBT.Enabled = true;
             crawlBT.Enabled = false;
             indexBT.Enabled = false;
@@ -225,12 +225,12 @@ namespace Programmatic_VB.NET.Programmatic_VB
         {
             Configuration.IndexDirectory = indexDir;
             indexer = new Zallavio.SearchEngine.Index.DocumentIndex(Configuration);
-            System.Threading.Thread newthread;
-            OptimizeerFinished = false;
+            System.Threading.Thread updaterThread;
+            OptimizerFinished = false;
             System.Threading.Thread t = new System.Threading.Thread(RunOptimize);
             t.Start();
-            newthread = new System.Threading.Thread(RunOptimizeUpdater);
-            newthread.Start();
+            updaterThread = new System.Threading.Thread(RunOptimizeUpdater);
+            updaterThread.Start();
             stopOptimizeBT.Enabled = true;
             indexBT.Enabled = false;
             crawlBT.Enabled = false;
@@ -251,7 +251,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
             {
                 System.Windows.Forms.MessageBox.Show("An error occurred: " + ex.Message);
             }
-            OptimizeerFinished = true;
+            OptimizerFinished = true;
             Invoke(new ControlEnabler(ControlEnable), new object[] { stopOptimizeBT, false });
             Invoke(new ControlEnabler(ControlEnable), new object[] { indexBT, true });
             Invoke(new ControlEnabler(ControlEnable), new object[] { crawlBT, true });
@@ -265,7 +265,7 @@ namespace Programmatic_VB.NET.Programmatic_VB
         /// </summary>
         public void RunOptimizeUpdater()
         {
-            while (!OptimizeerFinished)
+            while (!OptimizerFinished)
             {
                 System.Threading.Thread.Sleep(100);
                 if (indexer.OptimizeProgress < 100)
