@@ -152,10 +152,10 @@ namespace Zallavio.SearchEngine.Admin
 				{										
 					// The index object exists in the session only while an import or delete runs.
 					// Once it is gone, the final Status text is reported.
-					DocumentIndex idx1 = session["DocumentIndex"] as DocumentIndex;
-					if( idx1 != null && idx1.Cancelled == false)
+					DocumentIndex idx = session["DocumentIndex"] as DocumentIndex;
+					if( idx != null && idx.Cancelled == false)
 					{
-						ctx.Response.Write("Importing: " + idx1.ItemsImported + " items imported...");
+						ctx.Response.Write("Importing: " + idx.ItemsImported + " items imported...");
 					}
 					else
 					{
@@ -164,12 +164,12 @@ namespace Zallavio.SearchEngine.Admin
 				}
 				else if(ctx.Request.Params["func"] == "StopImport")
 				{				
-					DocumentIndex idx1 = session["DocumentIndex"] as DocumentIndex;
-					if(idx1 != null)
+					DocumentIndex idx = session["DocumentIndex"] as DocumentIndex;
+					if(idx != null)
 					{
 						// Cancellation is cooperative. DoImport still closes the index and sets
 						// the final status afterwards.
-						idx1.Cancel();
+						idx.Cancel();
 						session["Status"] = "Import stopping, please wait...";
 					}
 					else
@@ -200,10 +200,10 @@ namespace Zallavio.SearchEngine.Admin
 				}
 				else if(ctx.Request.Params["func"] == "GetDeleteProgress")
 				{
-					DocumentIndex idx1 = session["DocumentIndex"] as DocumentIndex;
-					if( idx1 != null)
+					DocumentIndex idx = session["DocumentIndex"] as DocumentIndex;
+					if( idx != null)
 					{
-						ctx.Response.Write("Deleting: " + idx1.PercentItemsDeleted + "% deleted...");
+						ctx.Response.Write("Deleting: " + idx.PercentItemsDeleted + "% deleted...");
 					}
 					else
 					{
@@ -295,9 +295,9 @@ namespace Zallavio.SearchEngine.Admin
 			int recordCount = 0;
 			// Backtick-separated, with no trailing separator. For example, three sources give
 			// "a`b`c", and none give an empty string.
-			foreach(IndexableSourceRecord record1 in records)
+			foreach(IndexableSourceRecord record in records)
 			{
-				allRecords += record1.ToString();
+				allRecords += record.ToString();
 				recordCount++;
 				if(recordCount < records.Count)
 					allRecords += "`";
@@ -354,11 +354,11 @@ namespace Zallavio.SearchEngine.Admin
 				if(idxSourceRecord.Location == "All")
 				{
 					ArrayList records = idx.GetIndexableSourceRecords();
-					foreach(IndexableSourceRecord record1 in records)
+					foreach(IndexableSourceRecord record in records)
 					{
 						if(idx.Cancelled)
 							break;
-						documents.AddRange(idx.Import(record1));
+						documents.AddRange(idx.Import(record));
 					}
 				}
 				else
@@ -411,8 +411,8 @@ namespace Zallavio.SearchEngine.Admin
 		{
 			// EndInvoke must be called on the same delegate instance that BeginInvoke used. Any
 			// exception DoImport let escape would be rethrown here.
-			StartImportDelegate mb = (StartImportDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
-			mb.EndInvoke(ar);
+			StartImportDelegate caller = (StartImportDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
+			caller.EndInvoke(ar);
 		}
 
 
@@ -429,8 +429,8 @@ namespace Zallavio.SearchEngine.Admin
 
 		void AsyncDeleteEnd(IAsyncResult ar)
 		{
-			StartDeleteDelegate mb = (StartDeleteDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
-			mb.EndInvoke(ar);
+			StartDeleteDelegate caller = (StartDeleteDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
+			caller.EndInvoke(ar);
 		}
 
 
