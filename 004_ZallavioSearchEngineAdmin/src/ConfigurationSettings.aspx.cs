@@ -68,7 +68,6 @@ namespace Zallavio.SearchEngine.Admin
 					// the indexing throws.
 					if((key.GetCustomAttributes(typeof(ConfigurationPropertyAttribute), true)[0] as ConfigurationPropertyAttribute).IsPassword)
 					{
-						IValueEditor ieditorField = valueEditorSet[key] as IValueEditor;
 						passwordProperties[key] = key.GetValue(Configuration,null);
 					}
 				}

@@ -188,9 +188,7 @@ namespace Zallavio.SearchEngine.Admin
 		{
 			StartDelegate del = new StartDelegate(activeControl.DoProcess);
 
-			IAsyncResult tag = del.BeginInvoke(RunnableProcesses.Import, new AsyncCallback(MyCallback), null);
-
-			return tag;
+			return del.BeginInvoke(RunnableProcesses.Import, new AsyncCallback(MyCallback), null);
 		}
 
 		// Called when async process is completed

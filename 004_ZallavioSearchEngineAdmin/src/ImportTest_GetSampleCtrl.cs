@@ -168,7 +168,6 @@ using Zallavio.SearchEngine.DataAccess.IndexableSourceRecords;
 			{
                 if (ir != null)
                 {
-                    int count = ir.ItemsImported;
                     ir.Close();
                 }
                 ir = null;

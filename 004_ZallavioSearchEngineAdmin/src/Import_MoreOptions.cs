@@ -75,7 +75,6 @@ namespace Zallavio.SearchEngine.Admin {
                }
                     System.Web.UI.Control tb= null;
 
-                    tb = null;
                     if(TextValueEditor.IsEditorForType(value.GetType()))
                         tb = new TextValueEditor(cpa);
                     else if(BooleanValueEditor.IsEditorForType(value.GetType()))
