@@ -151,7 +151,7 @@ namespace Zallavio.SearchEngine.Admin
 
 			set
 			{
-				Document rec = (Document)value;					
+				Document rec = value;					
                 HLuri.Target = "pageViewer";
                 HLuri.NavigateUrl = rec.Uri.AbsoluteUri; HLuri.Text = rec.Uri.AbsoluteUri;
 				int start = 0;

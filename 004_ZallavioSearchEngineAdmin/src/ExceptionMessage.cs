@@ -33,7 +33,7 @@ namespace Zallavio.SearchEngine.Admin
 			if (!found)
 			{
 				StringBuilder sb = new StringBuilder(Log);
-				string[] response = GetResponseWhenReaderExceptionOccurred((WebException)e.WebException);
+				string[] response = GetResponseWhenReaderExceptionOccurred(e.WebException);
 				FormatMessage(sb,response,e);
 				if (sb.Length > 50000)
 				{
