@@ -116,11 +116,11 @@ namespace Zallavio.SearchEngine.Admin
 				
                 //locations
 				ArrayList tempLocations = (ArrayList)Session["locationRecords"];
-				foreach(LocationCategoryRecord rec1 in tempLocations)
+				foreach(LocationCategoryRecord locationRecord in tempLocations)
 				{
-					if(DDlocations.SelectedValue == rec1.Name)
+					if(DDlocations.SelectedValue == locationRecord.Name)
 					{
-						rec.LocationCategory = rec1;
+						rec.LocationCategory = locationRecord;
 					}
 				}
 

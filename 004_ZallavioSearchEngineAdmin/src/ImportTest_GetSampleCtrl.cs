@@ -152,10 +152,10 @@ using Zallavio.SearchEngine.DataAccess.IndexableSourceRecords;
                     ir = new DocumentIndex(Configuration);
                     Session["DocumentIndex"] = ir;
                 }
-                IndexableSourceRecord ret = IndexableSourceRecordFactory.CreateRecord(testType, location, query, uniqueField, resultURL);
-                ret.SetExtensionData(extensionData);
+                IndexableSourceRecord record = IndexableSourceRecordFactory.CreateRecord(testType, location, query, uniqueField, resultURL);
+                record.SetExtensionData(extensionData);
 				ir.ReaderExceptionOccurred += new Zallavio.SearchEngine.Index.ReaderExceptionOccurredEventHandler(this.dsDisco_ExceptionOccurred);
-                ir.GetImportSample(ret, TestSet, 10, null);
+                ir.GetImportSample(record, TestSet, 10, null);
 			}
 			catch(Exception e)
 			{					

@@ -142,8 +142,8 @@ namespace Zallavio.SearchEngine.Admin
 		{
 			StartDelegate d;
 			
-			AsyncResult ar2 = (AsyncResult)ar;
-			d = (StartDelegate) ar2.AsyncDelegate;
+			AsyncResult asyncResult = (AsyncResult)ar;
+			d = (StartDelegate) asyncResult.AsyncDelegate;
 
 			d.EndInvoke( ar );
 		}
