@@ -50,11 +50,11 @@ namespace Zallavio.SearchEngine.Admin
 				Exception ex = Server.GetLastError();
 
 				string s = ex.ToString();
-				Exception e2 = ex.InnerException;
+				Exception inner = ex.InnerException;
 				string InnerMsg = "";
-				if (e2 != null)
+				if (inner != null)
 				{
-					InnerMsg = e2.Message + " " + e2.StackTrace;
+					InnerMsg = inner.Message + " " + inner.StackTrace;
 				}
 
 				if (!System.Diagnostics.EventLog.SourceExists(".NET Runtime"))
