@@ -71,8 +71,8 @@ namespace Zallavio.SearchEngine.Admin {
                
 				if(c!=null) {
 					propertyControls.Add(s,c);
-					((IValueEditor)((IValueEditor)c)).LabelText=s;
-					((IValueEditor)((IValueEditor)c)).Value=o;
+					((IValueEditor)c).LabelText=s;
+					((IValueEditor)c).Value=o;
 					Page.FindControl("Form1").Controls.Add(c);       
 				}       
 			}
@@ -108,7 +108,7 @@ namespace Zallavio.SearchEngine.Admin {
 		public Hashtable GetValueEditorSet() {
 			Hashtable hash = new Hashtable();
 			foreach(string s in propertyControls.Keys){
-				hash.Add(s,((IValueEditor)((IValueEditor)propertyControls[s])).Value);
+				hash.Add(s,((IValueEditor)propertyControls[s]).Value);
 			}
 			return hash;
 		}	
