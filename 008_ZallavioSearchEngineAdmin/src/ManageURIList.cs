@@ -293,8 +293,8 @@ namespace Zallavio.SearchEngine.Admin{
 			ArrayList all;
 			ArrayList ret = new ArrayList();
 			bool scheam, isSubDir;
-			string[] filesDoc;
-			string[] segmentsDir;
+			string[] dirSegments;
+			string[] docSegments;
 			string scheamReq, scheamDoc, reqUris, docUris, allDir;
 			
 			DocumentIndex dIndex = new DocumentIndex(this.Configuration);
@@ -323,8 +323,8 @@ namespace Zallavio.SearchEngine.Admin{
 					reqUris = reqUri.PathAndQuery.ToString().ToUpper();
 					docUris= docUri.PathAndQuery.ToString().ToUpper();
 				
-					segmentsDir = doc.Uri.Segments;	//Document uri segments
-					filesDoc = new Uri(dir).Segments;  //dir segments
+					docSegments = doc.Uri.Segments;	//Document uri segments
+					dirSegments = new Uri(dir).Segments;  //dir segments
 					//if the 2 uris are from the same scheam.host
 					//we do not use the Uri.IsBaseOf as it ignores the case and we need to match the dir names
 					if (scheamReq == scheamDoc && scheamReq!="file"){
@@ -348,18 +348,18 @@ namespace Zallavio.SearchEngine.Admin{
 							//here is the point... case: all 2 directories are onthe same path base
 							isSubDir = true;
 						}
-						else if ((filesDoc.Length == segmentsDir.Length) ||(filesDoc.Length == segmentsDir.Length-1)){						
+						else if ((dirSegments.Length == docSegments.Length) ||(dirSegments.Length == docSegments.Length-1)){						
 							//i.e. the case where 2 dirs have the same <domain>/somepath (the dirs might end with "/")
 							isSubDir = true;
-							for(int i=0;i<filesDoc.Length;i++){					
+							for(int i=0;i<dirSegments.Length;i++){					
 								//check the dir names match
-								isSubDir=isSubDir && ((segmentsDir[i].ToUpper() == filesDoc[i].ToUpper()) || 
-									(segmentsDir[i].ToUpper() == filesDoc[i].ToUpper()+"/")
+								isSubDir=isSubDir && ((docSegments[i].ToUpper() == dirSegments[i].ToUpper()) || 
+									(docSegments[i].ToUpper() == dirSegments[i].ToUpper()+"/")
 									);
 							}
 							//check the name of doc is a valid doc name
-							if (filesDoc.Length==segmentsDir.Length-1){
-								isSubDir = isSubDir && (segmentsDir[segmentsDir.Length-1].IndexOf(".") >-1);
+							if (dirSegments.Length==docSegments.Length-1){
+								isSubDir = isSubDir && (docSegments[docSegments.Length-1].IndexOf(".") >-1);
 							}
 						}else{//these dirs are siblings, i.e. ..base/sl and ..base/es
 							isSubDir = false;
