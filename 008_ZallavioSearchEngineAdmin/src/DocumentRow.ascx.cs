@@ -34,8 +34,8 @@ namespace Zallavio.SearchEngine.Admin {
 
                     if (this.Page == null)
                         throw new InvalidOperationException("Can't obtain index directory as Page is null.");
-                    FlexiFilePath Default = new FlexiFilePath(defaultDirValue, this.Page);
-                    this.Session["IndexDirectory"] = Default;
+                    FlexiFilePath defaultDir = new FlexiFilePath(defaultDirValue, this.Page);
+                    this.Session["IndexDirectory"] = defaultDir;
                 }
                 else if (this.haveUpdatedResolver == false)
                 {
@@ -85,15 +85,15 @@ namespace Zallavio.SearchEngine.Admin {
 				Document docRec=new Document(HLuri.NavigateUrl, _configuration);
 				docRec.LastDateIndexed = Convert.ToDateTime(LBlastDateIndexed.Text);
                 docRec.DontIndex =CBdontIndex.Checked;
-				ArrayList myList = (ArrayList)Session["locationRecords"];
-				foreach (LocationCategoryRecord rec in myList) {
+				ArrayList locationRecords = (ArrayList)Session["locationRecords"];
+				foreach (LocationCategoryRecord rec in locationRecords) {
 					if (DDlocations.SelectedValue == rec.Name){
 						docRec.LocationCategory = rec;
                     }
 				}
 
-                ArrayList myList2 = (ArrayList)Session["contentRecords"];
-                foreach (ContentCategoryRecord rec in myList2)
+                ArrayList contentRecords = (ArrayList)Session["contentRecords"];
+                foreach (ContentCategoryRecord rec in contentRecords)
                 {
                     foreach (ListItem item in this.LBcontent.Items){
                         if (item.Selected && item.Value == rec.Name){
@@ -102,8 +102,8 @@ namespace Zallavio.SearchEngine.Admin {
                     }
                 }
 
-                Zallavio.SearchEngine.Utils.SecurityGroupRecordList myList3 = (Zallavio.SearchEngine.Utils.SecurityGroupRecordList)Session["securityRecords"];
-                foreach (SecurityGroupRecord rec in myList3)
+                Zallavio.SearchEngine.Utils.SecurityGroupRecordList securityRecords = (Zallavio.SearchEngine.Utils.SecurityGroupRecordList)Session["securityRecords"];
+                foreach (SecurityGroupRecord rec in securityRecords)
                 {
                     foreach (ListItem item in this.LBsecurity.Items)
                     {
@@ -137,8 +137,8 @@ namespace Zallavio.SearchEngine.Admin {
 
 		protected void Page_Load(object sender, System.EventArgs e) {
 			this._configuration = new Configuration();
-            ConfigurationManager aCManager = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
-            aCManager.RetrieveConfiguration(_configuration);
+            ConfigurationManager configurationManager = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
+            configurationManager.RetrieveConfiguration(_configuration);
 		}
 
 		#region Web Form Designer generated code
