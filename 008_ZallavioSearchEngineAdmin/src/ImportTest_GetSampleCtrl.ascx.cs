@@ -187,7 +187,6 @@ namespace Zallavio.SearchEngine.Admin
 			{
 				// The index is always closed, so a later call finds IsClosed and opens a new one.
 				if(index!=null){
-					int num = index.ItemsImported;
 					index.Close();
 				}
 				index = null;

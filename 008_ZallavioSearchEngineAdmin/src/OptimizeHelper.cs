@@ -115,7 +115,6 @@ namespace Zallavio.SearchEngine.Admin
             {
                 if (docIndex != null)
                 {
-                    int total = docIndex.ItemsImported;
                     session["Status"] = "Closing...";
                     docIndex.Close();                    
                 }
