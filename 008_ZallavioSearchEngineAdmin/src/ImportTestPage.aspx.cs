@@ -181,12 +181,10 @@ namespace Zallavio.SearchEngine.Admin
         private delegate void StartDelegate(RunnableProcesses proc);
         private IAsyncResult StartAsync()
         {
-            StartDelegate staDel = null;          
-            staDel = new StartDelegate(activeControl.DoProcess);    
+            StartDelegate staDel = new StartDelegate(activeControl.DoProcess);    
 			// Runs DoProcess on a thread-pool thread; MyCallback runs on that thread once it
 			// finishes.
-			IAsyncResult ar = staDel.BeginInvoke(RunnableProcesses.Import, new AsyncCallback(MyCallback), null);
-			return ar;
+			return staDel.BeginInvoke(RunnableProcesses.Import, new AsyncCallback(MyCallback), null);
 		} 
 
 		private void MyCallback(IAsyncResult ar)

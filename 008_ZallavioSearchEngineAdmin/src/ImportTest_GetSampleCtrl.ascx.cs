@@ -172,7 +172,7 @@ namespace Zallavio.SearchEngine.Admin
                     record,
                     TestSet,
 					10, //number of records to take
-                    (Zallavio.SearchEngine.Index.IndexableSources.LinkBasedImportSampler.InvokeMethod)null);
+                    null);
             }
 			catch(System.Exception e)
 			{
