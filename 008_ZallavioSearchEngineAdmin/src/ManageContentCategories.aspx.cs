@@ -155,25 +155,25 @@ namespace Zallavio.SearchEngine.Admin {
 					if (defaultWasSelected) LMessage.Text = "The 'Default' category can't be removed. ";
 
 					//do thhe removing
-					foreach (ListItem item2 in itemsToRemove){
+					foreach (ListItem itemToRemove in itemsToRemove){
 						
-						if (!index.IsContentUsed(item2.Value)){
+						if (!index.IsContentUsed(itemToRemove.Value)){
 							//remove content from database
-							index.RemoveContent(item2.Value,false);
+							index.RemoveContent(itemToRemove.Value,false);
 				
 							//remove item from the ArrayList containing all Content names.
-							int index3 = -1;
+							int nameIndex = -1;
 							for (int j=0; j<contentNames.Count; j++){
-								if ((string)contentNames[j]==item2.Value) index3 = j;
+								if ((string)contentNames[j]==itemToRemove.Value) nameIndex = j;
 							}
-							contentNames.RemoveAt(index3);
+							contentNames.RemoveAt(nameIndex);
 						}
 						else{
 							//attach to the message letting user know that some contents couldn't be removed.
-							usedOnes.Append(item2.Value);usedOnes.Append(",");
+							usedOnes.Append(itemToRemove.Value);usedOnes.Append(",");
 						}
 				
-					}//end foreach (ListItem item2 in itemsToRemove)
+					}//end foreach (ListItem itemToRemove in itemsToRemove)
 					
 					if (usedOnes.Length>0)
 						LMessage.Text+="The content categories: " + usedOnes.ToString().Substring(0,usedOnes.Length-1) + " can only be removed after removing the documents assigned to them (from the Manage Indexed Documents page).";
