@@ -189,7 +189,7 @@ namespace Zallavio.SearchEngine.Admin{
 		/// and removed from the highest down so earlier removals do not shift later positions, e.g.
 		/// removing 2 then 5 would hit the wrong item.
 		/// </summary>
-		private void RemoveSelectedSecurityGroups(Hashtable locAndIndexesToBeRemoved)
+		private void RemoveSelectedSecurityGroups(Hashtable groupsAndIndexesToBeRemoved)
 		{
 			StringBuilder sb = new StringBuilder();
 			ArrayList indexes = new ArrayList();
@@ -197,12 +197,12 @@ namespace Zallavio.SearchEngine.Admin{
 			try{
 				DataAccess.Open();
 				//loop thru the serurity group names
-				foreach (string name in locAndIndexesToBeRemoved.Keys){
+				foreach (string name in groupsAndIndexesToBeRemoved.Keys){
 					//check if security group is used by a document
 					if (!d.IsSecurityGroupUsed(name)) {
 						//if not, remove it
 						d.RemoveSecurityGroup(name,false);
-						indexes.Add(locAndIndexesToBeRemoved[name]);
+						indexes.Add(groupsAndIndexesToBeRemoved[name]);
 					}else{
 						sb.Append(name);
 						sb.Append(",");
