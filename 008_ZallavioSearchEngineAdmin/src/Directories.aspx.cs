@@ -35,7 +35,7 @@ namespace Zallavio.SearchEngine.Admin {
 			ArrayList URItemp = new ArrayList();
             Hashtable taken = new Hashtable();
 			ArrayList URIlist = new ArrayList();
-			string domainList;
+			string directory;
             DocumentIndex index = new DocumentIndex(Configuration);
             ArrayList rootURIdoc = index.GetIndexedDocuments();
             ArrayList sources= index.GetIndexableSourceRecords();
@@ -46,36 +46,36 @@ namespace Zallavio.SearchEngine.Admin {
                 if (temp.IndexOf('.') > -1)
                 {
                     //then it must be a file
-                    domainList = doc.Uri.AbsoluteUri;
+                    directory = doc.Uri.AbsoluteUri;
                     if (doc.Uri.Query.Length > 0)
-                        domainList = domainList.Replace(doc.Uri.Query, "");
-                    domainList = domainList.Substring(0, domainList.LastIndexOf('/'));
-                    if (domainList.Length > 0)
+                        directory = directory.Replace(doc.Uri.Query, "");
+                    directory = directory.Substring(0, directory.LastIndexOf('/'));
+                    if (directory.Length > 0)
                     {
-                        URItemp.Add(domainList);
-                        if (taken[domainList] == null)
+                        URItemp.Add(directory);
+                        if (taken[directory] == null)
                             if (doc.Uri.Scheme == "file")
-                                taken.Add(domainList, doc.Uri.Scheme + ":///" + doc.Uri.Host.ToString());
+                                taken.Add(directory, doc.Uri.Scheme + ":///" + doc.Uri.Host.ToString());
                             else
-                                taken.Add(domainList, doc.Uri.Scheme + "://" + doc.Uri.Host.ToString());
+                                taken.Add(directory, doc.Uri.Scheme + "://" + doc.Uri.Host.ToString());
                     }
                 }
                 else
                 {
                     //an directory with no trailing slash
                     if (doc.Uri.AbsoluteUri[doc.Uri.AbsoluteUri.Length - 1] == '/')
-                        domainList = doc.Uri.ToString().Substring(0, doc.Uri.ToString().Length - 1);
+                        directory = doc.Uri.ToString().Substring(0, doc.Uri.ToString().Length - 1);
                     else
-                        domainList = doc.Uri.ToString();
+                        directory = doc.Uri.ToString();
 
                     if (doc.Uri.Query.Length > 0)
-                        domainList = domainList.Replace(doc.Uri.Query, "");
-                    URItemp.Add(domainList);
-                    if (taken[domainList] == null)
+                        directory = directory.Replace(doc.Uri.Query, "");
+                    URItemp.Add(directory);
+                    if (taken[directory] == null)
                         if (doc.Uri.Scheme == "file")
-                            taken.Add(domainList, doc.Uri.Scheme + ":///" + doc.Uri.Host.ToString());
+                            taken.Add(directory, doc.Uri.Scheme + ":///" + doc.Uri.Host.ToString());
                         else
-                            taken.Add(domainList, doc.Uri.Scheme + "://" + doc.Uri.Host.ToString());
+                            taken.Add(directory, doc.Uri.Scheme + "://" + doc.Uri.Host.ToString());
                 }
             }
 
