@@ -344,8 +344,8 @@ namespace Zallavio.SearchEngine.Admin
 			DocumentIndex index = new DocumentIndex(Configuration);
 			try
 			{
-				int num = index.GetNumberOfDocumentsFromIndexableSource(GetIndexableSourceRecordFromSelectedItem(SourcesLB.SelectedItem));
-				this.numberOfRecords.Text = "Number of records: " + num.ToString();
+				int count = index.GetNumberOfDocumentsFromIndexableSource(GetIndexableSourceRecordFromSelectedItem(SourcesLB.SelectedItem));
+				this.numberOfRecords.Text = "Number of records: " + count.ToString();
 			}
 			finally
 			{
