@@ -295,7 +295,7 @@ namespace Zallavio.SearchEngine.Admin{
 			bool scheam, isSubDir;
 			string[] dirSegments;
 			string[] docSegments;
-			string scheamReq, scheamDoc, reqUris, docUris, allDir;
+			string scheamReq, scheamDoc, reqUris, docUris;
 			
 			DocumentIndex dIndex = new DocumentIndex(this.Configuration);
 			try{
