@@ -172,7 +172,7 @@ namespace Zallavio.SearchEngine.Admin
                     record,
                     TestSet,
 					10, //number of records to take
-                    (Zallavio.SearchEngine.Index.IndexableSources.LinkBasedImportSampler.InvokeMethod)null);
+                    null);
             }
 			catch(System.Exception e)
 			{
@@ -187,7 +187,6 @@ namespace Zallavio.SearchEngine.Admin
 			{
 				// The index is always closed, so a later call finds IsClosed and opens a new one.
 				if(index!=null){
-					int num = index.ItemsImported;
 					index.Close();
 				}
 				index = null;
