@@ -64,32 +64,32 @@ namespace ImportRunner
                 Console.WriteLine("{Press escape to cancel}");
                 // The progress and cancel threads are started before any work, and they read the
                 // _importFinished and _cancelled flags shared with this thread.
-                var t = new Thread(new ThreadStart(PeriodicLog)) { IsBackground = true };
-                t.Start();
-                var t2 = new Thread(new ThreadStart(ListenForCancel)) { IsBackground = true };
-                t2.Start();
-                var ar = this._index.GetIndexableSourceRecords();                    
+                var progressThread = new Thread(new ThreadStart(PeriodicLog)) { IsBackground = true };
+                progressThread.Start();
+                var cancelThread = new Thread(new ThreadStart(ListenForCancel)) { IsBackground = true };
+                cancelThread.Start();
+                var records = this._index.GetIndexableSourceRecords();                    
                 IndexableSourceRecord isr = null;
                 int itemsCount = 0;
                 if (System.Configuration.ConfigurationManager.AppSettings["ImportLocation"] == "Database")
                 {
                     _logger.Log("strategy=Database");
                     // In Database mode the url argument is ignored and every record is imported.
-                    foreach (IndexableSourceRecord hdr in ar)
+                    foreach (IndexableSourceRecord record in records)
                     {
-                        _logger.Log("Record: " + hdr.ToString());
-                        itemsCount += this._index.Import(hdr).Count;
+                        _logger.Log("Record: " + record.ToString());
+                        itemsCount += this._index.Import(record).Count;
                     }
                 }
                 else
                 {
-                    foreach (IndexableSourceRecord hdr in ar)
+                    foreach (IndexableSourceRecord record in records)
                     {
                         // Exact string match: a url that differs only in case or a trailing slash
                         // is treated as new and added as a website.
-                        if (hdr.Location == url)
+                        if (record.Location == url)
                         {
-                            isr = hdr;
+                            isr = record;
                             break;
                         }
                     }
