@@ -11,7 +11,7 @@ namespace RemoteSync
         private string _localPath;
         private Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republisher.Logger _log;
         private bool _optimizeConfirmed=false,_onlyCFS=false; //only CFS first
-        private string[] _localIndexDirectoryList;
+        private string[] _remoteIndexDirectoryList;
 
         public RemoteIndexSyncer(IndexTransportCore.IRemoteSource upload, string localPath, Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republisher.Logger logger)
         {
@@ -24,19 +24,18 @@ namespace RemoteSync
         public bool Verify()
         {            
             _log.Log("Verifying that the index contains the right number of fragments...");
-            // Despite the field name, this list holds the remote fragment names.
-            _localIndexDirectoryList = _upload.GetRemoteIndexDirectoryList();
+            _remoteIndexDirectoryList = _upload.GetRemoteIndexDirectoryList();
 
             String[] localFiles = Directory.GetFiles(this._localPath);
             bool OK = false;
             // Passes only if every remote name is also a local file; one miss ends the loop with
             // false.
-            foreach (String file in _localIndexDirectoryList)
+            foreach (String file in _remoteIndexDirectoryList)
             {
                 OK = false;
-                foreach (String dir in localFiles)
+                foreach (String localFile in localFiles)
                 {                    
-                    if (Path.GetFileName(dir) == file)
+                    if (Path.GetFileName(localFile) == file)
                     {
                         OK = true;
                     }
@@ -55,7 +54,7 @@ namespace RemoteSync
             if (!_optimizeConfirmed)
                 Verify(); //required to set the '_onlyCFS' flag
             // An empty list returns true before any download, so nothing is sent.
-            if (_localIndexDirectoryList == null || _localIndexDirectoryList.Length == 0)
+            if (_remoteIndexDirectoryList == null || _remoteIndexDirectoryList.Length == 0)
             {
                 _log.Log("Local directory empty, nothing to upload... assuming job ok");
                 return true;
@@ -63,13 +62,13 @@ namespace RemoteSync
             if (!_onlyCFS)
             {
                 _log.Log("Index Damage Detected, Resending All Fragments");
-                return _upload.Download(_localIndexDirectoryList);
+                return _upload.Download(_remoteIndexDirectoryList);
             }
             else
             {
                 _log.Log("Verified OK (Optimized) - Resending only optimized cfs files");
                 List<string> cfsList = new List<string>(10);
-                foreach (string fileName in _localIndexDirectoryList)
+                foreach (string fileName in _remoteIndexDirectoryList)
                     if (fileName.ToLowerInvariant().EndsWith(".cfs"))
                         cfsList.Add(fileName);
                 return _upload.Download(cfsList.ToArray());
@@ -81,12 +80,12 @@ namespace RemoteSync
             if (!_optimizeConfirmed)
                 Verify();
 
-            int t;
+            int number;
             List<string> cfsList = new List<string>(10);
-            foreach (string fileName in _localIndexDirectoryList)
+            foreach (string fileName in _remoteIndexDirectoryList)
             {
                 // Keeps names like "12.cfs" and drops names like "segments.gen".
-                if (Int32.TryParse(Path.GetFileNameWithoutExtension(fileName), out t))
+                if (Int32.TryParse(Path.GetFileNameWithoutExtension(fileName), out number))
                 {
                     cfsList.Add(fileName);//Files must be named as numbers
                 }
