@@ -11,20 +11,20 @@ namespace RemoteIndexTransfer
     /// </summary>
     class DirectoryIndexTransport : IndexTransportCore.IRemoteSource
     {
-        private string url;
-        private string directory;
+        private string targetDirectory;
+        private string indexDirectory;
         private IndexModel.OneStringDelegate log;
 
         public DirectoryIndexTransport(string indexDirectory, string path, IndexModel.OneStringDelegate logger)
         {
-            this.url = path;
-            this.directory = indexDirectory;
+            this.targetDirectory = path;
+            this.indexDirectory = indexDirectory;
             this.log = logger;
         }
 
         public string[] GetRemoteIndexDirectoryList()
         {
-            return Array.ConvertAll(Directory.GetFiles(url), Path.GetFileName);
+            return Array.ConvertAll(Directory.GetFiles(targetDirectory), Path.GetFileName);
         }
 
 
@@ -33,9 +33,9 @@ namespace RemoteIndexTransfer
             // Stops at the first file that fails; files deleted before that stay deleted, and
             // false is returned.
             try {
-                foreach (var a in files)
+                foreach (var file in files)
                 {
-                    File.Delete(Path.Combine(url, a));
+                    File.Delete(Path.Combine(targetDirectory, file));
                 }
 
                 return true;
@@ -48,9 +48,9 @@ namespace RemoteIndexTransfer
         public bool Download(string[] filesToGet)
         {
             try {
-                foreach (var a in filesToGet)
+                foreach (var file in filesToGet)
                 {
-                    File.Copy(Path.Combine(url, Path.GetFileName(a)), Path.Combine(directory, Path.GetFileName(a)), true);
+                    File.Copy(Path.Combine(targetDirectory, Path.GetFileName(file)), Path.Combine(indexDirectory, Path.GetFileName(file)), true);
                 }
 
                 return true;
@@ -63,14 +63,14 @@ namespace RemoteIndexTransfer
         /// Uploads the files.
         /// </summary>
         /// <returns>True if there are no errors when uploading.</returns>
-        public bool Upload(string[] a)
+        public bool Upload(string[] existingSlices)
         {
 
             try
             {
-                // The target path is also passed as temp, which controls whether subdirectories
-                // are copied.
-                CopyIndexDirectory(directory, url, log, a, url);
+                // The target path is also passed as rootTarget, which controls whether
+                // subdirectories are copied.
+                CopyIndexDirectory(indexDirectory, targetDirectory, log, existingSlices, targetDirectory);
                 return true;
             }
             catch (Exception ex)
@@ -87,7 +87,7 @@ namespace RemoteIndexTransfer
                                string tgtDirectory,
                                IndexModel.OneStringDelegate log,
                                string[] existingSlices,
-                               string temp)
+                               string rootTarget)
         {
             // The trailing backslash is removed so the same folder written two ways compares
             // equal; copying a folder onto itself returns at once.
@@ -137,11 +137,11 @@ namespace RemoteIndexTransfer
 	                            }
                             }
                         }
-                        else if (Path.GetDirectoryName(srcDirectory.ToLower()) != Path.GetDirectoryName(temp.ToLower()))
+                        else if (Path.GetDirectoryName(srcDirectory.ToLower()) != Path.GetDirectoryName(rootTarget.ToLower()))
                         {
                             Directory.CreateDirectory(target);
                             CopyIndexDirectory(fs.FullName,
-                                    target, log, existingSlices, temp);
+                                    target, log, existingSlices, rootTarget);
                         }
                     }
                 }
