@@ -44,10 +44,10 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish
 		/// <summary>
 		/// Compares names exactly, so a difference in case counts as a different file.
 		/// </summary>
-		private bool fileIsPresent(string c, string[] existingSlices)
+		private bool fileIsPresent(string fileName, string[] existingSlices)
 		{
 			foreach (string existingSlice in existingSlices)
-				if (existingSlice == c)
+				if (existingSlice == fileName)
 				    return true;
 
 		    return false;
@@ -124,31 +124,31 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Publish
 
 				// Uploads the files, the "MasterUpdate" file goes last.
 				System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>(20);
-				foreach(string a in filesToUpload)
+				foreach(string file in filesToUpload)
 				{
 					// With a null list every file is a candidate; otherwise a file is skipped when
 					// its bare name is already present remotely.
-					if (existingSlices == null || !fileIsPresent(Path.GetFileName(a), existingSlices))
+					if (existingSlices == null || !fileIsPresent(Path.GetFileName(file), existingSlices))
 					{
-						if (!a.ToLower().EndsWith(".vshost.exe") &&
-						    !a.ToLower().Contains(Logger.LogFileName.ToLower()))
+						if (!file.ToLower().EndsWith(".vshost.exe") &&
+						    !file.ToLower().Contains(Logger.LogFileName.ToLower()))
 						{
-							list.Add(a);
+							list.Add(file);
 						}
 					}
 				}
 
 				filesToUpload = list.ToArray();
-				for (int b = 0; b < filesToUpload.Length; b++)
+				for (int i = 0; i < filesToUpload.Length; i++)
 				{
 					// Swaps MasterUpdate.srh into the last slot so it is sent after everything
 					// else; e.g. with four files and MasterUpdate at index 1, indexes 1 and 3
 					// trade places.
-					if (Path.GetFileName(filesToUpload[b]) == "MasterUpdate.srh" && b < filesToUpload.Length - 1)
+					if (Path.GetFileName(filesToUpload[i]) == "MasterUpdate.srh" && i < filesToUpload.Length - 1)
 					{
-						string str = filesToUpload[filesToUpload.Length - 1];
-						filesToUpload[filesToUpload.Length - 1] = filesToUpload[b];
-						filesToUpload[b] = str;
+						string lastFile = filesToUpload[filesToUpload.Length - 1];
+						filesToUpload[filesToUpload.Length - 1] = filesToUpload[i];
+						filesToUpload[i] = lastFile;
 						break;
 					}
 				}
