@@ -113,20 +113,20 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Locations2
 
         private void attributeEditor1_DeleteAttributeRequested(object sender, EventArgs e)
         {
-            bool flag = false;
+            bool remove = false;
             if (base.model.IsLocationUsed(attributeEditor1.SelectedRow.GetFirst()))
             {
                 if (DialogResult.OK == MessageBox.Show(this, "This location has documents assigned to it, would you like to remove it and all its attachments?", "Remove all assigned?", MessageBoxButtons.OKCancel, MessageBoxIcon.Question))
                 {
-                    flag = true;
+                    remove = true;
                     base.model.ReassignLocationDocuments(attributeEditor1.SelectedRow.GetFirst());
                 }
             }
             else
             {
-                flag = true;
+                remove = true;
             }
-            if (flag)
+            if (remove)
             {
                 // Removing from the bound list raises ItemDeleted, which removes the location from
                 // the model.
@@ -230,14 +230,14 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Locations2
             }
         }
 
-        internal void HandleRecordPropertyChanged(object ob, PropertyChangedEventArgs e)
+        internal void HandleRecordPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Changes pushed by the editor itself are not validated or saved again.
             if (attributeEditor1.skipDataSettingsChanged)
             {
                 return;
             }
-            LocationCategoryRecordWindowsForm locationCategoryRecordWindowsForm = ob as LocationCategoryRecordWindowsForm;
+            LocationCategoryRecordWindowsForm locationCategoryRecordWindowsForm = sender as LocationCategoryRecordWindowsForm;
             if (!locationCategoryRecordWindowsForm.isBeingAddedNow && e.PropertyName == "Name")
             {
                 if (locationCategoryRecordWindowsForm.Name == null || locationCategoryRecordWindowsForm.Name.Trim().Length == 0)
@@ -354,7 +354,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2.Content.Locations2
         {
             if (disposing && components != null)
             {
-                ((IDisposable)components).Dispose();
+                components.Dispose();
             }
             base.Dispose(disposing);
         }
