@@ -329,12 +329,12 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 contents = "";
                 for (int j = 0; j < d.ContentCategories.Count;j++)
                 {
-                    ContentCategoryRecord sgr = d.ContentCategories[j] as ContentCategoryRecord;
-                    if (j == 0 && sgr.ID == 1)
+                    ContentCategoryRecord category = d.ContentCategories[j] as ContentCategoryRecord;
+                    if (j == 0 && category.ID == 1)
                         hadBlank = true;
-                    if (((ContentCategoryRecord)sgr).ID != 1)
+                    if (((ContentCategoryRecord)category).ID != 1)
                     {
-                        contents += sgr.Name;
+                        contents += category.Name;
                         if (j < d.ContentCategories.Count - 1 || !hadBlank)
                             contents += ", ";
                     }
@@ -452,17 +452,17 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             }
         }
 
-        private void CloseSearcherIO(SearcherIO m_SearcherIO)
+        private void CloseSearcherIO(SearcherIO searcherIO)
         {
-            m_SearcherIO.Close();
+            searcherIO.Close();
         }
 
-        private void CreateSearcherIO(out SearcherIO m_SearcherIO, out XmlContentTable contentTable, out XmlLocationTable locationTable, out XmlSecurityGroupTable groupTable)
+        private void CreateSearcherIO(out SearcherIO searcherIO, out XmlContentTable contentTable, out XmlLocationTable locationTable, out XmlSecurityGroupTable groupTable)
         {
             contentTable = m_DocumentIndex.DataAccess.XmlContentTable;
             locationTable = m_DocumentIndex.DataAccess.XmlLocationTable;
             groupTable = m_DocumentIndex.DataAccess.XmlSecurityGroupTable;
-            m_SearcherIO = new SearcherIO(Configuration, locationTable, contentTable, groupTable);
+            searcherIO = new SearcherIO(Configuration, locationTable, contentTable, groupTable);
         }
 
         public void CancelGetDocs()
@@ -498,8 +498,8 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
             ThreadPool.QueueUserWorkItem(delegate(object state)
                 {
-                    Boolean m_Cancelled = false;
-                    Boolean m_StartUrlCannotBeRead = false;
+                    Boolean cancelled = false;
+                    Boolean startUrlCannotBeRead = false;
 
                     ArrayList added = new ArrayList();
                     m_ImportEnded = false;
@@ -565,7 +565,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                         if (ImportWebsiteStartURLCannotBeRead != null)
                             this.ImportWebsiteStartURLCannotBeRead(this, EventArgs.Empty);
 
-                        m_StartUrlCannotBeRead = true;
+                        startUrlCannotBeRead = true;
                     }
                     catch (ReaderException ex)
                     {
@@ -598,10 +598,10 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                         object[] ms = new object[1];
                         if (added != null)
                             ms[0] = added.Count;
-                        if (m_Cancelled)
+                        if (cancelled)
                             ms[0] = -1;
                         m_ImportEnded = true;
-                        if (m_StartUrlCannotBeRead)
+                        if (startUrlCannotBeRead)
                         {
                             message("The start URL cannot be read, import cancelled!");
                         }
@@ -810,9 +810,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             return ret;
         }
 
-        internal Zallavio.SearchEngine.DataAccess.ContentCategoryRecord GetContentCategory(string p)
+        internal Zallavio.SearchEngine.DataAccess.ContentCategoryRecord GetContentCategory(string name)
         {
-            return m_DocumentIndex.DataAccess.GetContentCategoryRecord(p);
+            return m_DocumentIndex.DataAccess.GetContentCategoryRecord(name);
         }
 
         internal bool UpdateContentCategory(ContentCategoryRecord contentRecord)
@@ -838,9 +838,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             m_DocumentIndex.AddLocation(newCat);
         }
 
-        internal LocationCategoryRecord GetLocationCategory(string p)
+        internal LocationCategoryRecord GetLocationCategory(string name)
         {
-            return m_DocumentIndex.DataAccess.GetLocationCategoryRecord(p);
+            return m_DocumentIndex.DataAccess.GetLocationCategoryRecord(name);
         }
 
         internal void AutoAssignLocations(bool onlyUnassigned, ThreadStart onFinish)
@@ -1034,9 +1034,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             }
         }
 
-        internal bool GetInitializationStatus(ref string p)
+        internal bool GetInitializationStatus(ref string problems)
         {
-            p = Configuration.CentralEventDispatcher.InitializationProblems;
+            problems = Configuration.CentralEventDispatcher.InitializationProblems;
             return Configuration.CentralEventDispatcher.Initialized;
         }
  
@@ -1087,11 +1087,11 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                                     (Path.Combine(m_IndexDir, ((string)fileNames[i]))),
                                     FileMode.Create))
                             {
-                                byte[] by = new byte[startPos[1] - startPos[0]];
+                                byte[] buffer = new byte[startPos[1] - startPos[0]];
 
-                                cleanStream.Read(by, 0, by.Length);
+                                cleanStream.Read(buffer, 0, buffer.Length);
 
-                                fs.Write(by, 0, by.Length);
+                                fs.Write(buffer, 0, buffer.Length);
                             }
 
                             if (((string)fileNames[i]).Contains("web.config") || ((string)fileNames[i]).Contains("zallavio_index.php"))
@@ -1241,9 +1241,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             return m_DocumentIndex.GetSecurityGroupRecords();
         }
 
-        internal SecurityGroupRecord GetSecurityGroup(string p)
+        internal SecurityGroupRecord GetSecurityGroup(string name)
         {
-            return m_DocumentIndex.GetSecurityGroupRecord(p);
+            return m_DocumentIndex.GetSecurityGroupRecord(name);
         }
 
         internal void AddSecurityGroup(SecurityGroupRecord newCat)
