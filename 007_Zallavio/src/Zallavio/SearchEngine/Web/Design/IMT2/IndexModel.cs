@@ -148,7 +148,6 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             // add any new locations where no docs exist use it
             foreach (LocationCategoryRecord loc in DocIndex.DataAccess.GetLocationCategories())
             {
-                string name = loc.Name;
                 if (docs2Locations[loc.Name] == null)
                 {
                     docs2Locations.Add(loc.Name, new ArrayList());
@@ -332,7 +331,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                     ContentCategoryRecord category = d.ContentCategories[j] as ContentCategoryRecord;
                     if (j == 0 && category.ID == 1)
                         hadBlank = true;
-                    if (((ContentCategoryRecord)category).ID != 1)
+                    if (category.ID != 1)
                     {
                         contents += category.Name;
                         if (j < d.ContentCategories.Count - 1 || !hadBlank)
@@ -349,7 +348,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                     SecurityGroupRecord sgr = d.SecurityGroups[j] as SecurityGroupRecord;
                     if (j == 0 && sgr.ID == 1)
                         hadBlank = true;
-                    if (((SecurityGroupRecord)sgr).ID != 1)
+                    if (sgr.ID != 1)
                     {
                         groups += sgr.Name;
                         if (j < d.SecurityGroups.Count - 1)
@@ -788,9 +787,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 newCats = new ArrayList();
                 for (int i = 1; i < arr.Count; i++)
                 {
-                    ContentCategoryRecord catt = docs2Contents[(string)arr[i]] as ContentCategoryRecord;
-                    newCats.Add(catt);
-                    catt = null;
+                    newCats.Add(docs2Contents[(string)arr[i]] as ContentCategoryRecord);
                 }
             }
             
@@ -899,9 +896,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
                 byte[] byteHash, byteBuff;
 
-                String strTempKey = strKey;
-
-                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strKey));
 
                 objDESCrypto.Key = byteHash;
 
@@ -928,8 +923,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 new System.Security.Cryptography.MD5CryptoServiceProvider();
 
                 byte[] byteHash, byteBuff;
-                String strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strKey));
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
                 objDESCrypto.IV = new byte[8];
@@ -1144,7 +1138,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
         internal Search.SearchResult Search(string query)
         {
             SearchAgent agent = new SearchAgent("Index.cgi", Configuration);
-            return agent.Search(query, (SearchOptions)null, 1, 25);
+            return agent.Search(query, null, 1, 25);
         }
 
         internal List<string> GetSliceFileNames()
