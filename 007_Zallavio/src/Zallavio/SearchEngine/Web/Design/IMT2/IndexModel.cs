@@ -985,7 +985,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
              
         }
 
-        internal string[] ReadExistingSlices()
+        internal string[] ReadPublishCfgInfo()
         {
             string lines;
             try

@@ -27,7 +27,7 @@ namespace Zallavio.SearchEngine.Web.IndexManagerTool2.Content.Publish.Republishe
 
                 // Field layout by type: Directory is [type, destination, email flag, test url];
                 // FTP is [type, host, port, path, user, password, email flag, test url].
-                String[] jobElements = indexModel.ReadExistingSlices();
+                String[] jobElements = indexModel.ReadPublishCfgInfo();
                 //0 = destination type; the rest depends on the type
                 bool sendEmails =false;
                 string ftpPath = null, ftpUser = null, ftpPassword = null, destination = null, testPageUrl = null;
