@@ -148,7 +148,6 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             // add any new locations where no docs exist use it
             foreach (LocationCategoryRecord loc in DocIndex.DataAccess.GetLocationCategories())
             {
-                string name = loc.Name;
                 if (docs2Locations[loc.Name] == null)
                 {
                     docs2Locations.Add(loc.Name, new ArrayList());
@@ -329,12 +328,12 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 contents = "";
                 for (int j = 0; j < d.ContentCategories.Count;j++)
                 {
-                    ContentCategoryRecord sgr = d.ContentCategories[j] as ContentCategoryRecord;
-                    if (j == 0 && sgr.ID == 1)
+                    ContentCategoryRecord category = d.ContentCategories[j] as ContentCategoryRecord;
+                    if (j == 0 && category.ID == 1)
                         hadBlank = true;
-                    if (((ContentCategoryRecord)sgr).ID != 1)
+                    if (category.ID != 1)
                     {
-                        contents += sgr.Name;
+                        contents += category.Name;
                         if (j < d.ContentCategories.Count - 1 || !hadBlank)
                             contents += ", ";
                     }
@@ -349,7 +348,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                     SecurityGroupRecord sgr = d.SecurityGroups[j] as SecurityGroupRecord;
                     if (j == 0 && sgr.ID == 1)
                         hadBlank = true;
-                    if (((SecurityGroupRecord)sgr).ID != 1)
+                    if (sgr.ID != 1)
                     {
                         groups += sgr.Name;
                         if (j < d.SecurityGroups.Count - 1)
@@ -452,17 +451,17 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             }
         }
 
-        private void CloseSearcherIO(SearcherIO m_SearcherIO)
+        private void CloseSearcherIO(SearcherIO searcherIO)
         {
-            m_SearcherIO.Close();
+            searcherIO.Close();
         }
 
-        private void CreateSearcherIO(out SearcherIO m_SearcherIO, out XmlContentTable contentTable, out XmlLocationTable locationTable, out XmlSecurityGroupTable groupTable)
+        private void CreateSearcherIO(out SearcherIO searcherIO, out XmlContentTable contentTable, out XmlLocationTable locationTable, out XmlSecurityGroupTable groupTable)
         {
             contentTable = m_DocumentIndex.DataAccess.XmlContentTable;
             locationTable = m_DocumentIndex.DataAccess.XmlLocationTable;
             groupTable = m_DocumentIndex.DataAccess.XmlSecurityGroupTable;
-            m_SearcherIO = new SearcherIO(Configuration, locationTable, contentTable, groupTable);
+            searcherIO = new SearcherIO(Configuration, locationTable, contentTable, groupTable);
         }
 
         public void CancelGetDocs()
@@ -498,8 +497,8 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
             ThreadPool.QueueUserWorkItem(delegate(object state)
                 {
-                    Boolean m_Cancelled = false;
-                    Boolean m_StartUrlCannotBeRead = false;
+                    Boolean cancelled = false;
+                    Boolean startUrlCannotBeRead = false;
 
                     ArrayList added = new ArrayList();
                     m_ImportEnded = false;
@@ -565,7 +564,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                         if (ImportWebsiteStartURLCannotBeRead != null)
                             this.ImportWebsiteStartURLCannotBeRead(this, EventArgs.Empty);
 
-                        m_StartUrlCannotBeRead = true;
+                        startUrlCannotBeRead = true;
                     }
                     catch (ReaderException ex)
                     {
@@ -598,10 +597,10 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                         object[] ms = new object[1];
                         if (added != null)
                             ms[0] = added.Count;
-                        if (m_Cancelled)
+                        if (cancelled)
                             ms[0] = -1;
                         m_ImportEnded = true;
-                        if (m_StartUrlCannotBeRead)
+                        if (startUrlCannotBeRead)
                         {
                             message("The start URL cannot be read, import cancelled!");
                         }
@@ -788,9 +787,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 newCats = new ArrayList();
                 for (int i = 1; i < arr.Count; i++)
                 {
-                    ContentCategoryRecord catt = docs2Contents[(string)arr[i]] as ContentCategoryRecord;
-                    newCats.Add(catt);
-                    catt = null;
+                    newCats.Add(docs2Contents[(string)arr[i]] as ContentCategoryRecord);
                 }
             }
             
@@ -810,9 +807,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             return ret;
         }
 
-        internal Zallavio.SearchEngine.DataAccess.ContentCategoryRecord GetContentCategory(string p)
+        internal Zallavio.SearchEngine.DataAccess.ContentCategoryRecord GetContentCategory(string name)
         {
-            return m_DocumentIndex.DataAccess.GetContentCategoryRecord(p);
+            return m_DocumentIndex.DataAccess.GetContentCategoryRecord(name);
         }
 
         internal bool UpdateContentCategory(ContentCategoryRecord contentRecord)
@@ -838,9 +835,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             m_DocumentIndex.AddLocation(newCat);
         }
 
-        internal LocationCategoryRecord GetLocationCategory(string p)
+        internal LocationCategoryRecord GetLocationCategory(string name)
         {
-            return m_DocumentIndex.DataAccess.GetLocationCategoryRecord(p);
+            return m_DocumentIndex.DataAccess.GetLocationCategoryRecord(name);
         }
 
         internal void AutoAssignLocations(bool onlyUnassigned, ThreadStart onFinish)
@@ -899,9 +896,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
 
                 byte[] byteHash, byteBuff;
 
-                String strTempKey = strKey;
-
-                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strKey));
 
                 objDESCrypto.Key = byteHash;
 
@@ -928,8 +923,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                 new System.Security.Cryptography.MD5CryptoServiceProvider();
 
                 byte[] byteHash, byteBuff;
-                String strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strTempKey));
+                byteHash = objHashMD5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(strKey));
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = System.Security.Cryptography.CipherMode.CBC;
                 objDESCrypto.IV = new byte[8];
@@ -991,7 +985,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
              
         }
 
-        internal string[] ReadExistingSlices()
+        internal string[] ReadPublishCfgInfo()
         {
             string lines;
             try
@@ -1034,9 +1028,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             }
         }
 
-        internal bool GetInitializationStatus(ref string p)
+        internal bool GetInitializationStatus(ref string problems)
         {
-            p = Configuration.CentralEventDispatcher.InitializationProblems;
+            problems = Configuration.CentralEventDispatcher.InitializationProblems;
             return Configuration.CentralEventDispatcher.Initialized;
         }
  
@@ -1087,11 +1081,11 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
                                     (Path.Combine(m_IndexDir, ((string)fileNames[i]))),
                                     FileMode.Create))
                             {
-                                byte[] by = new byte[startPos[1] - startPos[0]];
+                                byte[] buffer = new byte[startPos[1] - startPos[0]];
 
-                                cleanStream.Read(by, 0, by.Length);
+                                cleanStream.Read(buffer, 0, buffer.Length);
 
-                                fs.Write(by, 0, by.Length);
+                                fs.Write(buffer, 0, buffer.Length);
                             }
 
                             if (((string)fileNames[i]).Contains("web.config") || ((string)fileNames[i]).Contains("zallavio_index.php"))
@@ -1144,7 +1138,7 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
         internal Search.SearchResult Search(string query)
         {
             SearchAgent agent = new SearchAgent("Index.cgi", Configuration);
-            return agent.Search(query, (SearchOptions)null, 1, 25);
+            return agent.Search(query, null, 1, 25);
         }
 
         internal List<string> GetSliceFileNames()
@@ -1241,9 +1235,9 @@ namespace Zallavio.SearchEngine.Web.Design.IMT2
             return m_DocumentIndex.GetSecurityGroupRecords();
         }
 
-        internal SecurityGroupRecord GetSecurityGroup(string p)
+        internal SecurityGroupRecord GetSecurityGroup(string name)
         {
-            return m_DocumentIndex.GetSecurityGroupRecord(p);
+            return m_DocumentIndex.GetSecurityGroupRecord(name);
         }
 
         internal void AddSecurityGroup(SecurityGroupRecord newCat)
