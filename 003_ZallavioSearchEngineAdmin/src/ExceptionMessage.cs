@@ -39,8 +39,8 @@ namespace Zallavio.SearchEngine.Admin
         {
             StringBuilder response = new StringBuilder(s);
 
-            Regex sriptRegex = new Regex("<script.*?</script>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            MatchCollection matches = sriptRegex.Matches(response.ToString());
+            Regex scriptRegex = new Regex("<script.*?</script>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            MatchCollection matches = scriptRegex.Matches(response.ToString());
             for (int i = matches.Count - 1; i >= 0; --i)
             {
                 Match match = matches[i];
@@ -64,7 +64,7 @@ namespace Zallavio.SearchEngine.Admin
         /// <returns>a string array with response.BodyString in index 0 and Response.StatusCode in index 1</returns>
         public static string[] GetResponseWhenReaderExceptionOccurred(WebException webEx)
         {
-            string[] strArr = new string[2];
+            string[] response = new string[2];
 
             try
             {
@@ -75,17 +75,17 @@ namespace Zallavio.SearchEngine.Admin
                     StreamReader reader = new StreamReader(resStream);
                     try
                     {
-                        strArr[0] = reader.ReadToEnd();
-                        strArr[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
+                        response[0] = reader.ReadToEnd();
+                        response[1] = ((HttpWebResponse)webEx.Response).StatusCode.ToString();
                         
-                        int bodyIndex = -1;
-                        int startBody = strArr[0].IndexOf("<body");
+                        int endBody = -1;
+                        int startBody = response[0].IndexOf("<body");
                         if (startBody >= 0)
                         {
-                            bodyIndex = strArr[0].IndexOf("</body>");
+                            endBody = response[0].IndexOf("</body>");
                         }
-                        if (startBody >= 0 && bodyIndex >= startBody)
-                            strArr[0] = strArr[0].Substring(startBody, bodyIndex + 7 - startBody);
+                        if (startBody >= 0 && endBody >= startBody)
+                            response[0] = response[0].Substring(startBody, endBody + 7 - startBody);
                     }
                     finally
                     {
@@ -94,15 +94,15 @@ namespace Zallavio.SearchEngine.Admin
                 }
                 else
                 {
-                    strArr[0] = "No response from server";
+                    response[0] = "No response from server";
                 }
             }
             catch (Exception)
             {
-                strArr[0] = "Web Response can't be read";
+                response[0] = "Web Response can't be read";
             }
 
-            return strArr;
+            return response;
         }
 
     }
