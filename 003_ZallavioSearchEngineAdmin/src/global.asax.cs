@@ -59,16 +59,16 @@ namespace Zallavio.SearchEngine.Admin
             try
             {
                 // get the HttpRuntime
-                HttpRuntime intrun = (HttpRuntime)typeof(HttpRuntime).InvokeMember("_theRuntime",
+                HttpRuntime runtime = (HttpRuntime)typeof(HttpRuntime).InvokeMember("_theRuntime",
                           System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Static, null, null, null);
 
-                if (intrun != null)
+                if (runtime != null)
                 {
-                    string shutDownMessage = (string)intrun.GetType().InvokeMember("_shutDownMessage",
-                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Instance, null, intrun, null);
+                    string shutDownMessage = (string)runtime.GetType().InvokeMember("_shutDownMessage",
+                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Instance, null, runtime, null);
 
-                    string shutDownStack = (string)intrun.GetType().InvokeMember("_shutDownStack",
-                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Instance, null, intrun, null);
+                    string shutDownStack = (string)runtime.GetType().InvokeMember("_shutDownStack",
+                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Instance, null, runtime, null);
 
                     string eventSourceName = ".NET Runtime";
 
