@@ -39,11 +39,11 @@ namespace Zallavio.SearchEngine.Admin
 			
 			//Get all directories
 			this.DataAccess.Open();    
-			ArrayList al = this.DataAccess.GetIndexedDocuments();
+			ArrayList documents = this.DataAccess.GetIndexedDocuments();
 			ArrayList sources = this.DataAccess.GetIndexableSourceRecords();
 			this.DataAccess.Close();
 
-			foreach(DocumentRecord rec in al) 
+			foreach(DocumentRecord rec in documents) 
 			{
 				DocUrl = rec.Uri.Segments[rec.Uri.Segments.Length - 1];
 				//if its a file:
@@ -116,8 +116,7 @@ namespace Zallavio.SearchEngine.Admin
                     
                     Uri startUri = new Uri(scheme);
 
-                    var r = Zallavio.SearchEngine.Index.IndexableSources.IndexableSourceUri.UriIsIndexableSource(startUri);
-                    if (r == true)
+                    if (Zallavio.SearchEngine.Index.IndexableSources.IndexableSourceUri.UriIsIndexableSource(startUri))
                     {
                         IndexableSourceRecord irec = FindRecordById(Zallavio.SearchEngine.Index.IndexableSources.IndexableSourceUri.GetSourceID(startUri), sources);
                         RealDomain = irec.Location + " " + irec.Query;
