@@ -109,15 +109,15 @@ namespace Zallavio.SearchEngine.Admin
       {
 				this.DataAccess.Open();
 				System.Collections.ArrayList lc = dataAccess.GetLocationCategories();
-				bool addLocation = false;
+				bool locationExists = false;
 				foreach (Zallavio.SearchEngine.DataAccess.LocationCategoryRecord c in lc)
 				{
 					// Duplicate detection compares names only, exactly, against the records in the
 					// database, so two locations with the same root are allowed.
 					if (c.Name == TBLocationName.Text)
-						addLocation = true;
+						locationExists = true;
 				}
-				if (!addLocation)
+				if (!locationExists)
 				{
           Zallavio.SearchEngine.DataAccess.LocationCategoryRecord newLocation = Zallavio.SearchEngine.DataAccess.LocationCategoryRecord.CreateLocationCategoryRecord(TBLocationName.Text, TBLocationRoot.Text);
 					dataAccess.AddLocation(newLocation);
