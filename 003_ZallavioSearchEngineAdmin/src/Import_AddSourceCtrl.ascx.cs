@@ -182,8 +182,8 @@ namespace Zallavio.SearchEngine.Admin
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			//load config
-            ConfigurationManager configMreader = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
-			configMreader.RetrieveConfiguration(Configuration);
+            ConfigurationManager configManager = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
+			configManager.RetrieveConfiguration(Configuration);
 
 			
 
@@ -454,11 +454,11 @@ namespace Zallavio.SearchEngine.Admin
 			{
                 // Stays 0 when the importer was never built, so the final message still shows a
                 // count.
-                int toReturn = 0;
+                int itemsImported = 0;
 				if(dsDisco != null)
 				{
-                    toReturn = dsDisco.ItemsImported;
-					MessageLabel.Text = "Saving...  " + toReturn + " new items imported.";
+                    itemsImported = dsDisco.ItemsImported;
+					MessageLabel.Text = "Saving...  " + itemsImported + " new items imported.";
 					dsDisco.Close();
 				}
 				dsDisco = null;
@@ -467,7 +467,7 @@ namespace Zallavio.SearchEngine.Admin
                 Session["DocumentImporter"] = null;
 				// Overwrites the "Saving..." text set above, so only "Finished." reaches the page
 				// for this request.
-				MessageLabel.Text = "Finished.  " + toReturn + " new items imported.";
+				MessageLabel.Text = "Finished.  " + itemsImported + " new items imported.";
 			}
 		}
 
