@@ -115,9 +115,8 @@ namespace Zallavio.SearchEngine.Admin
             }
         }
         
-		public void SetSelectedSource(IndexableSourceRecord value)
+		public void SetSelectedSource(IndexableSourceRecord source)
 		{
-			IndexableSourceRecord source = value;
 			if(source!= null)
 			{
 				queryTB.Text = source.Query;
@@ -231,10 +230,8 @@ namespace Zallavio.SearchEngine.Admin
 
 		internal void InitDBTypes()
 		{
-			Type en = typeof(SourceType);
-
 			sourceTypeDD.Items.Clear();
-			string[] names = Enum.GetNames(en);
+			string[] names = Enum.GetNames(typeof(SourceType));
 			for(int i = 0; i < names.Length; i++)
 			{
 				string name = names[i];
