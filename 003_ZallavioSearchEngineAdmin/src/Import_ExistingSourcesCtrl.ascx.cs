@@ -168,8 +168,8 @@ namespace Zallavio.SearchEngine.Admin
         private void UpdateNumberRecords()
         {
             DocumentImporter reIndexer = new DocumentImporter(Configuration);
-            int col = reIndexer.GetNumberOfDocumentsFromIndexableSource((Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.IndexableSourceRecord)Session["SelectedSource"]);
-            numberOfRecords.Text = "Number of records: " + col.ToString();
+            int numberOfDocuments = reIndexer.GetNumberOfDocumentsFromIndexableSource((Zallavio.SearchEngine.DataAccess.IndexableSourceRecords.IndexableSourceRecord)Session["SelectedSource"]);
+            numberOfRecords.Text = "Number of records: " + numberOfDocuments.ToString();
         }
         private void UpdateBT_Click(object sender, System.EventArgs e)
         {
