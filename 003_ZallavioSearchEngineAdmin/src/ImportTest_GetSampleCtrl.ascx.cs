@@ -154,10 +154,10 @@ namespace Zallavio.SearchEngine.Admin
 			}
 			finally
 			{
-				int imp = 0;
+				int itemsImported = 0;
 				if(importer!=null)
 				{
-					imp = importer.ItemsImported;
+					itemsImported = importer.ItemsImported;
 					importer.Close();
 				}
 				
