@@ -140,8 +140,8 @@ namespace Zallavio.SearchEngine.Admin
 					Session["TestDataSet"] = null;
 				
 					Configuration config = new Configuration();
-					ConfigurationManager manager2 = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
-					manager2.RetrieveConfiguration(config);
+					ConfigurationManager manager = new ConfigurationManager(IndexDirectory.AbsoluteFilePath);
+					manager.RetrieveConfiguration(config);
 
 					ImportTest_GetSampleCtrl1.Configuration = config;
 					// Enum.Parse ignores case here but throws if the type parameter is not a
@@ -220,8 +220,8 @@ namespace Zallavio.SearchEngine.Admin
 		/// </summary>
 		private void MyCallback(IAsyncResult ar)
 		{
-			System.Runtime.Remoting.Messaging.AsyncResult test = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
-		    delegateWrapper d = (delegateWrapper)test.AsyncDelegate;
+			System.Runtime.Remoting.Messaging.AsyncResult asyncResult = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
+		    delegateWrapper d = (delegateWrapper)asyncResult.AsyncDelegate;
 			d.EndInvoke(ar);
 			// Stores ReloadFinishing in session so the next reload takes the finishing branch.
 			EndProcess();
