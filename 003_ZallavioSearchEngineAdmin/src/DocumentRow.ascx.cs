@@ -56,10 +56,10 @@ namespace Zallavio.SearchEngine.Admin
 				ArrayList ccs = (ArrayList)Session["contentRecords"];
 				foreach(ContentCategoryRecord ccr in ccs)
 				{
-					foreach(ListItem ListItem in this.LBcontent.Items)
+					foreach(ListItem item in this.LBcontent.Items)
 					{
-						if(ListItem.Selected)
-							if(ListItem.Value == ccr.Name)
+						if(item.Selected)
+							if(item.Value == ccr.Name)
 							{
 								retRec.ContentCategories.Add(ccr);
 							}
