@@ -92,8 +92,8 @@ namespace Zallavio.SearchEngine.Admin
 				{
 					propertyControls.Add(key, valueEditor);
 
-                    ((valueEditor as IValueEditor)).LabelText = key;
-                    ((valueEditor as IValueEditor)).Value = value;
+                    (valueEditor as IValueEditor).LabelText = key;
+                    (valueEditor as IValueEditor).Value = value;
 
 					Page.FindControl("Form1").Controls.Add(valueEditor);
 				}
@@ -132,12 +132,12 @@ namespace Zallavio.SearchEngine.Admin
 
 		public Hashtable GetValueEditorSet()
 		{
-			Hashtable eachName2Value = new Hashtable();
+			Hashtable values = new Hashtable();
 			foreach (String name in propertyControls.Keys)
 			{
-				eachName2Value.Add(name, (propertyControls[name] as IValueEditor).Value);
+				values.Add(name, (propertyControls[name] as IValueEditor).Value);
 			}
-			return eachName2Value;
+			return values;
 		}
 	}
 }
