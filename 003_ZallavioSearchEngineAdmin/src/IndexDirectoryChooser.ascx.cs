@@ -55,14 +55,14 @@ namespace Zallavio.SearchEngine.Admin
 
         private void ProcessPathStore()
         {
-            ArrayList tempArray = new ArrayList(this.pathStore.GetPaths());
-            tempArray.Insert(0, " " );
+            ArrayList paths = new ArrayList(this.pathStore.GetPaths());
+            paths.Insert(0, " " );
 
             if (pathStore.CanStore)
             {
                 SavedIndexDirectoryPaths.Visible = true;
                 AddBT.Visible = true;
-                SavedIndexDirectoryPaths.DataSource = tempArray;
+                SavedIndexDirectoryPaths.DataSource = paths;
                 SavedIndexDirectoryPaths.DataBind();
 
             }
