@@ -126,8 +126,8 @@ namespace Zallavio.SearchEngine.Admin
 				// into the message below.
 				System.IO.File.Delete(Path.Combine(this.Configuration.IndexDirectory, currentFile));
 			}
-			catch (Exception g){
-				deleteLabel.Text = "Sorry, couldn't delete because: " + g.Message;
+			catch (Exception ex){
+				deleteLabel.Text = "Sorry, couldn't delete because: " + ex.Message;
 			}
             Setup();
 			// The list is rebuilt so the deleted file's link disappears.
