@@ -204,8 +204,7 @@ namespace Zallavio.SearchEngine.Admin
         private delegate void StartDelegate(RunnableProcesses proc);
         private System.IAsyncResult StartAsync(RunnableProcesses proc)
         {	// create the delegate from the active control
-            StartDelegate startDelegate = null;
-            startDelegate = new StartDelegate(this.activeControl.DoProcess);
+            StartDelegate startDelegate = new StartDelegate(this.activeControl.DoProcess);
 
             // begin the process
             IAsyncResult result = startDelegate.BeginInvoke(proc, new AsyncCallback(MyCallback), null);
